@@ -1034,7 +1034,7 @@ public class Background : FContainer
 			return this.partying;
 		}
 	}
-	public void SetPartyTime(bool partytime, bool flipcrowd)
+	public void SetPartyTime(bool partytime, bool flipcrowd = false)
 	{
 		this.partying = partytime;
 		if (partytime)
@@ -1259,7 +1259,7 @@ public class Background : FContainer
 			this.ptspots[1].color = this.ptspots[0].color;
 		}
 	}
-	public void Update(float dtime, bool allowlightning)
+	public void Update(float dtime, bool allowlightning = true)
 	{
 		// While partying, the layers and the storm clock stand still.
 		if (this.partying)

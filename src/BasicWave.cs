@@ -97,11 +97,6 @@ public class BasicWave : Wave
                 }
             }
 
-            for( int i = tmpbullets.Count - 1; i >=0 ; i-- )
-            {
-                AddBullet( tmpbullets[i] );
-            }
-
             HandleBullets( dtime );
         }
     }

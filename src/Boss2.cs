@@ -410,7 +410,7 @@ public class Boss2 : BossShip
 			if(x < Game1.HWIDTH - 180) // start moving forward.
 			{
 				velocity.x = UnityEngine.Mathf.Min(0, velocity.x - 3 * dtime * velocity.x);
-				if(velocity.x < 0.25f)
+				if(velocity.x > -0.25f)
 				{
 					velocity = UnityEngine.Vector2.zero;
 					state = 10;

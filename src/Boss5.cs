@@ -307,7 +307,7 @@ public class Boss5 : BossShip
 				if (x < Game1.HWIDTH-180)
 				{
 					velocity.x = Mathf.Min(0, velocity.x - 3*dtime*velocity.x);
-					if (velocity.x < .25f) { velocity = Vector2.zero; state = 10; }
+					if (velocity.x > -.25f) { velocity = Vector2.zero; state = 10; }
 				}
 			break;
 			

@@ -118,7 +118,7 @@ public class BossWave : Wave
 		warningstrips[1].y = -100;
 		warningtext.x = Game1.WIDTH;
 		
-		bonustext = new TextBox('c', warningtext.x, warningtext.y - (warningtext.height / 2f) - 44f, 500f, 80f, game.data.waveupgrade, "font");
+		bonustext = new TextBox('c', warningtext.x, warningtext.y - (warningtext.height / 2f) - 44f, 500f, 80f, s, "font");
 		fcoverlay.AddChild(bonustext);
 		
 		fcui.AddChild(warningstrips[0]);

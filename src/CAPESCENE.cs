@@ -113,9 +113,9 @@ public class CapeScene : GameState
 		foreach(Player p in game.data.players)
 			p.GetCape();
 		if(Game1.ShowBuild || game.data.IsBossRush)
-			game.ChangeGameState(Game1.StateType.SHOP);
+			game.ChangeGameState(Game1.StateType.SHOP, true, false);
 		else
-			game.ChangeGameState(Game1.StateType.HALFWAY);
+			game.ChangeGameState(Game1.StateType.HALFWAY, true, false);
 		if(cloaked)
             pc.ApplyHat(36);
 		pc.ShowFishlets();

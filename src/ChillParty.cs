@@ -179,7 +179,7 @@ public class ChillParty : Wave {
 		if (waveticker <= 0f)
 		{
 			// Enemies spawn in one of 6 lanes 44 apart, offset 80 to 300 from -HEIGHT/2.
-			this.GenerateWave(Wave.RID, (-Game1.HEIGHT / 2) + 80 + 44 * game.rand.Next(6), true);
+			this.GenerateWave(RID, (-Game1.HEIGHT / 2) + 80 + 44 * game.rand.Next(6), true);
 			// Adding instead of resetting keeps the 1.5 s spacing when a frame overshoots.
 			waveticker += wavefreq;
 		}

@@ -29,8 +29,8 @@ public class Enemy1 : Ship
         AddChild(IMG);
         pos = new Vector2(Game1.WIDTH / 2 + IMG.width, 0);
         hp = game.data.Easy ? 1f : 1.75f;
-        velocity = new Vector2(-4.5f, 2 * (state == 1 ? 1 : -1 ) );
         state = initstate;
+        velocity = new Vector2(-4.5f, 2 * (state == 1 ? 1 : -1 ) );
         arclimit = 3.5f;
         // waverate is per second, so velocity.y changes by rate every 1/60 s.
         waverate = rate * 60;

@@ -148,7 +148,7 @@ public class Enemy6 : Ship
                     }
                     else
                     {
-                        b.SetDirection(Game1.GetAngle(game.PickPlayer().Position, pos));
+                        b.SetDirection(Game1.GetAngle(p.Position, pos));
                     }
                     b.SetStage(wavestage);
                     game.sfx.Play("tridentthrow");

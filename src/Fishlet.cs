@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Brarolix;
 
 /// <summary>
 /// Helper ship that circles the player and shoots while the shoot button is held.

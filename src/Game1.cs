@@ -387,7 +387,7 @@ public class Game1 : MonoBehaviour
     /// dtime 0.016: 1.01 gives true, and the next frame's 1.026 gives false, because 1.026 - 0.016
     /// is already past 1.
     /// </summary>
-    public static bool Passed(float dtime, float value, float threshold, bool countingup)
+    public static bool Passed(float dtime, float value, float threshold, bool countingup = false)
     {
         if(countingup) return value >= threshold && value - dtime < threshold;
         return value + dtime >= threshold && value < threshold;

@@ -180,11 +180,9 @@ public class GameData
         {
             pl.Lives = 3;
         }
-        // Slot order follows PID, which drives Next/Prev cycling. This builds a new list, so the
-        // list passed to the constructor no longer tracks later joins.
-        this.players = (from pX in this.players
-                        orderby pX.PID
-                        select pX).ToList<Player>();
+        // Slot order follows PID, which drives Next/Prev cycling. Sorted in place, so the list
+        // passed to the constructor (and held by the running wave) tracks later joins.
+        this.players.Sort((a, b) => a.PID.CompareTo(b.PID));
     }
 
     public void ClearPlayers()

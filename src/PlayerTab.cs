@@ -1,5 +1,4 @@
 using System.Linq;
-using Gk;
 using UnityEngine;
 
 public class PlayerTab : FContainer

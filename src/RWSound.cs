@@ -331,7 +331,7 @@ public class RWSound
         }
     }
 
-    public void PlayBGM(string snd, bool doesloop)
+    public void PlayBGM(string snd, bool doesloop = false)
     {
         RemoveFilters();
         hasintro = false;

@@ -1,4 +1,3 @@
-using Gk;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -536,6 +536,9 @@ public class Ship : FContainer
     TRIPPY = 2,
     LOVE = 3,
     STUN = 4,
-    VORTEX = 5
+    VORTEX = 5,
+    INK = DARK,
+    SNARE = SLOW,
+    JAM = STUN
     }
 }

@@ -395,7 +395,7 @@ public class Wave : GameState {
 		}
 	}
 
-	public void AddImage(ImageEffect img, bool infront) {
+	public void AddImage(ImageEffect img, bool infront = false) {
 		images.Add(img);
 		if (infront)
 			fcimagesfront.AddChild(img);
@@ -1017,7 +1017,7 @@ public class Wave : GameState {
 			if (died) {
 				game.ChangeGameState(Game1.StateType.GAMEOVER, false, true);
 			} else {
-				ships.OrderBy(sh => sh.Position.x);
+				ships = ships.OrderBy(sh => sh.Position.x).ToList();
 				//destroy all the enemy bullets (if any)
 				foreach (Bullet b in bullets) {
 					if (!b.PlayerBullet)

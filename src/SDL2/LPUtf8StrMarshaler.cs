@@ -24,6 +24,25 @@ namespace SDL2 {
 			}
 		}
 
+		public unsafe object MarshalNativeToManaged(IntPtr pNativeData)
+		{
+			if (pNativeData == IntPtr.Zero)
+			{
+				return null;
+			}
+
+			// Walk to the NUL terminator, so "ab" gives 2 bytes.
+			byte* end = (byte*) pNativeData;
+			while (*end != 0)
+			{
+				end++;
+			}
+			byte[] buffer = new byte[end - (byte*) pNativeData];
+			Marshal.Copy(pNativeData, buffer, 0, buffer.Length);
+
+			return Encoding.UTF8.GetString(buffer);
+		}
+
 		public unsafe IntPtr MarshalManagedToNative(object ManagedObj)
 		{
 			if (ManagedObj == null)

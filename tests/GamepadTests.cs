@@ -1,0 +1,55 @@
+using System;
+using SDL2;
+using Xunit;
+
+// The pad list and SDLManager are per process, so every use of SDL stays in this one test.
+public class GamepadTests
+{
+    [Fact]
+    public void PadEdgesAndStickDirectionsArePressesForOneFrame()
+    {
+        // Instance comes first: it makes the native library loadable for the SDL calls below.
+        SDLManager sdl = SDLManager.Instance;
+        int device = SDL.SDL_JoystickAttachVirtual((int)SDL.SDL_JoystickType.SDL_JOYSTICK_TYPE_GAMECONTROLLER, 6, 15, 0);
+        IntPtr joystick = SDL.SDL_JoystickOpen(device);
+        try
+        {
+            ControlManager control = new ControlManager();
+            control.Update();
+
+            SDL.SDL_JoystickSetVirtualButton(joystick, (int)SdlGamepad.ButtonIndex.A, 1);
+            control.Update();
+            Assert.True(control.KeyDown("Shoot", 0));
+            Assert.False(control.KeyUp("Shoot", 0));
+            control.Update();
+            Assert.False(control.KeyDown("Shoot", 0));
+            Assert.True(control.KeyHeld("Shoot", 0));
+
+            SDL.SDL_JoystickSetVirtualButton(joystick, (int)SdlGamepad.ButtonIndex.A, 0);
+            control.Update();
+            Assert.True(control.KeyUp("Shoot", 0));
+            Assert.False(control.KeyHeld("Shoot", 0));
+
+            // Left stick: axis 0 is x, axis 1 is y with SDL's down positive.
+            SDL.SDL_JoystickSetVirtualAxis(joystick, 0, short.MaxValue);
+            control.Update();
+            Assert.True(control.KeyDown("Right", 0));
+            Assert.False(control.KeyDown("Left", 0));
+            control.Update();
+            Assert.False(control.KeyDown("Right", 0));
+
+            SDL.SDL_JoystickSetVirtualAxis(joystick, 0, 0);
+            SDL.SDL_JoystickSetVirtualAxis(joystick, 1, short.MinValue);
+            control.Update();
+            Assert.True(control.KeyUp("Right", 0));
+            Assert.True(control.KeyDown("Up", 0));
+            Assert.False(control.KeyDown("Down", 0));
+        }
+        finally
+        {
+            SDL.SDL_JoystickClose(joystick);
+            SDL.SDL_JoystickDetachVirtual(device);
+            sdl.Update();
+        }
+    }
+}
