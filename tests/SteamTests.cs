@@ -1,0 +1,70 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Steamworks;
+using Xunit;
+
+// The stand-in client keeps its boards and callback queue in statics, so these tests run alone.
+[CollectionDefinition("Steam client", DisableParallelization = true)]
+public class SteamClientCollection { }
+
+[Collection("Steam client")]
+public class SteamTests
+{
+    // From launch to the Normal board's first wave: title, lobby, Normal, join, ready.
+    private const string ToNormalGame = "wait 30\npress C\nwait 100\npress C\nwait 100\npress C\nwait 150\n"
+        + "press C\nwait 120\npress C\nwait 120\npress C\nwait 60\npress Space\nwait 400\n";
+
+    // Shooting in place, then idle until the fish has lost its lives. A score of 100 or less is not
+    // posted, and a rare run ends that low, so a second game follows (C restarts from game over).
+    private static readonly string PlayAGame = string.Concat(Enumerable.Repeat("hold 60 C\n", 80)) + "wait 6000\n";
+
+    [Fact]
+    public void GameOverPostsTheScoreAndTheLeaderboardsListItFirst()
+    {
+        string output = HostRun.Run(ToNormalGame + PlayAGame + "press C\n" + PlayAGame
+            + "press X\nwait 300\npress DownArrow\npress DownArrow\npress DownArrow\npress C\nwait 200\nlook\n");
+        MatchCollection posts = Regex.Matches(output, @"\[1106 - LeaderboardScoreUploaded\] - 1 -- (\d+) -- 1");
+        Assert.NotEmpty(posts);
+        string score = posts[posts.Count - 1].Groups[1].Value;
+        Assert.Contains("state TITLE\nstate LEADERBOARDS\n", output);
+        Assert.Matches("label \"#1\" .*\n *label \"" + Regex.Escape(Environment.UserName) + "\" .*\n *label \"" + score + "\"", output);
+        Assert.Contains("label \"Normal\"", output);
+    }
+
+    // One user: a later ForceUpdate post replaces the earlier, higher score; the global range holds
+    // ranks 1 to 5 only, and the friends download gives the user whatever the range.
+    [Fact]
+    public void RankedDownloadsGiveTheUserByRangeOrAsFriend()
+    {
+        SteamScript steam = new SteamScript(null);
+        steam.Update();
+        SteamAPI.RunCallbacks();
+        steam.FindLeaderboard(SteamScript.BOARDMODE.HEARTLESS);
+        SteamAPI.RunCallbacks();
+        Assert.True(steam.LeaderboardFound);
+        steam.PostLeaderboardScore(500);
+        steam.PostLeaderboardScore(300);
+        SteamAPI.RunCallbacks();
+
+        steam.DownloadLeaderboardEntries(1, 5, false);
+        SteamAPI.RunCallbacks();
+        Assert.True(steam.LeaderboardDownloaded);
+        LeaderboardStats first = steam.GetLeaderboardEntry(0);
+        Assert.Equal((1, 300, Environment.UserName), (first.Rank, first.Score, first.Name));
+        Assert.Equal(-1, steam.GetLeaderboardEntry(1).Rank);
+
+        steam.DownloadLeaderboardEntries(6, 10, false);
+        SteamAPI.RunCallbacks();
+        Assert.Equal(-1, steam.GetLeaderboardEntry(0).Rank);
+
+        steam.DownloadLeaderboardEntries(6, 10, true);
+        SteamAPI.RunCallbacks();
+        Assert.Equal(1, steam.GetLeaderboardEntry(0).Rank);
+
+        steam.DownloadMyScore();
+        SteamAPI.RunCallbacks();
+        Assert.True(steam.MyLeaderboardDownloaded);
+        Assert.Equal(300, steam.GetMyLeaderboardScore().Score);
+    }
+}
