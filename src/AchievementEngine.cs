@@ -19,7 +19,8 @@ public class AchievementEngine : FContainer
     /// </summary>
     public int Bouncing;
 
-    // Thresholds of the tallied awards. Each description below states its number.
+    // Thresholds of the tallied awards. Each description below states its number within the two
+    // lines an Extras table row shows.
     private const int HATS = 3;
     private const int FOAMDOME = 10;
     private const int SHOPPER = 10;
@@ -28,6 +29,7 @@ public class AchievementEngine : FContainer
     private const int BOWLING = 5;
     private const int CREDITS = 50;
     private const int SNOT = 20;
+    private const int TRIPPY = 5;
 
     // Queue entry for BossUnlocked; award ids are never negative.
     private const int NEWBOSS = -1;
@@ -81,7 +83,7 @@ public class AchievementEngine : FContainer
         "Find 10 different hats. The cape counts as one.",
         "Find 15 different hats. The cape counts as one.",
         "Find 25 different hats. The cape counts as one.",
-        "Clear " + INVERSION + " waves with inverted controls in a single game. The flipped screen doesn't count.",
+        "Clear " + INVERSION + " inverted waves in a game, or get hit by all " + TRIPPY + " ghost heads in a fight.",
         "Survive 10 waves with a score of 0. Nothing like a game of Invasion Golf!",
         "Deflect " + BULLETPOOF + " enemy bullets with the caped shotgun blast in a single wave.",
         "Take the Arms upgrade while player 1 has a shield.",
@@ -100,7 +102,7 @@ public class AchievementEngine : FContainer
         "Shoot down " + CREDITS + " letters of the staff roll in a single game.",
         "Defeat the final terror of the sea. No bigger fish to fry!",
         "Complete Boss Rush mode. Talk about deja vu!",
-        "Take out " + SNOT + " foes in a row with mucus shots, without a mucus shot running out.",
+        "Take out " + SNOT + " foes in a row with mucus shots, none running out in between.",
         "Clear a bouncy castle round by bouncing off the floor fewer than 6 times. You should play Bassketball!",
         "Quit a single player game from the pause menu with a score of 30000 or more.",
         "Lose the last of your fishlets.",
@@ -362,13 +364,12 @@ public class AchievementEngine : FContainer
     }
 
     /// <summary>
-    /// One ghost head hit taken, counted from the start of each fight with Boss5. No award reads
-    /// this count: it counts hits taken, and no caller reports the end of the fight, where an
-    /// award about the fight could be judged.
+    /// One ghost head hit taken. Boss5 fires five heads a fight and resets the count when the
+    /// fight starts, so the award shared with TallyInversion comes when every head hits.
     /// </summary>
     public void TallyTrippy()
     {
-        trippy++;
+        if (++trippy == TRIPPY) game.SetAchievement(6);
     }
 
     public void ResetTrippy()

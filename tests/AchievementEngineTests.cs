@@ -5,33 +5,18 @@ using Xunit;
 
 public class AchievementEngineTests
 {
-    // A Normal, non-boss-rush run, so Game1.SetAchievement lets every award through.
-    private static Game1 NewGame()
+    private static Action Tally(AchievementEngine a, string name) => name switch
     {
-        Game1 game = new GameObject("g").AddComponent<Game1>();
-        game.profile.Achievements = new bool[AchievementEngine.COUNT];
-        game.achievements = new AchievementEngine(game);
-        game.sfx = new RWSound(game);
-        game.sfx.MuteSFX = true;
-        game.steam = new SteamScript(game);
-        game.data = new GameData(game, 2, false, new List<Player>());
-        return game;
-    }
-
-    private static Action Tally(AchievementEngine a, string name)
-    {
-        switch (name)
-        {
-            case "Hats": return a.TallyHats;
-            case "FoamDome": return a.TallyFoamDome;
-            case "Shopper": return a.TallyShopper;
-            case "Inversion": return a.TallyInversion;
-            case "BulletPoof": return a.TallyBulletPoof;
-            case "Bowling": return a.TallyBowling;
-            case "Credits": return a.TallyCredits;
-            default: return a.TallySnot;
-        }
-    }
+        "Hats" => a.TallyHats,
+        "FoamDome" => a.TallyFoamDome,
+        "Shopper" => a.TallyShopper,
+        "Inversion" => a.TallyInversion,
+        "BulletPoof" => a.TallyBulletPoof,
+        "Bowling" => a.TallyBowling,
+        "Credits" => a.TallyCredits,
+        "Trippy" => a.TallyTrippy,
+        _ => a.TallySnot
+    };
 
     private static void Repeat(Action action, int times)
     {
@@ -47,9 +32,10 @@ public class AchievementEngineTests
     [InlineData("Bowling", 5, 11)]
     [InlineData("Credits", 50, 22)]
     [InlineData("Snot", 20, 25)]
+    [InlineData("Trippy", 5, 6)]
     public void TallyAwardsItsIdAtItsThresholdWithAPopUp(string name, int threshold, int id)
     {
-        Game1 game = NewGame();
+        Game1 game = TestGame.New();
         Repeat(Tally(game.achievements, name), threshold - 1);
         Assert.False(game.profile.Achievements[id]);
         Assert.False(game.achievements.Active);
@@ -64,12 +50,16 @@ public class AchievementEngineTests
     [InlineData("BulletPoof", 25, 8)]
     [InlineData("Bowling", 5, 11)]
     [InlineData("Snot", 20, 25)]
+    [InlineData("Trippy", 5, 6)]
     public void ResetInBetweenStartsTheCountAgain(string name, int threshold, int id)
     {
-        Game1 game = NewGame();
+        Game1 game = TestGame.New();
         AchievementEngine a = game.achievements;
-        Action reset = name == "FoamDome" ? a.ResetFoamDome : name == "BulletPoof" ? a.ResetBulletPoof
-            : name == "Bowling" ? (Action)a.ResetBowling : a.ResetSnot;
+        Action reset = name switch
+        {
+            "FoamDome" => a.ResetFoamDome, "BulletPoof" => a.ResetBulletPoof, "Bowling" => a.ResetBowling,
+            "Trippy" => a.ResetTrippy, _ => a.ResetSnot
+        };
         Repeat(Tally(a, name), threshold - 1);
         reset();
         Repeat(Tally(a, name), threshold - 1);
@@ -82,9 +72,9 @@ public class AchievementEngineTests
     [Fact]
     public void ResetAllClearsEveryCount()
     {
-        Game1 game = NewGame();
-        string[] names = { "Hats", "FoamDome", "Shopper", "Inversion", "BulletPoof", "Bowling", "Credits", "Snot" };
-        int[] thresholds = { 3, 10, 10, 10, 25, 5, 50, 20 };
+        Game1 game = TestGame.New();
+        string[] names = { "Hats", "FoamDome", "Shopper", "Inversion", "BulletPoof", "Bowling", "Credits", "Snot", "Trippy" };
+        int[] thresholds = { 3, 10, 10, 10, 25, 5, 50, 20, 5 };
         for (int i = 0; i < names.Length; i++) Repeat(Tally(game.achievements, names[i]), thresholds[i] - 1);
         game.achievements.ResetAll();
         for (int i = 0; i < names.Length; i++) Repeat(Tally(game.achievements, names[i]), thresholds[i] - 1);
@@ -94,7 +84,7 @@ public class AchievementEngineTests
     [Fact]
     public void PopUpsShowOneAtATimeForAFewSecondsEach()
     {
-        AchievementEngine a = NewGame().achievements;
+        AchievementEngine a = TestGame.New().achievements;
         a.EarnedAchievement(3);
         a.BossUnlocked();
         // Each pop-up takes 3.6 s: in for 0.3 s, held for 3 s, out for 0.3 s. The second starts
@@ -103,5 +93,26 @@ public class AchievementEngineTests
         Assert.True(a.Active);
         for (int i = 0; i < 60 * 3; i++) a.Update(1 / 60f);
         Assert.False(a.Active);
+    }
+
+    // Award 30 comes with the 1001st kill in play: its pop-up shows, and the next run's Awardments table
+    // has it. Holding C through a game over starts a new game, so kills come whatever the waves are.
+    [Fact]
+    public void AwardEarnedInPlayShowsItsPopupAndIsKept()
+    {
+        string dir = HostRun.NewDir();
+        System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "PlayerPrefs.txt"), "Kills=float:1000\n");
+        string boot = "wait 30\npress C\nwait 100\npress C\nwait 100\npress C\nwait 150\n";
+        string play = boot + "press C\nwait 120\npress C\nwait 60\npress C\nwait 30\npress Space\nwait 400\n";
+        for (int i = 0; i < 30; i++) play += "hold 45 C UpArrow\nhold 45 C DownArrow\nlook\n";
+        play += "wait 60\npress Space\nhold 150 X\nwait 700\npress Space\nhold 150 X\nwait 200\n";
+        string first = HostRun.Run(play, dir);
+        Assert.Contains("sprite ui-A30", first);
+        Assert.Contains("label \"The Dead Sea\"", first);
+        string table = boot + "press DownArrow\npress DownArrow\npress C\nwait 30\n"
+            + "press RightArrow\npress RightArrow\npress RightArrow\npress C\nwait 30\n";
+        for (int i = 0; i < 30; i++) table += "press DownArrow\n";
+        string second = HostRun.Run(table + "look\n", dir);
+        Assert.Contains("sprite ui-A30", second);
     }
 }
