@@ -32,6 +32,20 @@ public class SteamTests
         Assert.Contains("label \"Normal\"", output);
     }
 
+    // The title saves the profile to the cloud file too; with the local prefs gone, the next run's
+    // LoadCloudSave brings the high score back to the difficulty panel.
+    [Fact]
+    public void ProfileComesBackFromTheCloudFile()
+    {
+        string dir = HostRun.NewDir();
+        string prefs = System.IO.Path.Combine(dir, "PlayerPrefs.txt");
+        System.IO.File.WriteAllText(prefs, "HighScore=int:323\nTotalScore=float:323\n");
+        string toPanel = "wait 30\npress C\nwait 100\npress C\nwait 100\npress C\nwait 150\npress C\nwait 120\nlook\n";
+        HostRun.Run(toPanel, dir);
+        System.IO.File.Delete(prefs);
+        Assert.Contains("label \"323\"", HostRun.Run(toPanel, dir));
+    }
+
     // One user: a later ForceUpdate post replaces the earlier, higher score; the global range holds
     // ranks 1 to 5 only, and the friends download gives the user whatever the range.
     [Fact]
