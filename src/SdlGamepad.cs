@@ -31,13 +31,7 @@ public class SdlGamepad : Gamepad
     /// <summary>
     /// SDL's id for the controller while it stays connected. Removal events name it.
     /// </summary>
-    public int instanceID
-    {
-        get
-        {
-            return this.mInstanceID;
-        }
-    }
+    public int instanceID { get; private set; }
 
     /// <summary>
     /// Opens the controller at SDL's device index and puts this pad in the list at index.
@@ -45,7 +39,7 @@ public class SdlGamepad : Gamepad
     public SdlGamepad(int index, int deviceIndex) : base(index)
     {
         this.mController = SDL.SDL_GameControllerOpen(deviceIndex);
-        this.mInstanceID = SDL.SDL_JoystickInstanceID(SDL.SDL_GameControllerGetJoystick(this.mController));
+        this.instanceID = SDL.SDL_JoystickInstanceID(SDL.SDL_GameControllerGetJoystick(this.mController));
         this.initButtons((int)SdlGamepad.ButtonIndex.Count);
         this.initJoysticks(2);
         Gamepad.sGamepadList[index] = this;
@@ -82,6 +76,4 @@ public class SdlGamepad : Gamepad
     }
 
     private IntPtr mController;
-
-    private int mInstanceID;
 }

@@ -64,16 +64,14 @@ public class FutileParams
 {
     public Vector2 origin;
     public bool shouldLerpToNearestResolutionLevel;
-    public readonly List<float[]> resolutionLevels = new List<float[]>();
 
     public FutileParams(bool supportsLandscapeLeft, bool supportsLandscapeRight, bool supportsPortrait, bool supportsPortraitUpsideDown)
     {
     }
 
-    // Remembers maxLength, displayScale and resourceScale; the suffix is unused (no resources).
+    // One resolution only: nothing is drawn.
     public void AddResolutionLevel(float maxLength, float displayScale, float resourceScale, string resourceSuffix)
     {
-        resolutionLevels.Add(new float[] { maxLength, displayScale, resourceScale });
     }
 }
 
@@ -82,17 +80,13 @@ public class FAtlasManager
     // Size in pixels of the placeholder every element name resolves to.
     public const float ELEMENT_SIZE = 32f;
 
-    public readonly List<string> atlasPaths = new List<string>();
-    public readonly List<string> fontNames = new List<string>();
-
+    // The atlases and the font are missing art: every element resolves to a placeholder below.
     public void LoadAtlas(string atlasPath)
     {
-        atlasPaths.Add(atlasPath);
     }
 
     public void LoadFont(string name, string elementName, string configPath, float offsetX, float offsetY)
     {
-        fontNames.Add(name);
     }
 
     // The atlas art is missing: every name gives a new blank element covering the whole texture.

@@ -15,12 +15,6 @@ public class FNode
 
     internal FContainer _container;
 
-    // The FContainer this node is in, or null.
-    public FContainer container
-    {
-        get { return _container; }
-    }
-
     public float scale
     {
         get { return scaleX; }
@@ -98,10 +92,7 @@ public class FContainer : FNode
 
 public class FStage : FContainer
 {
-    public string name;
-
     public FStage(string name)
     {
-        this.name = name;
     }
 }

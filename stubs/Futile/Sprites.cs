@@ -74,14 +74,12 @@ public class FLabel : FNode
     public const float GLYPH_WIDTH = 8f;
     public const float LINE_HEIGHT = 16f;
 
-    public string fontName;
     public string text;
     public Color color = Color.white;
     public FLabelAlignment alignment = FLabelAlignment.Center;
 
     public FLabel(string fontName, string text)
     {
-        this.fontName = fontName;
         this.text = text;
     }
 

@@ -182,8 +182,8 @@ namespace Steamworks
         }
 
         /// <summary>
-        /// ForceUpdate replaces the user's score; KeepBest keeps the higher one. A board that was
-        /// never found gives the invalid call, and no result.
+        /// Replaces the user's score (the game asks for ForceUpdate). A board that was never found
+        /// gives the invalid call, and no result.
         /// </summary>
         public static SteamAPICall_t UploadLeaderboardScore(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardUploadScoreMethod eLeaderboardUploadScoreMethod, int nScore, int[] pScoreDetails, int cScoreDetailsCount)
         {
@@ -192,27 +192,16 @@ namespace Steamworks
                 return new SteamAPICall_t();
             CSteamID user = SteamUser.GetSteamID();
             int index = scores.FindIndex(e => e.m_steamIDUser.m_SteamID == user.m_SteamID);
-            bool changed;
+            bool changed = index < 0 || scores[index].m_nScore != nScore;
+            LeaderboardEntry_t entry = new LeaderboardEntry_t();
+            entry.m_steamIDUser = user;
+            entry.m_nScore = nScore;
             if (index < 0)
-            {
-                LeaderboardEntry_t entry = new LeaderboardEntry_t();
-                entry.m_steamIDUser = user;
-                entry.m_nScore = nScore;
                 scores.Add(entry);
-                changed = true;
-            }
             else
-            {
-                LeaderboardEntry_t entry = scores[index];
-                bool keepOld = eLeaderboardUploadScoreMethod == ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest && entry.m_nScore >= nScore;
-                changed = !keepOld && entry.m_nScore != nScore;
-                if (!keepOld)
-                    entry.m_nScore = nScore;
                 scores[index] = entry;
-            }
             LeaderboardScoreUploaded_t result = new LeaderboardScoreUploaded_t();
             result.m_bSuccess = 1;
-            result.m_hSteamLeaderboard = hSteamLeaderboard;
             result.m_nScore = nScore;
             result.m_bScoreChanged = (byte)(changed ? 1 : 0);
             return SteamAPI.QueueCallResult(result);
@@ -231,7 +220,7 @@ namespace Steamworks
                 ranked = ranked.Where(e => e.m_steamIDUser.m_SteamID == SteamUser.GetSteamID().m_SteamID);
             else
                 ranked = ranked.Where(e => e.m_nGlobalRank >= nRangeStart && e.m_nGlobalRank <= nRangeEnd);
-            return QueueDownload(hSteamLeaderboard, ranked.ToArray());
+            return QueueDownload(ranked.ToArray());
         }
 
         public static SteamAPICall_t DownloadLeaderboardEntriesForUsers(SteamLeaderboard_t hSteamLeaderboard, CSteamID[] prgUsers, int cUsers)
@@ -239,7 +228,7 @@ namespace Steamworks
             if (!s_boards.ContainsKey(hSteamLeaderboard.m_SteamLeaderboard))
                 return new SteamAPICall_t();
             HashSet<ulong> users = new HashSet<ulong>(prgUsers.Take(cUsers).Select(u => u.m_SteamID));
-            return QueueDownload(hSteamLeaderboard, Ranked(hSteamLeaderboard).Where(e => users.Contains(e.m_steamIDUser.m_SteamID)).ToArray());
+            return QueueDownload(Ranked(hSteamLeaderboard).Where(e => users.Contains(e.m_steamIDUser.m_SteamID)).ToArray());
         }
 
         /// <summary>
@@ -265,14 +254,12 @@ namespace Steamworks
             });
         }
 
-        private static SteamAPICall_t QueueDownload(SteamLeaderboard_t board, LeaderboardEntry_t[] entries)
+        private static SteamAPICall_t QueueDownload(LeaderboardEntry_t[] entries)
         {
             SteamLeaderboardEntries_t handle = new SteamLeaderboardEntries_t(++s_lastDownload);
             s_downloads[handle.m_SteamLeaderboardEntries] = entries;
             LeaderboardScoresDownloaded_t result = new LeaderboardScoresDownloaded_t();
-            result.m_hSteamLeaderboard = board;
             result.m_hSteamLeaderboardEntries = handle;
-            result.m_cEntryCount = entries.Length;
             return SteamAPI.QueueCallResult(result);
         }
     }

@@ -22,21 +22,18 @@ namespace Steamworks
     {
         public ulong m_SteamLeaderboardEntries;
         public SteamLeaderboardEntries_t(ulong value) { m_SteamLeaderboardEntries = value; }
-        public override string ToString() { return m_SteamLeaderboardEntries.ToString(); }
     }
 
     public struct CSteamID
     {
         public ulong m_SteamID;
         public CSteamID(ulong value) { m_SteamID = value; }
-        public override string ToString() { return m_SteamID.ToString(); }
     }
 
     public struct AppId_t
     {
         public uint m_AppId;
         public AppId_t(uint value) { m_AppId = value; }
-        public override string ToString() { return m_AppId.ToString(); }
     }
 
     public struct CGameID
@@ -44,27 +41,21 @@ namespace Steamworks
         public ulong m_GameID;
         public CGameID(AppId_t nAppID) { m_GameID = nAppID.m_AppId; }
         public static explicit operator ulong(CGameID that) { return that.m_GameID; }
-        public override string ToString() { return m_GameID.ToString(); }
     }
 
     public enum EResult
     {
-        k_EResultOK = 1,
-        k_EResultFail = 2
+        k_EResultOK = 1
     }
 
     public enum ELeaderboardDataRequest
     {
         k_ELeaderboardDataRequestGlobal = 0,
-        k_ELeaderboardDataRequestGlobalAroundUser = 1,
-        k_ELeaderboardDataRequestFriends = 2,
-        k_ELeaderboardDataRequestUsers = 3
+        k_ELeaderboardDataRequestFriends = 2
     }
 
     public enum ELeaderboardUploadScoreMethod
     {
-        k_ELeaderboardUploadScoreMethodNone = 0,
-        k_ELeaderboardUploadScoreMethodKeepBest = 1,
         k_ELeaderboardUploadScoreMethodForceUpdate = 2
     }
 
@@ -95,16 +86,13 @@ namespace Steamworks
 
     public struct LeaderboardScoresDownloaded_t
     {
-        public SteamLeaderboard_t m_hSteamLeaderboard;
         public SteamLeaderboardEntries_t m_hSteamLeaderboardEntries;
-        public int m_cEntryCount;
     }
 
     public struct LeaderboardScoreUploaded_t
     {
         public const int k_iCallback = 1106;
         public byte m_bSuccess;
-        public SteamLeaderboard_t m_hSteamLeaderboard;
         public int m_nScore;
         public byte m_bScoreChanged;
     }

@@ -64,7 +64,7 @@ namespace UnityEngine
                 source.time += dtime;
                 if (source.time >= source.clip.length)
                 {
-                    if (source.loop && source.clip.length > 0f)
+                    if (source.loop)
                     {
                         source.time %= source.clip.length;
                     }
@@ -85,7 +85,7 @@ namespace UnityEngine
                 foreach (Component component in gameObject.components)
                 {
                     AudioSource source = component as AudioSource;
-                    if (source != null && source.isPlaying && source.clip != null)
+                    if (source != null && source.isPlaying)
                     {
                         playing.Add(source);
                     }

@@ -14,22 +14,11 @@ namespace UnityEngine
             Component component = obj as Component;
             if (component != null)
             {
-                if (component.gameObject != null)
-                {
-                    component.gameObject.components.Remove(component);
-                }
-                MonoBehaviour.live.Remove(component as MonoBehaviour);
+                component.gameObject.components.Remove(component);
                 return;
             }
 
-            GameObject gameObject = obj as GameObject;
-            if (gameObject != null && GameObject.live.Remove(gameObject))
-            {
-                foreach (Component each in gameObject.components)
-                {
-                    MonoBehaviour.live.Remove(each as MonoBehaviour);
-                }
-            }
+            GameObject.live.Remove(obj as GameObject);
         }
     }
 
@@ -55,11 +44,6 @@ namespace UnityEngine
             component.gameObject = this;
             component.name = name;
             components.Add(component);
-            MonoBehaviour behaviour = component as MonoBehaviour;
-            if (behaviour != null && live.Contains(this))
-            {
-                MonoBehaviour.live.Add(behaviour);
-            }
             return component;
         }
 
@@ -79,15 +63,25 @@ namespace UnityEngine
 
     public class MonoBehaviour : Component
     {
-        internal static readonly List<MonoBehaviour> live = new List<MonoBehaviour>();
-
         // Set by the host once it has called this behaviour's Start.
         public bool Started { get; set; }
 
-        // Every MonoBehaviour on a live GameObject, in the order they were added.
+        // Every MonoBehaviour on a live GameObject, in the order the objects were made.
         public static MonoBehaviour[] GetLive()
         {
-            return live.ToArray();
+            List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+            foreach (GameObject gameObject in GameObject.live)
+            {
+                foreach (Component component in gameObject.components)
+                {
+                    MonoBehaviour behaviour = component as MonoBehaviour;
+                    if (behaviour != null)
+                    {
+                        behaviours.Add(behaviour);
+                    }
+                }
+            }
+            return behaviours.ToArray();
         }
     }
 }
