@@ -80,7 +80,7 @@ public class AniManager : FSprite
     }
 
     /// <summary>
-    /// True in ONCE mode once the last entry's time has run out. SetPose clears it.
+    /// True in ONCE mode once the last entry is reached; that entry stays shown. SetPose clears it.
     /// </summary>
     public bool AnimationFinished
     {
@@ -218,7 +218,6 @@ public class AniManager : FSprite
             {
                 // The last entry is held.
                 ticker = times[position];
-                finished = true;
                 break;
             }
 
@@ -236,6 +235,11 @@ public class AniManager : FSprite
             {
                 position = (position + 1) % frames.Length;
             }
+        }
+
+        if (mode == MODE.ONCE && position == frames.Length - 1)
+        {
+            finished = true;
         }
 
         if (frames[position] != frame)

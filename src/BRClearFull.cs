@@ -14,7 +14,7 @@ public class BRClearFull : BRClearShort
         if (this.game.profile.RecordMS == 0f || time < this.game.profile.RecordMS)
         {
             this.game.profile.RecordMS = time;
-            this.game.steam.PostLeaderboardScore((int)(time * 1000f));
+            this.game.steam.PostLeaderboardScore(Mathf.RoundToInt(time * 1000f));
         }
         this.game.SetAchievement(24);
     }

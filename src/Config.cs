@@ -433,7 +433,8 @@ public class Config : GameState
 			btnmap[Action] = btn;
 			return;
 		}
-		bool hadDupe = btnmap.ContainsValue(btn);
+		// Another action holds this button in the applied scheme, so it takes this action's button.
+		bool hadDupe = game.control.GetButtonAction(btn, pnum) != Action;
 		SdlGamepad.ButtonIndex newDupeButton = SdlGamepad.ButtonIndex.Guide; // Invalid button
 		if (btnmap.ContainsKey(Action)) {
 			newDupeButton = btnmap[Action];
@@ -702,7 +703,7 @@ public class Config : GameState
 				} else if (game.control.KeyDown("Shoot") || Input.GetKeyDown(KeyCode.Return)) {
 					this.ApplyInputs();
 					return;
-				} else if (Input.GetKeyDown(KeyCode.Delete) && methodnum == 0) {
+				} else if (Input.GetKeyDown(KeyCode.Delete) && methodnum == 0 && cpos < 4) {
 					// Keybinding to none
 					String btnaction = inputlabels[column-1][cpos].text;
 					btnaction = btnaction.Remove(btnaction.Length-1, 1);

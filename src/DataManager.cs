@@ -69,7 +69,7 @@ public class DataManager {
       }
       for (int i = 0; i < 4; i++) {
         // By default player i uses pad i. Button names follow "<Action><player>g".
-        game.control.ReassignController(i,PlayerPrefs.GetInt("PadPlayer"+i,i));
+        game.control.ReassignController(PlayerPrefs.GetInt("PadPlayer"+i,i),i);
         game.control.SetNewButton("Shoot",i,(SdlGamepad.ButtonIndex)PlayerPrefs.GetInt("Shoot"+i+"g",0));
         game.control.SetNewButton("Back",i,(SdlGamepad.ButtonIndex)PlayerPrefs.GetInt("Back"+i+"g",1));
         game.control.SetNewButton("Special",i,(SdlGamepad.ButtonIndex)PlayerPrefs.GetInt("Special"+i+"g",2));
@@ -257,7 +257,7 @@ public class DataManager {
       } else if (bit[0].Contains("Right")) {
         UpdateControlScheme("Right",bit[0],bit[1]);
       } else if (bit[0].Contains("PadPlayer") && bit[0].Length == 10) {
-        game.control.ReassignController((int)char.GetNumericValue(bit[0][9]),Convert.ToInt32(bit[1]));
+        game.control.ReassignController(Convert.ToInt32(bit[1]),(int)char.GetNumericValue(bit[0][9]));
       } else if (bit[0].Contains("Axis") && bit[0].Length == 6) {
         game.control.SetJoystick(bit[0][0],(int)char.GetNumericValue(bit[0][5]),Convert.ToInt32(bit[1]));
       }

@@ -201,9 +201,12 @@ public class Leaderboards : GameState
                 if (game.steam.Connected)
                 {
                     FetchingEntries();
-                    // Ranks are 1-based, five per page. Page 0 asks for 1 to 5 and page 3 for 16
-                    // to 20.
-                    game.steam.DownloadLeaderboardEntries(page * 5 + 1, page * 5 + 5, lbtype % 2 == 1);
+                    // The screen opens on the Normal board, whichever board was found last; the
+                    // poll below downloads it once it is found.
+                    findinglb = true;
+                    grabbingscores = false;
+                    game.steam.ClearDownloadFlag();
+                    game.steam.FindLeaderboard(SteamScript.BOARDMODE.NORMAL);
                 }
                 else
                 {
@@ -252,6 +255,8 @@ public class Leaderboards : GameState
                             findinglb = false;
 
                             grabbingscores = true;
+                            // Ranks are 1-based, five per page. Page 0 asks for 1 to 5 and page 3 for 16
+                            // to 20.
                             game.steam.DownloadLeaderboardEntries(page * 5 + 1, page * 5 + 5, lbtype % 2 == 1);
                         }
                     }

@@ -820,18 +820,12 @@ public class Shop : GameState
             case 5:
             case 11:
             case 44:
-                // Rerolls the first player's hat until it differs from the last HATWINDOW hats
-                // handed out. The hat is removed again straight away, because only its attribute
-                // is wanted here. This needs NewHat to produce more than HATWINDOW distinct hats,
-                // otherwise the loop never ends.
-                while (true)
-                {
-                    players[0].NewHat();
-                    num1 = (int)players[0].Hattribute;
-                    players[0].RemoveHat(false);
-                    if (!this.rollinghats.Contains(num1))
-                        break;
-                }
+                // Draws a hat id the way NewHat does, not the first player's hat, until it differs
+                // from the last HATWINDOW hats handed out. No hat is put on here, so nothing is
+                // recorded or tallied twice. This needs more than HATWINDOW + 1 hats, otherwise
+                // the loop never ends.
+                do num1 = this.game.rand.Next(Player.HATS);
+                while (num1 == (int)players[0].Hattribute || this.rollinghats.Contains(num1));
                 // rollinghats is a sliding window holding at most HATWINDOW ids, with the oldest
                 // dropped first.
                 this.rollinghats.Add(num1);

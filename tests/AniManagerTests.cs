@@ -24,18 +24,20 @@ public class AniManagerTests
     }
 
     [Fact]
-    public void OnceHoldsTheLastEntryAndFinishesWhenItsTimeIsUp()
+    public void OnceFinishesWhenTheLastEntryIsReachedAndHoldsIt()
     {
         AniManager ani = new AniManager("fx-b", 3);
-        ani.AddPose("0,1,2", "1,1,2");
+        ani.AddPose("0,1,2", "1,1,99");
         ani.SetMode(AniManager.MODE.ONCE);
 
-        ani.Update(3.5f);
-        Assert.Equal(2, ani.CurrentFrame);
+        ani.Update(1.5f);
+        Assert.Equal(1, ani.CurrentFrame);
         Assert.False(ani.AnimationFinished);
-        ani.Update(1f);
+        ani.Update(0.5f);
         Assert.Equal(2, ani.CurrentFrame);
         Assert.True(ani.AnimationFinished);
+        ani.Update(200f);
+        Assert.Equal(2, ani.CurrentFrame);
 
         ani.SetPose(0);
         Assert.Equal(0, ani.CurrentFrame);
