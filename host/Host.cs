@@ -87,7 +87,7 @@ public static class Host
         }
     }
 
-    // pad press BUTTON | pad hold N BUTTON | pad stick X Y N (left stick, -1..1, y up)
+    // pad press BUTTON | pad hold N BUTTON | pad stick X Y N [S] (stick S, 0 left or 1 right, at -1..1, y up)
     static void Pad(string[] w)
     {
         if (pad == IntPtr.Zero)
@@ -98,11 +98,12 @@ public static class Host
         }
         if (w[1] == "stick")
         {
-            SDL.SDL_JoystickSetVirtualAxis(pad, 0, (short)(float.Parse(w[2]) * 32767));
-            SDL.SDL_JoystickSetVirtualAxis(pad, 1, (short)(-float.Parse(w[3]) * 32767));
+            int axis = w.Length > 5 ? int.Parse(w[5]) * 2 : 0;
+            SDL.SDL_JoystickSetVirtualAxis(pad, axis, (short)(float.Parse(w[2]) * 32767));
+            SDL.SDL_JoystickSetVirtualAxis(pad, axis + 1, (short)(-float.Parse(w[3]) * 32767));
             Frames(int.Parse(w[4]));
-            SDL.SDL_JoystickSetVirtualAxis(pad, 0, 0);
-            SDL.SDL_JoystickSetVirtualAxis(pad, 1, 0);
+            SDL.SDL_JoystickSetVirtualAxis(pad, axis, 0);
+            SDL.SDL_JoystickSetVirtualAxis(pad, axis + 1, 0);
             return;
         }
         int button = (int)Enum.Parse(typeof(SdlGamepad.ButtonIndex), w[w.Length - 1], true);

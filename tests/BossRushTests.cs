@@ -43,25 +43,25 @@ public class BossRushTests
     }
 
     // A rush past the sixth boss: its time becomes the record (RecordMS, which the difficulty
-    // panel shows), award 24 is given and the time in ms goes to the Boss Rush board. A slower
-    // rush changes neither.
+    // panel shows), award 24 is given and the time goes to the Boss Rush board rounded to the ms,
+    // as the screens show it. A slower rush changes neither.
     [Fact]
     public void FullClearRecordsTheTimeGivesAward24AndPostsItToTheBossRushBoard()
     {
         Game1 game = TestGame.New();
         game.steam.Update();
-        Rush(game, 95.5f);
+        Rush(game, 95.5006f);
 
         BRClearFull screen = new BRClearFull(game);
         Assert.Equal(Game1.StateType.BREND2, screen.Type);
-        Assert.Equal(95.5f, game.profile.RecordMS);
+        Assert.Equal(95.5006f, game.profile.RecordMS);
         Assert.True(game.profile.Achievements[24]);
-        Assert.Equal(95500, BossRushBoardTop(game));
+        Assert.Equal(95501, BossRushBoardTop(game));
 
         Rush(game, 100f);
         new BRClearFull(game);
-        Assert.Equal(95.5f, game.profile.RecordMS);
-        Assert.Equal(95500, BossRushBoardTop(game));
+        Assert.Equal(95.5006f, game.profile.RecordMS);
+        Assert.Equal(95501, BossRushBoardTop(game));
     }
 
     // A boss rush that has run for the given seconds; its start finds the Boss Rush board, as

@@ -1,8 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
+// The hat test gives an award through the stand-in Steam client, whose statics the collection guards.
+[Collection("Steam client")]
 public class SlipTests
 {
     // A wave whose main phase ends on its next frame.
@@ -49,5 +52,24 @@ public class SlipTests
         game.data.AddPlayer(new Player(game, 1));
 
         Assert.Equal(new[] { 0, 1, 2 }, wave.players.Select(p => p.PID));
+    }
+
+    // Each hat the shop hands out counts once towards award 10 (three hats in one game): the shop
+    // draws the hat's id without putting a hat on the first fish.
+    [Fact]
+    public void EachShopHatCountsOnceTowardsTheThreeHatAward()
+    {
+        Game1 game = TestGame.New(0);
+        game.bg = new Background(game);
+        game.profile.HatInfo = new bool[Player.HATS];
+        Shop shop = new Shop(game);
+        typeof(Shop).GetField("sloteffect", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(shop, new[] { 5, 5, 5 });
+        MethodInfo buy = typeof(Shop).GetMethod("ProcessUpgrade", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        buy.Invoke(shop, null);
+        buy.Invoke(shop, null);
+        Assert.False(game.profile.Achievements[10]);
+        buy.Invoke(shop, null);
+        Assert.True(game.profile.Achievements[10]);
     }
 }

@@ -19,12 +19,15 @@ public class SteamTests
     // posted, and a rare run ends that low, so a second game follows (C restarts from game over).
     private static readonly string PlayAGame = string.Concat(Enumerable.Repeat("hold 60 C\n", 80)) + "wait 6000\n";
 
+    // The board is kept by the client, so the next run's Leaderboards screen lists the score.
     [Fact]
     public void GameOverPostsTheScoreAndTheLeaderboardsListItFirst()
     {
-        string output = HostRun.Run(ToNormalGame + PlayAGame + "press C\n" + PlayAGame
-            + "press X\nwait 300\npress DownArrow\npress DownArrow\npress DownArrow\npress C\nwait 200\nlook\n");
-        MatchCollection posts = Regex.Matches(output, @"\[1106 - LeaderboardScoreUploaded\] - 1 -- (\d+) -- 1");
+        string dir = HostRun.NewDir();
+        string game = HostRun.Run(ToNormalGame + PlayAGame + "press C\n" + PlayAGame, dir);
+        string output = HostRun.Run("wait 30\npress C\nwait 100\npress C\nwait 100\npress C\nwait 150\n"
+            + "press DownArrow\npress DownArrow\npress DownArrow\npress C\nwait 200\nlook\n", dir);
+        MatchCollection posts = Regex.Matches(game, @"\[1106 - LeaderboardScoreUploaded\] - 1 -- (\d+) -- 1");
         Assert.NotEmpty(posts);
         string score = posts[posts.Count - 1].Groups[1].Value;
         Assert.Contains("state TITLE\nstate LEADERBOARDS\n", output);

@@ -1,6 +1,6 @@
 // A plain stand-in for the Steam client behind Steamworks.NET's static API classes, written from the
-// game's callers (src/steamscript.cs). One local user; stats, awards and leaderboards are kept in
-// memory, the cloud files in a folder under Application.dataPath.
+// game's callers (src/steamscript.cs). One local user; awards and leaderboards are kept in
+// SteamStats.txt and the cloud files in a folder, both under Application.dataPath.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -111,6 +111,12 @@ namespace Steamworks
         private static readonly Dictionary<ulong, List<LeaderboardEntry_t>> s_boards = new Dictionary<ulong, List<LeaderboardEntry_t>>();
         private static readonly Dictionary<ulong, LeaderboardEntry_t[]> s_downloads = new Dictionary<ulong, LeaderboardEntry_t[]>();
         private static ulong s_lastDownload;
+        private static bool s_loaded;
+
+        private static string StatsPath
+        {
+            get { return Path.Combine(Application.dataPath, "SteamStats.txt"); }
+        }
 
         private static ulong GameID
         {
@@ -128,7 +134,9 @@ namespace Steamworks
 
         public static bool SetAchievement(string pchName)
         {
+            Load();
             s_achievements[pchName] = true;
+            Save();
             if (!s_achievementsToStore.Contains(pchName))
                 s_achievementsToStore.Add(pchName);
             return true;
@@ -136,6 +144,7 @@ namespace Steamworks
 
         public static bool GetAchievement(string pchName, out bool pbAchieved)
         {
+            Load();
             s_achievements.TryGetValue(pchName, out pbAchieved);
             return true;
         }
@@ -168,15 +177,9 @@ namespace Steamworks
 
         public static SteamAPICall_t FindLeaderboard(string pchLeaderboardName)
         {
-            SteamLeaderboard_t board;
-            if (!s_boardsByName.TryGetValue(pchLeaderboardName, out board))
-            {
-                board = new SteamLeaderboard_t((ulong)s_boardsByName.Count + 1);
-                s_boardsByName[pchLeaderboardName] = board;
-                s_boards[board.m_SteamLeaderboard] = new List<LeaderboardEntry_t>();
-            }
+            Load();
             LeaderboardFindResult_t result = new LeaderboardFindResult_t();
-            result.m_hSteamLeaderboard = board;
+            result.m_hSteamLeaderboard = Board(pchLeaderboardName);
             result.m_bLeaderboardFound = 1;
             return SteamAPI.QueueCallResult(result);
         }
@@ -200,6 +203,7 @@ namespace Steamworks
                 scores.Add(entry);
             else
                 scores[index] = entry;
+            Save();
             LeaderboardScoreUploaded_t result = new LeaderboardScoreUploaded_t();
             result.m_bSuccess = 1;
             result.m_nScore = nScore;
@@ -242,6 +246,51 @@ namespace Steamworks
                 return false;
             pLeaderboardEntry = entries[index];
             return true;
+        }
+
+        private static SteamLeaderboard_t Board(string name)
+        {
+            SteamLeaderboard_t board;
+            if (!s_boardsByName.TryGetValue(name, out board))
+            {
+                board = new SteamLeaderboard_t((ulong)s_boardsByName.Count + 1);
+                s_boardsByName[name] = board;
+                s_boards[board.m_SteamLeaderboard] = new List<LeaderboardEntry_t>();
+            }
+            return board;
+        }
+
+        // The file has one line an award achieved ("achievement<TAB>name") and one a score of the
+        // local user ("score<TAB>board name<TAB>score").
+        private static void Load()
+        {
+            if (s_loaded)
+                return;
+            s_loaded = true;
+            if (!File.Exists(StatsPath))
+                return;
+            foreach (string[] fields in File.ReadAllLines(StatsPath).Select(line => line.Split('\t')))
+            {
+                if (fields[0] == "achievement")
+                {
+                    s_achievements[fields[1]] = true;
+                }
+                else if (fields[0] == "score")
+                {
+                    LeaderboardEntry_t entry = new LeaderboardEntry_t();
+                    entry.m_steamIDUser = SteamUser.GetSteamID();
+                    entry.m_nScore = int.Parse(fields[2]);
+                    s_boards[Board(fields[1]).m_SteamLeaderboard].Add(entry);
+                }
+            }
+        }
+
+        private static void Save()
+        {
+            List<string> lines = s_achievements.Keys.Select(name => "achievement\t" + name).ToList();
+            foreach (KeyValuePair<string, SteamLeaderboard_t> board in s_boardsByName)
+                lines.AddRange(s_boards[board.Value.m_SteamLeaderboard].Select(e => "score\t" + board.Key + "\t" + e.m_nScore));
+            File.WriteAllLines(StatsPath, lines);
         }
 
         // Highest score first; equal scores keep upload order.

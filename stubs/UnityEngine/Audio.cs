@@ -10,12 +10,14 @@ namespace UnityEngine
 
     public static class Resources
     {
-        // The audio files are missing art: an "audio/" path gives a silent 2-second clip named by its path.
+        // The audio files are missing art: an "audio/" path gives a silent clip named by its path, as
+        // long as a track (three minutes) for music in bgm/, vrc6/ and boogm/, 2 seconds otherwise.
         public static Object Load(string path)
         {
             if (path.StartsWith("audio/"))
             {
-                return new AudioClip { name = path, length = 2f };
+                bool music = path.StartsWith("audio/bgm/") || path.StartsWith("audio/vrc6/") || path.StartsWith("audio/boogm/");
+                return new AudioClip { name = path, length = music ? 180f : 2f };
             }
             return null;
         }
