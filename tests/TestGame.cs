@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 // A Game1 set up in-process for rule tests: a Normal, non-boss-rush run with one player per PID given,
@@ -16,5 +18,16 @@ public static class TestGame
         game.rand = new System.Random(1);
         game.data = new GameData(game, 2, false, pids.Select(pid => new Player(game, pid)).ToList());
         return game;
+    }
+}
+
+// In-process games read and write the profile and the Steam files in the working directory, so the
+// test process works in a new, empty one.
+public static class TestDirectory
+{
+    [ModuleInitializer]
+    public static void Enter()
+    {
+        Directory.SetCurrentDirectory(HostRun.NewDir());
     }
 }
