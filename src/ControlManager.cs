@@ -165,7 +165,7 @@ public class ControlManager {
 
 		int cid = GetController(playerid);
 		
-		Gamepad pad = Gamepad.GetGamepadAt(padassignments[playerid]);
+		Gamepad pad = Gamepad.GetGamepadAt(cid);
 		if (pad == null)
 			return false;
 		if (Action == "Left")
@@ -255,12 +255,12 @@ public class ControlManager {
 		if (KeyHeld("Right", id) || kb.KeyHeld("Right", id))
 			return 1f;
 			
-		Gamepad pad = Gamepad.GetGamepadAt(padassignments[id]);
+		Gamepad pad = Gamepad.GetGamepadAt(GetController(id));
 		if (pad == null)
 			return 0f;
-		if (Mathf.Abs(pad.GetJoystickAt(padstickx[padassignments[id]]).x) < 0.1f)
+		if (Mathf.Abs(pad.GetJoystickAt(padstickx[GetController(id)]).x) < 0.1f)
 			return 0f;
-		return pad.GetJoystickAt(padstickx[padassignments[id]]).x;
+		return pad.GetJoystickAt(padstickx[GetController(id)]).x;
 	}
 	
 	public virtual Vector2 Joystick(int padid, int stickid)
@@ -287,12 +287,12 @@ public class ControlManager {
 		if (KeyHeld("Down", id) || kb.KeyHeld("Down", id))
 			return -1f;
 
-		Gamepad pad = Gamepad.GetGamepadAt(padassignments[id]);
+		Gamepad pad = Gamepad.GetGamepadAt(GetController(id));
 		if (pad == null)
 			return 0f;
-		if (Mathf.Abs(pad.GetJoystickAt(padsticky[padassignments[id]]).y) < 0.1f)
+		if (Mathf.Abs(pad.GetJoystickAt(padsticky[GetController(id)]).y) < 0.1f)
 			return 0f;
-		return pad.GetJoystickAt(padsticky[padassignments[id]]).y;
+		return pad.GetJoystickAt(padsticky[GetController(id)]).y;
 	}
 	
 	public virtual void ReassignController(int controlid, int playerid)

@@ -44,6 +44,16 @@ public class GamepadTests
             Assert.True(control.KeyUp("Right", 0));
             Assert.True(control.KeyDown("Up", 0));
             Assert.False(control.KeyDown("Down", 0));
+
+            // The pad given to player 2, then to player 3, holds and steers player 3.
+            control.ReassignController(0, 1);
+            control.ReassignController(0, 2);
+            SDL.SDL_JoystickSetVirtualAxis(joystick, 1, 0);
+            SDL.SDL_JoystickSetVirtualAxis(joystick, 0, short.MaxValue / 2);
+            SDL.SDL_JoystickSetVirtualButton(joystick, (int)SdlGamepad.ButtonIndex.A, 1);
+            control.Update();
+            Assert.True(control.KeyHeld("Shoot", 2));
+            Assert.InRange(control.XAxis(2), 0.4f, 0.6f);
         }
         finally
         {
