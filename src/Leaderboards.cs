@@ -204,7 +204,6 @@ public class Leaderboards : GameState
                     // The screen opens on the Normal board, whichever board was found last; the
                     // poll below downloads it once it is found.
                     findinglb = true;
-                    grabbingscores = false;
                     game.steam.ClearDownloadFlag();
                     game.steam.FindLeaderboard(SteamScript.BOARDMODE.NORMAL);
                 }

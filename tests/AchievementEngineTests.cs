@@ -102,7 +102,7 @@ public class AchievementEngineTests
     {
         string dir = HostRun.NewDir();
         System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "PlayerPrefs.txt"), "Kills=float:1000\n");
-        string boot = "wait 30\npress C\nwait 100\npress C\nwait 100\npress C\nwait 150\n";
+        string boot = HostRun.ToTitle;
         string play = boot + "press C\nwait 120\npress C\nwait 60\npress C\nwait 30\npress Space\nwait 400\n";
         for (int i = 0; i < 30; i++) play += "hold 45 C UpArrow\nhold 45 C DownArrow\nlook\n";
         play += "wait 60\npress Space\nhold 150 X\nwait 700\npress Space\nhold 150 X\nwait 200\n";

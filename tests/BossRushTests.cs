@@ -8,7 +8,7 @@ using Xunit;
 public class BossRushTests
 {
     // Title → difficulty panel → Boss rush → character 0 → the first boss (the sub) is on screen.
-    const string ToBossRush = "wait 30\npress C\nwait 100\npress C\nwait 100\npress C\nwait 150\n"
+    const string ToBossRush = HostRun.ToTitle
         + "press C\nwait 120\npress RightArrow\nwait 5\npress RightArrow\nwait 5\npress C\nwait 120\npress C\n";
 
     // Kills the sub with its one life, shooting all the time. The sub moves and fires the same

@@ -5,6 +5,9 @@ using System.IO;
 // Runs the built game host as a user does: a script of input commands, in its own working directory.
 public static class HostRun
 {
+    // The splash screens and the story skipped with C: the title is up.
+    public const string ToTitle = "wait 30\npress C\nwait 100\npress C\nwait 100\npress C\nwait 150\n";
+
     public static string NewDir()
     {
         string dir = Path.Combine(Path.GetTempPath(), "program-test-" + Guid.NewGuid().ToString("N"));

@@ -4,14 +4,12 @@ using Xunit;
 
 public class MenuJobTests
 {
-    const string ToTitle = "wait 30\npress C\nwait 100\npress C\nwait 100\npress C\nwait 150\n";
-
     // How to play: Tutorial on the difficulty panel opens page one, Shoot shows page two, Shoot
     // closes it and the panel is back.
     [Fact]
     public void HowToPlayShowsTwoPagesAndReturnsToThePanel()
     {
-        string output = HostRun.Run(ToTitle + "press C\nwait 120\npress LeftArrow\npress LeftArrow\npress C\nwait 40\nlook\n"
+        string output = HostRun.Run(HostRun.ToTitle + "press C\nwait 120\npress LeftArrow\npress LeftArrow\npress C\nwait 40\nlook\n"
             + "press C\nwait 20\nlook\npress C\nwait 30\nlook\n");
         string[] looks = output.Split("\nlook\n");
         Assert.Contains("state LOBBY\nstate NONE\nlook\n", output);
@@ -30,7 +28,7 @@ public class MenuJobTests
     {
         string dir = HostRun.NewDir();
         File.WriteAllText(Path.Combine(dir, "PlayerPrefs.txt"), "TotalScore=float:1000\nTotalWaves=float:5\n");
-        string output = HostRun.Run(ToTitle + "press C\nwait 120\npress C\nwait 30\npress C\nwait 30\npress Space\n"
+        string output = HostRun.Run(HostRun.ToTitle + "press C\nwait 120\npress C\nwait 30\npress C\nwait 30\npress Space\n"
             + "hold 1150 C\nwait 840\nlook\npress Space\nwait 30\nlook\npress C\nwait 60\nlook\n"
             + "wait 100\npress Space\nwait 30\nlook\nhold 130 X\nwait 100\n", dir);
         string[] looks = output.Split("\nlook\n");
@@ -55,7 +53,7 @@ public class MenuJobTests
     {
         string dir = HostRun.NewDir();
         File.WriteAllText(Path.Combine(dir, "PlayerPrefs.txt"), "TotalScore=float:12345\nHat3=int:1\nHat7=int:1\nA16=int:1\n");
-        string output = HostRun.Run(ToTitle + "press DownArrow\npress DownArrow\npress C\nwait 30\npress C\nwait 30\nlook\n"
+        string output = HostRun.Run(HostRun.ToTitle + "press DownArrow\npress DownArrow\npress C\nwait 30\npress C\nwait 30\nlook\n"
             + "press X\nwait 30\npress RightArrow\npress C\nwait 30\nlook\npress C\nlook\n"
             + "press X\nwait 30\npress RightArrow\npress C\nwait 30\nlook\n"
             + "press X\nwait 30\npress RightArrow\npress RightArrow\npress C\nwait 200\nlook\npress X\nwait 30\npress X\nwait 30\n", dir);
@@ -75,13 +73,13 @@ public class MenuJobTests
     public void OptionsVolumeAndScreenSizeAreKeptForTheNextRun()
     {
         string dir = HostRun.NewDir();
-        HostRun.Run(ToTitle + "press DownArrow\npress C\nwait 40\npress LeftArrow\npress DownArrow\npress DownArrow\n"
+        HostRun.Run(HostRun.ToTitle + "press DownArrow\npress C\nwait 40\npress LeftArrow\npress DownArrow\npress DownArrow\n"
             + "press DownArrow\npress DownArrow\npress RightArrow\npress X\nwait 40\n", dir);
         string prefs = File.ReadAllText(Path.Combine(dir, "PlayerPrefs.txt"));
         Assert.Contains("SFX=float:0.9\n", prefs);
         Assert.Contains("Scale=int:3\n", prefs);
 
-        string output = HostRun.Run(ToTitle + "press DownArrow\npress C\nwait 40\nlook\n", dir);
+        string output = HostRun.Run(HostRun.ToTitle + "press DownArrow\npress C\nwait 40\nlook\n", dir);
         Assert.Contains("label \"3x\" 61,-67", output);
         Assert.Contains("SFX=float:0.9\n", File.ReadAllText(Path.Combine(dir, "PlayerPrefs.txt")));
     }

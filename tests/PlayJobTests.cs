@@ -8,7 +8,7 @@ using Xunit;
 public class PlayJobTests
 {
     // Title → Start → the difficulty panel, whose cursor starts on Normal.
-    const string ToDifficulty = "wait 30\npress C\nwait 100\npress C\nwait 100\npress C\nwait 150\npress C\nwait 120\n";
+    const string ToDifficulty = HostRun.ToTitle + "press C\nwait 120\n";
 
     // The shop after round 1: Right and Shoot buy the middle item for round 2; the next shop times out and picks.
     [Fact]

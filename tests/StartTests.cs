@@ -6,7 +6,7 @@ public class StartTests
     [Fact]
     public void BootsToTitleAndQuits()
     {
-        string output = HostRun.Run("wait 30\npress C\nwait 100\npress C\nwait 100\npress C\nwait 150\nlook\n"
+        string output = HostRun.Run(HostRun.ToTitle + "look\n"
             + "press DownArrow\npress DownArrow\npress DownArrow\npress DownArrow\npress C\nwait 600\n");
         Assert.Contains("state SPLASH1\nstate SPLASH2\nstate TITLE\n", output);
         Assert.Contains("sprite title-quit", output);

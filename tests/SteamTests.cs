@@ -12,7 +12,7 @@ public class SteamClientCollection { }
 public class SteamTests
 {
     // From launch to the Normal board's first wave: title, lobby, Normal, join, ready.
-    private const string ToNormalGame = "wait 30\npress C\nwait 100\npress C\nwait 100\npress C\nwait 150\n"
+    private const string ToNormalGame = HostRun.ToTitle
         + "press C\nwait 120\npress C\nwait 120\npress C\nwait 60\npress Space\nwait 400\n";
 
     // Shooting in place, then idle until the fish has lost its lives. A score of 100 or less is not
@@ -25,7 +25,7 @@ public class SteamTests
     {
         string dir = HostRun.NewDir();
         string game = HostRun.Run(ToNormalGame + PlayAGame + "press C\n" + PlayAGame, dir);
-        string output = HostRun.Run("wait 30\npress C\nwait 100\npress C\nwait 100\npress C\nwait 150\n"
+        string output = HostRun.Run(HostRun.ToTitle
             + "press DownArrow\npress DownArrow\npress DownArrow\npress C\nwait 200\nlook\n", dir);
         MatchCollection posts = Regex.Matches(game, @"\[1106 - LeaderboardScoreUploaded\] - 1 -- (\d+) -- 1");
         Assert.NotEmpty(posts);
@@ -43,7 +43,7 @@ public class SteamTests
         string dir = HostRun.NewDir();
         string prefs = System.IO.Path.Combine(dir, "PlayerPrefs.txt");
         System.IO.File.WriteAllText(prefs, "HighScore=int:323\nTotalScore=float:323\n");
-        string toPanel = "wait 30\npress C\nwait 100\npress C\nwait 100\npress C\nwait 150\npress C\nwait 120\nlook\n";
+        string toPanel = HostRun.ToTitle + "press C\nwait 120\nlook\n";
         HostRun.Run(toPanel, dir);
         System.IO.File.Delete(prefs);
         Assert.Contains("label \"323\"", HostRun.Run(toPanel, dir));

@@ -103,7 +103,7 @@ namespace Steamworks
 
     public static class SteamUserStats
     {
-        private static readonly Dictionary<string, bool> s_achievements = new Dictionary<string, bool>();
+        private static readonly HashSet<string> s_achievements = new HashSet<string>();
         private static readonly List<string> s_achievementsToStore = new List<string>();
 
         // Each board holds the users' scores in upload order; ranks are worked out when downloaded.
@@ -135,7 +135,7 @@ namespace Steamworks
         public static bool SetAchievement(string pchName)
         {
             Load();
-            s_achievements[pchName] = true;
+            s_achievements.Add(pchName);
             Save();
             if (!s_achievementsToStore.Contains(pchName))
                 s_achievementsToStore.Add(pchName);
@@ -145,7 +145,7 @@ namespace Steamworks
         public static bool GetAchievement(string pchName, out bool pbAchieved)
         {
             Load();
-            s_achievements.TryGetValue(pchName, out pbAchieved);
+            pbAchieved = s_achievements.Contains(pchName);
             return true;
         }
 
@@ -273,7 +273,7 @@ namespace Steamworks
             {
                 if (fields[0] == "achievement")
                 {
-                    s_achievements[fields[1]] = true;
+                    s_achievements.Add(fields[1]);
                 }
                 else if (fields[0] == "score")
                 {
@@ -287,7 +287,7 @@ namespace Steamworks
 
         private static void Save()
         {
-            List<string> lines = s_achievements.Keys.Select(name => "achievement\t" + name).ToList();
+            List<string> lines = s_achievements.Select(name => "achievement\t" + name).ToList();
             foreach (KeyValuePair<string, SteamLeaderboard_t> board in s_boardsByName)
                 lines.AddRange(s_boards[board.Value.m_SteamLeaderboard].Select(e => "score\t" + board.Key + "\t" + e.m_nScore));
             File.WriteAllLines(StatsPath, lines);
