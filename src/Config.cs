@@ -171,7 +171,7 @@ public class Config : GameState
 			// this player first.
 			game.control.ReassignController(game.control.LastControllerPressed, playernum);
 			foreach (string binding in btnmap.Keys) {
-				game.control.SetNewButton(binding, playernum, btnmap[binding]);
+				game.control.SetNewButton(binding, game.control.LastControllerPressed, btnmap[binding]);
 			}
 			if (stickmap[0] != -1)
 			{
@@ -236,11 +236,11 @@ public class Config : GameState
 	private string GetButtonName(string Action, int playerid)
 	{
 		if (Action == "X-axis") {
-			return game.control.GetAxis('x', playerid);
+			return game.control.GetAxis('x', game.control.GetController(playerid));
 		} else if (Action == "Y-axis") {
-			return game.control.GetAxis('y', playerid);
+			return game.control.GetAxis('y', game.control.GetController(playerid));
 		}
-		SdlGamepad.ButtonIndex buttonid = game.control.GetActionID(Action, playerid);
+		SdlGamepad.ButtonIndex buttonid = game.control.GetActionID(Action, game.control.GetController(playerid));
 		// Guide counts as unbound and shows as a blank.
 		if (buttonid == SdlGamepad.ButtonIndex.Guide) {
 			return " ";
@@ -419,7 +419,7 @@ public class Config : GameState
 		if (btnmap.ContainsKey(Action) && btnmap[Action] == btn) {
 			return; // Nothing to do
 		}
-		int pnum = playernum;
+		int pnum = game.control.GetController(playernum);
 		// If another pending action holds this button, the two swap. The other one takes this
 		// action's pending button, or its current button when none is pending.
 		if (btnmap.ContainsValue(btn)) {
@@ -600,7 +600,7 @@ public class Config : GameState
 							SdlGamepad.ButtonIndex btn = ControlManager.ToButton(temp);
 							// Pressing the button that is already configured drops any pending
 							// change for this action, which reverts the row.
-							if (game.control.GetActionID(btnaction, playernum) == btn) {
+							if (game.control.GetActionID(btnaction, game.control.GetController(playernum)) == btn) {
 								if (btnmap.ContainsValue(btn)) {
 									this.RemoveButtonByKey(btn);
 								}
@@ -681,6 +681,8 @@ public class Config : GameState
 					// Pending edits are discarded whenever the player or the input method changes.
 					keymap.Clear();
 					btnmap.Clear();
+					stickmap[0] = -1;
+					stickmap[1] = -1;
 					this.ReloadInputs();
 				}
 			}

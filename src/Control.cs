@@ -56,21 +56,20 @@ public class Control {
 		{
 			// A direction press is the stick crossing ±0.5 between the value saved by Update and
 			// now. Update must run after all queries in a frame, or prevx already equals the
-			// current value and no edge is seen. These checks read this instance's own axes rather
-			// than cid.
-			return (XAxis < -0.5f && prevx >= -0.5f);
+			// current value and no edge is seen. These checks read controller cid's axes.
+			return (AxisOf(cid, true) < -0.5f && prevx >= -0.5f);
 		}
 		else if (keyname == "Right")
 		{
-			return (XAxis > 0.5f && prevx <= 0.5f);
+			return (AxisOf(cid, true) > 0.5f && prevx <= 0.5f);
 		}
 		else if (keyname == "Down")
 		{
-			return (YAxis < -0.5f && prevy >= -0.5f);
+			return (AxisOf(cid, false) < -0.5f && prevy >= -0.5f);
 		}
 		else if (keyname == "Up")
 		{
-			return (YAxis > 0.5f && prevy <= 0.5f);
+			return (AxisOf(cid, false) > 0.5f && prevy <= 0.5f);
 		}
 		return Input.GetButtonDown(keyname + cid);
 	}
@@ -98,19 +97,19 @@ public class Control {
 	{
 		if (keyname == "Left")
 		{
-			return (XAxis >= -0.5f && prevx < -0.5f);
+			return (AxisOf(cid, true) >= -0.5f && prevx < -0.5f);
 		}
 		else if (keyname == "Right")
 		{
-			return (XAxis <= 0.5f && prevx > 0.5f);
+			return (AxisOf(cid, true) <= 0.5f && prevx > 0.5f);
 		}
 		else if (keyname == "Down")
 		{
-			return (YAxis >= -0.5f && prevy < -0.5f);
+			return (AxisOf(cid, false) >= -0.5f && prevy < -0.5f);
 		}
 		else if (keyname == "Up")
 		{
-			return (YAxis <= 0.5f && prevy > 0.5f);
+			return (AxisOf(cid, false) <= 0.5f && prevy > 0.5f);
 		}
 		return Input.GetButtonUp(keyname + cid);
 	}
@@ -138,21 +137,31 @@ public class Control {
 	{
 		if (keyname == "Left")
 		{
-			return XAxis < -0.5f;
+			return AxisOf(cid, true) < -0.5f;
 		}
 		else if (keyname == "Right")
 		{
-			return XAxis > 0.5f;
+			return AxisOf(cid, true) > 0.5f;
 		}
 		else if (keyname == "Down")
 		{
-			return YAxis < -0.5f;
+			return AxisOf(cid, false) < -0.5f;
 		}
 		else if (keyname == "Up")
 		{
-			return YAxis > 0.5f;
+			return AxisOf(cid, false) > 0.5f;
 		}
 		return Input.GetButton(keyname + cid);
+	}
+	
+	// Controller cid's axis, read the way AllXAxis does: id is set for the read and put back.
+	float AxisOf(int cid, bool horizontal)
+	{
+		int own = id;
+		id = cid;
+		float v = horizontal ? XAxis : YAxis;
+		id = own;
+		return v;
 	}
 	
 	float AllXAxis

@@ -184,7 +184,7 @@ public class ControlManager {
 			if (pad.GetJoystickAt(padsticky[cid]).y < -0.5f)
 				return true;
 			
-		return pad.IsButtonDown((int)GetActionID(Action, playerid));
+		return pad.IsButtonDown((int)GetActionID(Action, cid));
 	}
 	
 	public virtual bool KeyUp(string Action)
@@ -207,7 +207,7 @@ public class ControlManager {
 		
 		// This is true only in the frame the release was recorded, because Update clears the
 		// lists.
-		if (padreleased[GetController(playerid)].Contains((int)GetActionID(Action, padassignments[GetController(playerid)])))
+		if (padreleased[GetController(playerid)].Contains((int)GetActionID(Action, GetController(playerid))))
 			return true;
 	
 		return false;
@@ -236,7 +236,7 @@ public class ControlManager {
 			return true;
 		}
 
-		if (padpressed[GetController(playerid)].Contains((int)GetActionID(Action, padassignments[GetController(playerid)])))
+		if (padpressed[GetController(playerid)].Contains((int)GetActionID(Action, GetController(playerid))))
 		{
 			lastbutton = GetController(playerid);
 			lastwasgamepad = true;
@@ -266,7 +266,7 @@ public class ControlManager {
 	public virtual Vector2 Joystick(int padid, int stickid)
 	{
 		Gamepad pad = Gamepad.GetGamepadAt(padid);
-		if (pad.numJoysticks <= stickid)
+		if (pad == null || pad.numJoysticks <= stickid)
 			return Vector2.zero;
 		
 		return pad.GetJoystickAt(stickid);
@@ -310,14 +310,14 @@ public class ControlManager {
 	
 	public virtual int NumSticks(int controlid)
 	{
-		if (controlid < 0 || controlid > 3)
+		if (controlid < 0 || controlid > 3 || Gamepad.GetGamepadAt(controlid) == null)
 			return 0;
 		return Gamepad.GetGamepadAt(controlid).numJoysticks;
 	}
 	
 	public virtual void ReassignStick(int controlid, int stickid, char axis)
 	{
-		if (controlid < 0 || controlid > 3)
+		if (controlid < 0 || controlid > 3 || Gamepad.GetGamepadAt(controlid) == null)
 			return;
 		// stickid must be below the pad's joystick count.
 		if (stickid < 0 || stickid >= Gamepad.GetGamepadAt(controlid).numJoysticks)
@@ -537,22 +537,26 @@ public class ControlManager {
 				{
 					padpressed[i].Add((int)GetActionID("Right", i));
 					lastbutton = i;
+					lastwasgamepad = true;
 				}
 				else if (Gamepad.GetGamepadAt(i).GetJoystickAt(padstickx[i]).x < -0.5f && prevstick[i].x >= -0.5f)
 				{
 					padpressed[i].Add((int)GetActionID("Left", i));
 					lastbutton = i;
+					lastwasgamepad = true;
 				}
 				
 				if (Gamepad.GetGamepadAt(i).GetJoystickAt(padsticky[i]).y > 0.5f && prevstick[i].y <= 0.5f)
 				{
 					padpressed[i].Add((int)GetActionID("Up", i));
 					lastbutton = i;
+					lastwasgamepad = true;
 				}
 				else if (Gamepad.GetGamepadAt(i).GetJoystickAt(padsticky[i]).y < -0.5f && prevstick[i].y >= -0.5f)
 				{
 					padpressed[i].Add((int)GetActionID("Down", i));
 					lastbutton = i;
+					lastwasgamepad = true;
 				}
 				
 				if (Gamepad.GetGamepadAt(i).GetJoystickAt(padstickx[i]).x <= 0.5f && prevstick[i].x > 0.5f)

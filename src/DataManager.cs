@@ -68,7 +68,7 @@ public class DataManager {
         game.control.SetNewKey("Right",i,(KeyCode)PlayerPrefs.GetInt("Right"+i+"k",(int)KeyCode.None));
       }
       for (int i = 0; i < 4; i++) {
-        // By default player i uses pad i. Button names follow "<Action><player>g".
+        // By default player i uses pad i. Button names follow "<Action><pad>g".
         game.control.ReassignController(PlayerPrefs.GetInt("PadPlayer"+i,i),i);
         game.control.SetNewButton("Shoot",i,(SdlGamepad.ButtonIndex)PlayerPrefs.GetInt("Shoot"+i+"g",0));
         game.control.SetNewButton("Back",i,(SdlGamepad.ButtonIndex)PlayerPrefs.GetInt("Back"+i+"g",1));

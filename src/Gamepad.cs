@@ -52,7 +52,7 @@ public abstract class Gamepad
         int num = this.mJoystickRamp.Length - 1;
         int num2 = Mathf.Min(num, (int)((float)num * a));
         int b = Mathf.Min(num, num2 + 1);
-        a = a * (float)num - (float)num;
+        a = a * (float)num - (float)num2;
         return Mathf.Sign(val) * Mathf.Lerp(this.mJoystickRamp[num2], this.mJoystickRamp[b], a);
     }
 
@@ -86,7 +86,7 @@ public abstract class Gamepad
 
     public bool IsButtonDown(int index)
     {
-        return this.mButtonList[index].state >= 80;
+        return this.mButtonList[index].state > 80;
     }
 
     public uint GetButtonAliasAt(int index)
@@ -164,13 +164,13 @@ public abstract class Gamepad
         // The deadzone is applied per axis, before the length check.
         x = this.applyDeadzone(x, joystick.deadzone);
         y = this.applyDeadzone(y, joystick.deadzone);
-        // num is the squared length. For example, (1, 1) gives 2, so the position becomes (0.5,
-        // 0.5).
+        // num is the squared length. Past 1 the position is scaled back to length 1, so (1, 1)
+        // becomes (0.71, 0.71).
         float num = x * x + y * y;
         if (num > 1f)
         {
-            x /= num;
-            y /= num;
+            x /= Mathf.Sqrt(num);
+            y /= Mathf.Sqrt(num);
         }
         x = this.getRampValue(x);
         y = this.getRampValue(y);

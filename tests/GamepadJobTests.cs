@@ -22,17 +22,21 @@ public class GamepadJobTests
         Assert.Contains("state WAVE\n", output);
     }
 
-    // Config in Gamepad mode: Shoot rebound from A to Y, applied, saved by Options; the next run reads
-    // it back, so A no longer starts from the title and Y does.
+    // Config in Gamepad mode: Shoot rebound from A to Y, and Cancel to X, which Special held, so Special
+    // takes B; applied, and X goes back; saved by Options; the next run reads it back, so A no longer
+    // starts from the title and Y does.
     [Fact]
     public void ConfigRebindOfAPadButtonIsKeptForTheNextRun()
     {
         string dir = HostRun.NewDir();
         HostRun.Run(ToTitle + "pad press Down\npad press A\nwait 60\npad press Down\npad press Down\npad press Down\n"
             + "pad press Down\npad press Down\npad press A\nwait 60\npad press Down\npad press Right\npad press Down\n"
-            + "pad press Right\npad press A\npad press Y\npad press Down\npad press Down\npad press Down\n"
-            + "pad press Down\npad press A\npad press B\nwait 30\npad press B\nwait 60\n", dir);
-        Assert.Contains("Shoot0g=int:3", File.ReadAllText(Path.Combine(dir, "PlayerPrefs.txt")));
+            + "pad press Right\npad press A\npad press Y\npad press Down\npad press A\npad press X\npad press Down\n"
+            + "pad press Down\npad press Down\npad press A\npad press X\nwait 30\npad press X\nwait 60\n", dir);
+        string prefs = File.ReadAllText(Path.Combine(dir, "PlayerPrefs.txt"));
+        Assert.Contains("Shoot0g=int:3", prefs);
+        Assert.Contains("Back0g=int:2", prefs);
+        Assert.Contains("Special0g=int:1", prefs);
 
         string output = HostRun.Run(ToTitle + "pad press A\nwait 120\nlook\npad press Y\nwait 120\n", dir);
         Assert.Contains("state TITLE\n", output);

@@ -54,6 +54,24 @@ public class GamepadTests
             control.Update();
             Assert.True(control.KeyHeld("Shoot", 2));
             Assert.InRange(control.XAxis(2), 0.4f, 0.6f);
+
+            // The pad's own bindings go with it: Shoot on Y is pressed, held and released for player 3.
+            control.SetNewButton("Shoot", 0, SdlGamepad.ButtonIndex.Y);
+            SDL.SDL_JoystickSetVirtualButton(joystick, (int)SdlGamepad.ButtonIndex.A, 0);
+            SDL.SDL_JoystickSetVirtualButton(joystick, (int)SdlGamepad.ButtonIndex.Y, 1);
+            control.Update();
+            Assert.True(control.KeyDown("Shoot", 2));
+            Assert.True(control.KeyHeld("Shoot", 2));
+            SDL.SDL_JoystickSetVirtualButton(joystick, (int)SdlGamepad.ButtonIndex.Y, 0);
+            control.Update();
+            Assert.True(control.KeyUp("Shoot", 2));
+
+            // A full diagonal is scaled to length 1, so it holds both directions.
+            SDL.SDL_JoystickSetVirtualAxis(joystick, 0, short.MaxValue);
+            SDL.SDL_JoystickSetVirtualAxis(joystick, 1, short.MinValue);
+            control.Update();
+            Assert.True(control.KeyHeld("Right", 2));
+            Assert.True(control.KeyHeld("Up", 2));
         }
         finally
         {

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -82,5 +83,20 @@ public class MenuJobTests
         string output = HostRun.Run(HostRun.ToTitle + "press DownArrow\npress C\nwait 40\nlook\n", dir);
         Assert.Contains("label \"3x\" 61,-67", output);
         Assert.Contains("SFX=float:0.9\n", File.ReadAllText(Path.Combine(dir, "PlayerPrefs.txt")));
+    }
+
+    // Config from the keyboard: Delete on Apply changes nothing, and in Gamepad mode the X-axis row
+    // waits for a stick while no pad is there; Escape closes the entry. Nothing throws.
+    [Fact]
+    public void ConfigIgnoresDeleteOnApplyAndWaitsForAStickWithNoPad()
+    {
+        string output = HostRun.Run(HostRun.ToTitle + "press DownArrow\npress C\nwait 40\n" + string.Concat(Enumerable.Repeat("press DownArrow\n", 5))
+            + "press C\nwait 60\npress DownArrow\npress DownArrow\npress RightArrow\n" + string.Concat(Enumerable.Repeat("press DownArrow\n", 4))
+            + "press Delete\npress LeftArrow\n" + string.Concat(Enumerable.Repeat("press UpArrow\n", 5)) + "press RightArrow\n"
+            + string.Concat(Enumerable.Repeat("press DownArrow\n", 5)) + "press C\nwait 10\nlook\npress Escape\nlook\n");
+        string[] looks = output.Split("\nlook\n");
+        Assert.Contains("label \"_\"", looks[1]);
+        Assert.Contains("label \"Stick 0.X\"", looks[2]);
+        Assert.DoesNotContain("Exception", output);
     }
 }
