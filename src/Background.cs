@@ -893,6 +893,8 @@ public class Background : FContainer
 		{
 			this.bg.color = Color.white;
 			this.SetEffect(115, 1f, Color.white);
+			this.FinishSetup();
+			return;
 		}
 		else
 		{

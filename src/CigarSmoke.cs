@@ -133,7 +133,6 @@ public class CigarSmoke : FContainer
 			smokepuff.isVisible = true;
 		}
 
-		smokepuff.Update(dtime);
 		if (smokepuff.AnimationFinished) {
 			smokepuff.isVisible = false;
 		}

@@ -143,6 +143,7 @@ public class CreditsWave : Wave {
     // Resumes the music paused by the pause branch below once play returns here.
     if (musicpaused) {
       game.sfx.UnpauseBGM();
+      musicpaused = false;
     }
     // The 1.5 s pauseticker stops the same press from pausing again straight away. The return
     // skips the rest of this frame.

@@ -175,8 +175,8 @@ public class FontData
     
     public static string ParseString(string instr)
     {
-        // Only codes 0–254 are checked. Characters outside that range pass through unchanged.
-        for (short i = 0; i < 255; i++)
+        // Every character code is checked, so nothing outside the table reaches Length.
+        for (int i = 0; i <= char.MaxValue; i++)
         {
             if (instr.Contains(((char)i).ToString()) && !charlen.ContainsKey(i))
                 instr = instr.Replace(Convert.ToChar(i), '?');

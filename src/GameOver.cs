@@ -179,7 +179,7 @@ public class GameOver : GameState
             }
             this.done = true;
         }
-        else if (this.idletimer >= 30f)
+        else if (this.idletimer >= 30f && !this.done)
         {
             this.game.ChangeGameState(Game1.StateType.TITLE, false, true);
             this.done = true;

@@ -312,6 +312,8 @@ public class ImageEffect : FContainer
     {
         IMG.RemoveFromContainer();
         IMG = img;
+        AddChild(IMG);
+        truecolor = IMG.color;
     }
     public void SetColor(Color newcolor)
     {
@@ -414,7 +416,6 @@ public class ImageEffect : FContainer
         }
         else if (ID == 24 || ID == 25) //Heart
         {
-            IMG.Update(dtime);
             if (IMG.AnimationFinished)
             {
                 IMG.alpha = Mathf.Max(0, IMG.alpha - (2f * dtime));
@@ -442,7 +443,7 @@ public class ImageEffect : FContainer
         }
         // Clamped to exactly 0 because IsDone compares with ==.
         if (life > 0) { life = System.Math.Max(0, life - dtime); }
-        if (ID == 15 || ID == 16) { IMG.color = Color.white * life; }
+        if (ID == 15 || ID == 16) { SetColor(Color.white * life); }
         IMG.Update(dtime);
         // Types left at -2 outlive their animation.
         if (IMG.AnimationFinished && life != -2)

@@ -44,15 +44,12 @@ public class RWSound
     {
         game = g;
         sounds = new List<SoundObject>();
-        // Only the first instance creates the listener object and does the setup below. Later
-        // instances stop here.
-        if(_gameObject != null)
+        // Only the first instance creates the listener object. Every instance does the setup below.
+        if(_gameObject == null)
         {
-            return;
+            _gameObject = new GameObject("Sound Manager");
+            _gameObject.AddComponent<AudioListener>();
         }
-
-        _gameObject = new GameObject("Sound Manager");
-        _gameObject.AddComponent<AudioListener>();
 
         framesounds = new List<string>();
         paused = false;
@@ -350,6 +347,7 @@ public class RWSound
 
     public void PlayWarpedBGM(string snd, bool doesloop)
     {
+        RemoveFilters();
         hasintro = false;
         paused = false;
         warped = true;
@@ -365,10 +363,8 @@ public class RWSound
         
         var low = bgm.soundsource.gameObject.AddComponent<AudioLowPassFilter>();
         var high = bgm.soundsource.gameObject.AddComponent<AudioHighPassFilter>();
-        var lowpass = bgm.soundsource.gameObject.GetComponent<AudioLowPassFilter>();
-        lowpass.cutoffFrequency = 3800;
-        var highpass = bgm.soundsource.gameObject.GetComponent<AudioHighPassFilter>();
-        highpass.cutoffFrequency = 240;
+        low.cutoffFrequency = 3800;
+        high.cutoffFrequency = 240;
         bgm.Play();
     }
 

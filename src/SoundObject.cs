@@ -42,6 +42,7 @@ public class SoundObject
         soundsource.panLevel = 0f;
         soundsource.pan = pan;
         soundsource.loop = doesloop;
+        volume = vol;
         soundsource.volume = vol;
         soundsource.time = 0f;
         AudioClip sfx = Resources.Load(fullPath) as AudioClip;
@@ -155,6 +156,7 @@ public class SoundObject
                 soundsource.pan = Mathf.Max(destinations[0], soundsource.pan - rate * dtime);
             }
 
+            pan = soundsource.pan;
             if(destinations[0] == soundsource.pan)
             {
                 destinations.RemoveAt(0);

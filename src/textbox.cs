@@ -76,7 +76,7 @@ public class TextBox : FContainer
                 l.Add(String.Empty);
                 linespace = 0;
             }
-            else if (linespace + FancyLabel.Length(a[q],fname) <= targ)
+            else if (linespace == 0 || linespace + FancyLabel.Length(a[q],fname) <= targ)
             {
                 l[l.Count-1] += a[q];
                 linespace += FancyLabel.Length(a[q],fname);

@@ -48,7 +48,7 @@ public class StoryJobTests
         Assert.Contains("HighWave=int:9", File.ReadAllText(Path.Combine(Application.dataPath, "PlayerPrefs.txt")));
     }
 
-    // Credits and victory laps: after the 6th boss award 23, credits shop, credits wave, a victory lap's banner.
+    // Credits and victory laps: after the 6th boss award 23, credits shop, credits wave on white, a victory lap's banner.
     [Fact]
     public void SixthBossGivesAward23TheCreditsAndThenVictoryLaps()
     {
@@ -60,6 +60,8 @@ public class StoryJobTests
         Frames(1, KeyCode.C);
         Frames(100);
         Assert.IsType<CreditsWave>(game.GetWaveStage());
+        // The credits upgrade gives the plain white backdrop, with no random colour or layers.
+        Assert.Equal(Color.white, game.bg.BGColor);
 
         Frames(4750);
         Assert.Equal(Game1.StateType.SHOP, game.TopState);
@@ -72,8 +74,6 @@ public class StoryJobTests
     // to that boss as a new game does and kills it through its own damage path.
     void KillBoss(int difficulty, int boss)
     {
-        // RWSound sets itself up only while no sound manager exists, as on a process's first start.
-        typeof(RWSound).GetField("_gameObject", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         game = new GameObject("Game1").AddComponent<Game1>();
         typeof(Game1).GetMethod("Start", ANY).Invoke(game, null);
         Frames(1);
