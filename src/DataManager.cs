@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -155,7 +156,7 @@ public class DataManager {
   /// Scale, UseVRC and ShootInfo are not included.
   /// </summary>
   public string GetSaveData() {
-    string saveStr = "0:" + game.profile.HighScore + ",1:" + game.profile.HighScore2 + ",2:" + game.profile.TotalScore + ",3:" + game.profile.TotalWaves + ",4:" + game.profile.HighWave + ",5:" + game.profile.TotalKills + ",6:" + game.profile.TotalBossKills + ",7:" + game.profile.TotalDeaths + ",8:" + game.profile.BossUnlocked + ",9:" + ((game.profile.Epilepsy) ? 1 : 0) + ",10:" + game.profile.RecordMS;
+    string saveStr = "0:" + game.profile.HighScore + ",1:" + game.profile.HighScore2 + ",2:" + game.profile.TotalScore.ToString(CultureInfo.InvariantCulture) + ",3:" + game.profile.TotalWaves.ToString(CultureInfo.InvariantCulture) + ",4:" + game.profile.HighWave + ",5:" + game.profile.TotalKills.ToString(CultureInfo.InvariantCulture) + ",6:" + game.profile.TotalBossKills.ToString(CultureInfo.InvariantCulture) + ",7:" + game.profile.TotalDeaths.ToString(CultureInfo.InvariantCulture) + ",8:" + game.profile.BossUnlocked + ",9:" + ((game.profile.Epilepsy) ? 1 : 0) + ",10:" + game.profile.RecordMS.ToString(CultureInfo.InvariantCulture);
     for (int i = 0; i < AchievementEngine.COUNT; i++) {
       saveStr += ",A" + i + ":" + ((game.profile.Achievements[i]) ? 1 : 0);
     }
@@ -202,7 +203,7 @@ public class DataManager {
       if (bit.Length != 2) { continue; }
       if (bit[0] == "2") {
         // only load if greater total score
-        if (Convert.ToSingle(bit[1]) < game.profile.TotalScore) {
+        if (Convert.ToSingle(bit[1], CultureInfo.InvariantCulture) < game.profile.TotalScore) {
           return;
         }
         break;
@@ -217,9 +218,9 @@ public class DataManager {
       } else if (bit[0] == "1") {
         game.profile.HighScore2 = Convert.ToInt32(bit[1]);
       } else if (bit[0] == "2") {
-        game.profile.TotalScore = Convert.ToSingle(bit[1]);
+        game.profile.TotalScore = Convert.ToSingle(bit[1], CultureInfo.InvariantCulture);
       } else if (bit[0] == "3") {
-        game.profile.TotalWaves = Convert.ToSingle(bit[1]);
+        game.profile.TotalWaves = Convert.ToSingle(bit[1], CultureInfo.InvariantCulture);
       } else if (bit[0] == "4") {
         game.profile.HighWave = Convert.ToInt32(bit[1]);
       } else if (bit[0] == "5") {
@@ -233,7 +234,7 @@ public class DataManager {
       } else if (bit[0] == "9") {
         game.profile.Epilepsy = (Convert.ToInt32(bit[1]) == 1) ? true : false;
       } else if (bit[0] == "10") {
-        game.profile.RecordMS = Convert.ToSingle(bit[1]);
+        game.profile.RecordMS = Convert.ToSingle(bit[1], CultureInfo.InvariantCulture);
       } else if (bit[0][0] == 'A') {
         int ach = Convert.ToInt32(bit[0].Substring(1));
         game.profile.Achievements[ach] = (Convert.ToInt32(bit[1]) == 1) ? true : false;

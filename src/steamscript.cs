@@ -3,19 +3,21 @@ using System;
 using Steamworks;
 
 /// <summary>
-/// Wraps the Steam connection. It can be built before Steam is up, because Update does the setup
-/// lazily once SteamManager reports initialized.
+/// Wraps the Steam connection. It can be built before Steam is up, because Update (or a
+/// FindLeaderboard before it) does the setup lazily once SteamManager reports initialized.
 /// </summary>
 public class SteamScript
 {
     /// <summary>
-    /// Local record of one achievement. m_strName starts as the API name that SetAchievement and
-    /// GetAchievement take, and m_bAchieved is refreshed from Steam once stats arrive.
+    /// Local record of one achievement. m_strName is the API name that SetAchievement and
+    /// GetAchievement take, and m_bAchieved is refreshed from Steam once stats arrive, keeping an
+    /// unlock made before then.
     /// </summary>
     private class Achievement_t
     {
         public int m_eAchievementID;
         public string m_strName;
+        public string m_strDisplayName;
         public string m_strDescription;
         public bool m_bAchieved;
 
@@ -94,6 +96,7 @@ public class SteamScript
         initialized = false;
         overlay_open = false;
         attemptread = false;
+        lb_found = -1;
     }
 
     public bool Connected { get {return SteamManager.Initialized;} }
@@ -157,6 +160,8 @@ public class SteamScript
     /// </summary>
     private void OnLeaderboardScoresDownloaded(LeaderboardScoresDownloaded_t pCallback, bool bIOFailure)
     {
+        if (bIOFailure)
+            return;
         m_SteamLeaderboardEntries = pCallback.m_hSteamLeaderboardEntries;
         if (lb_me)
             lb_medownloaded = true;
@@ -220,10 +225,14 @@ public class SteamScript
 
                 foreach (Achievement_t ach in m_Achievements)
                 {
+                    bool unlocked = ach.m_bAchieved;
                     bool ret = SteamUserStats.GetAchievement(ach.m_strName, out ach.m_bAchieved);
                     if (ret)
                     {
-                        ach.m_strName = SteamUserStats.GetAchievementDisplayAttribute(ach.m_strName, "name");
+                        // Sets again an unlock made before the stats arrived; its store is still queued.
+                        if (unlocked && !ach.m_bAchieved)
+                            ach.m_bAchieved = SteamUserStats.SetAchievement(ach.m_strName);
+                        ach.m_strDisplayName = SteamUserStats.GetAchievementDisplayAttribute(ach.m_strName, "name");
                         ach.m_strDescription = SteamUserStats.GetAchievementDisplayAttribute(ach.m_strName, "desc");
                     }
                     else
@@ -247,6 +256,7 @@ public class SteamScript
     {
         if (!SteamManager.Initialized)
             return;
+        Initialize();
         if (lb_found == 0 && board == BOARDMODE.NORMAL)
             return;
         else if (lb_found == 1 && board == BOARDMODE.HEARTLESS)
@@ -368,8 +378,8 @@ public class SteamScript
         // Zero bytes means no file or an empty one, and the current save data is left untouched.
         if (bytesread == 0)
             return;
-        char[] cdata = new Char[data.Length/2];
-        Buffer.BlockCopy(data, 0, cdata, 0, data.Length);
+        char[] cdata = new Char[bytesread/2];
+        Buffer.BlockCopy(data, 0, cdata, 0, bytesread);
         game.UpdateSaveData(new String(cdata));
     }
 

@@ -49,6 +49,20 @@ public class SteamTests
         Assert.Contains("label \"323\"", HostRun.Run(toPanel, dir));
     }
 
+    // A board asked for before the first Update is looked up, not taken as already found.
+    [Fact]
+    public void BoardAskedForBeforeTheFirstUpdateIsFound()
+    {
+        SteamScript steam = new SteamScript(null);
+        steam.FindLeaderboard(SteamScript.BOARDMODE.NORMAL);
+        Assert.False(steam.LeaderboardFound);
+        SteamAPI.RunCallbacks();
+        Assert.True(steam.LeaderboardFound);
+        steam.DownloadMyScore();
+        SteamAPI.RunCallbacks();
+        Assert.True(steam.MyLeaderboardDownloaded);
+    }
+
     // One user: a later ForceUpdate post replaces the earlier, higher score; the global range holds
     // ranks 1 to 5 only, and the friends download gives the user whatever the range.
     [Fact]
