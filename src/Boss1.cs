@@ -432,8 +432,8 @@ public class Boss1 : BossShip
         if( jettisonarmor && armor.y > -400f )
         {
             armorvel.y -= 6f * dtime;
-            armor.x += armorvel.x;
-            armor.y += armorvel.y;
+            armor.x += armorvel.x * 60 * dtime;
+            armor.y += armorvel.y * 60 * dtime;
             armor.isVisible = !armor.isVisible;
         }
 

@@ -399,8 +399,8 @@ public class Boss4 : BossShip
         if (jettisonarmor && armor.y > -400f)
         {
             armorvel.y -= 6f * dtime;
-            armor.x += armorvel.x;
-            armor.y += armorvel.y;
+            armor.x += armorvel.x * 60f * dtime;
+            armor.y += armorvel.y * 60f * dtime;
             armor.isVisible = !armor.isVisible;
         }
         if (flash > 0f)

@@ -186,7 +186,7 @@ public class BossWave : Wave
 			b.done = true;
 		
 		//Set timer and other stuffs
-		barvelocity = 112/15;
+		barvelocity = 112f/15;
 		bosshp.isVisible = false;
 		
 		waveclear = true;

@@ -105,10 +105,10 @@ public class Enemy5 : Ship
             velocity.x *= -1;
         }
 
-        // Unlike the movement above and below, neither this step nor the 0.005 drift is scaled by
-        // dtime. Both apply once per call.
-        pos += velocity * (1f - ailments[1]);
-        velocity.x -= (ailments[3] > 0 ? -0.005f : 0.005f);
+        // Velocity is in units per 60 Hz frame, hence the * 60 * dtime; it drifts by 0.3 per
+        // second (0.005 a frame).
+        pos += velocity * (1f - ailments[1]) * 60 * dtime;
+        velocity.x -= (ailments[3] > 0 ? -0.3f : 0.3f) * dtime;
 
         if (shotdelay > 0)
         {

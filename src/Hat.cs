@@ -681,7 +681,7 @@ public class HatComm : Hat
 			// the player's scale.
 			Rect r = new Rect (player.Position.x + 
 			                   paddle.x * player.scale - paddle.width * player.scale / 2, 
-			                   player.Position.y - paddle.height * scale / 2, 
+			                   player.Position.y - paddle.height * player.scale / 2, 
 			                   paddle.width * player.scale, 
 			                   paddle.height * player.scale);
 			
@@ -760,7 +760,7 @@ public class HatDave : Hat
         {
             // A 38 × 28 px box at the block's position, sized with the player's scale.
             return new Rect(player.Position.x + block.x * player.scale - (38 / 2),
-                player.Position.y + block.y * player.scale + 14, 38 * player.scale, 28 * player.scale);
+                player.Position.y + block.y * player.scale - 14, 38 * player.scale, 28 * player.scale);
         }
     }
 

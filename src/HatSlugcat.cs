@@ -119,7 +119,7 @@ public class HatSlugcat : Hat
                 }
                 else
                 {
-                    tails[i].Update(0.01f, tails[i - 1].Position, player.Position - prevfishpos);
+                    tails[i].Update(0.01f, tails[i - 1].Position, prevfishpos - player.Position);
                 }
                 tails[i].SetDrawPos(new Vector2(x, y));
             }

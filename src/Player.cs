@@ -1031,7 +1031,12 @@ public class Player : Ship
         //bubbled tether
         if (bubbles.Count > 0)
         {
-            if (!GetUpgrade(Upgrade.UP.TETHER)) bubbles.Clear();
+            if (!GetUpgrade(Upgrade.UP.TETHER))
+            {
+                foreach (AniManager m in bubbles)
+                    m.RemoveFromContainer();
+                bubbles.Clear();
+            }
             else
             {
                 Vector2 _orbit = game.data.GetPlayerByID(game.data.GetNextPID(CID)).Position - this.pos;
@@ -1041,7 +1046,6 @@ public class Player : Ship
                     // divided by scale because children are placed in this ship's scaled local
                     // space.
                     bubbles[f - 1].SetPosition(_orbit.x * (f / 7f) * (1f / scale), _orbit.y * (f / 7f) * (1f / scale));
-                    bubbles[f - 1].Update(dtime);
                 }
             }
         }
@@ -1161,14 +1165,14 @@ public class Player : Ship
         game.sfx.Play("bounce");
     }
     /// <summary>
-    /// Pull starts past 150 px and is shared equally. Example: at 200 px apart, each ship moves 4
+    /// Pull starts past 160 px and is shared equally. Example: at 200 px apart, each ship moves 4
     /// px toward the other.
     /// </summary>
     private void Tether(Player otherp)
     {
         if (flash > 0f || otherp.flash > 0f) return;
         float dist = (Position - otherp.Position).magnitude;
-        if (Math.Abs(dist) > 150f)
+        if (Math.Abs(dist) > 160f)
         {
             Vector2 pull = otherp.Position - this.Position;
             pull.Normalize();
@@ -1588,8 +1592,8 @@ public class Player : Ship
                         float _degrees = (lastdeg + game.rand.Next(4, 28) * 10) % 360;
                         lastdeg = (int)_degrees;
                         double radian = Math.PI * 2;
-                        _AM.x = 64 * (float)Math.Cos(_degrees * radian / 90);
-                        _AM.y = -64 * (float)Math.Sin(_degrees * radian / 90);
+                        _AM.x = 64 * (float)Math.Cos(_degrees * radian / 360);
+                        _AM.y = -64 * (float)Math.Sin(_degrees * radian / 360);
                         chargecircleorbits.Add(_AM);
                         AddChild(chargecircleorbits[chargecircleorbits.Count - 1]);
                     }

@@ -128,7 +128,7 @@ public class Torpedo : Ship
 						// Snaps the heading to one of the fixed sprite angles.
 						if (a.x >= -0.25f && a.y < 0)
 						{
-							targetrotation = 360f;
+							targetrotation = 180f;
 						}
 						else if (a.x >= -0.94f && a.y < 0)
 						{
@@ -136,7 +136,7 @@ public class Torpedo : Ship
 						}
 						else if (a.x >= -0.25f && a.y > 0)
 						{
-							targetrotation = 180f;
+							targetrotation = 360f;
 						}
 						else if (a.x >= -0.94f && a.y > 0)
 						{

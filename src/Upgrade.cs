@@ -78,8 +78,8 @@ public class Upgrade
 	}
 	
 	/// <summary>
-	/// Clears every index 0–35 by raw number, so these must follow the enum values. Shield is not
-	/// reset here.
+	/// Clears every index 0–35 but 17 by raw number, so these must follow the enum values. Shield
+	/// and HUGE (17) are not reset here: each lasts until hits use it up.
 	/// </summary>
 	public void ClearRound()
 	{
