@@ -366,7 +366,7 @@ public class SteamScript
 
     /// <summary>
     /// The file holds raw UTF-16 code units, two bytes per char, as DoCloudSave writes them. The
-    /// 4000-byte buffer gives 2000 chars.
+    /// 4000-byte buffer gives 2000 chars; a last odd byte is dropped.
     /// </summary>
     public void LoadCloudSave()
     {
@@ -379,7 +379,7 @@ public class SteamScript
         if (bytesread == 0)
             return;
         char[] cdata = new Char[bytesread/2];
-        Buffer.BlockCopy(data, 0, cdata, 0, bytesread);
+        Buffer.BlockCopy(data, 0, cdata, 0, cdata.Length*2);
         game.UpdateSaveData(new String(cdata));
     }
 

@@ -47,6 +47,15 @@ public class SteamTests
         HostRun.Run(toPanel, dir);
         System.IO.File.Delete(prefs);
         Assert.Contains("label \"323\"", HostRun.Run(toPanel, dir));
+
+        // A cloud file of odd length that holds no save leaves the profile as it was.
+        string other = HostRun.NewDir();
+        System.IO.File.WriteAllText(System.IO.Path.Combine(other, "PlayerPrefs.txt"), "HighScore=int:323\n");
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(other, "SteamCloud"));
+        System.IO.File.WriteAllText(System.IO.Path.Combine(other, "SteamCloud", "fishstats.dat"), "this is not a save file");
+        string output = HostRun.Run(toPanel, other);
+        Assert.Contains("label \"323\"", output);
+        Assert.DoesNotContain("Exception", output);
     }
 
     // A board asked for before the first Update is looked up, not taken as already found.
