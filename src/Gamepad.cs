@@ -48,12 +48,12 @@ public abstract class Gamepad
         {
             return val;
         }
-        float a = Mathf.Abs(val);
-        int num = this.mJoystickRamp.Length - 1;
-        int num2 = Mathf.Min(num, (int)((float)num * a));
-        int b = Mathf.Min(num, num2 + 1);
-        a = a * (float)num - (float)num2;
-        return Mathf.Sign(val) * Mathf.Lerp(this.mJoystickRamp[num2], this.mJoystickRamp[b], a);
+        float t = Mathf.Abs(val);
+        int lastIndex = this.mJoystickRamp.Length - 1;
+        int lower = Mathf.Min(lastIndex, (int)(lastIndex * t));
+        int upper = Mathf.Min(lastIndex, lower + 1);
+        t = t * lastIndex - lower;
+        return Mathf.Sign(val) * Mathf.Lerp(this.mJoystickRamp[lower], this.mJoystickRamp[upper], t);
     }
 
     protected Gamepad(int index)
@@ -129,12 +129,12 @@ public abstract class Gamepad
         {
             return 0;
         }
-        int num = 1 + 4 * joystickIndex;
+        int firstBit = 1 + 4 * joystickIndex;
         if (directionIndex < 0)
         {
-            return (ushort)(15 << num);
+            return (ushort)(15 << firstBit);
         }
-        return (ushort)(1 << num);
+        return (ushort)(1 << firstBit);
     }
 
     public void EnableJoystickButtonEmulation(int index, bool enabled, float halfAngle)
@@ -164,13 +164,13 @@ public abstract class Gamepad
         // The deadzone is applied per axis, before the length check.
         x = this.applyDeadzone(x, joystick.deadzone);
         y = this.applyDeadzone(y, joystick.deadzone);
-        // num is the squared length. Past 1 the position is scaled back to length 1, so (1, 1)
-        // becomes (0.71, 0.71).
-        float num = x * x + y * y;
-        if (num > 1f)
+        // Past a length of 1 the position is scaled back to length 1, so (1, 1) becomes
+        // (0.71, 0.71).
+        float lengthSquared = x * x + y * y;
+        if (lengthSquared > 1f)
         {
-            x /= Mathf.Sqrt(num);
-            y /= Mathf.Sqrt(num);
+            x /= Mathf.Sqrt(lengthSquared);
+            y /= Mathf.Sqrt(lengthSquared);
         }
         x = this.getRampValue(x);
         y = this.getRampValue(y);
@@ -181,17 +181,17 @@ public abstract class Gamepad
             // is released.
             if (joystick.position.magnitude > 0.5f)
             {
-                float a = Mathf.Atan2(y, x);
+                float angle = Mathf.Atan2(y, x);
                 // At most one emulated button is held at a time. Entering another direction's cone
                 // releases the previous button first.
                 for (int i = 0; i < 4; i++)
                 {
-                    int num2 = joystick.emulatedButtonList[i];
+                    int buttonIndex = joystick.emulatedButtonList[i];
                     ushort mask = this.getEmulatedButtonMask(index, i);
-                    float value = Game1.AngleDifference(a, Gamepad.kEmulatedButtonAngles[i]);
-                    if (Mathf.Abs(value) <= joystick.emulatedButtonHalfAngle)
+                    float difference = Game1.AngleDifference(angle, Gamepad.kEmulatedButtonAngles[i]);
+                    if (Mathf.Abs(difference) <= joystick.emulatedButtonHalfAngle)
                     {
-                        if (num2 != joystick.emulatedButtonIndex)
+                        if (buttonIndex != joystick.emulatedButtonIndex)
                         {
                             if (joystick.emulatedButtonIndex >= 0)
                             {
@@ -199,14 +199,14 @@ public abstract class Gamepad
                             }
                             // A negative button index in emulatedButtonList means that direction
                             // presses nothing.
-                            if (num2 >= 0)
+                            if (buttonIndex >= 0)
                             {
-                                this.setButtonDown(num2, mask);
+                                this.setButtonDown(buttonIndex, mask);
                             }
-                            joystick.emulatedButtonIndex = num2;
+                            joystick.emulatedButtonIndex = buttonIndex;
                         }
                     }
-                    else if (num2 == joystick.emulatedButtonIndex)
+                    else if (buttonIndex == joystick.emulatedButtonIndex)
                     {
                         this.setButtonUp(joystick.emulatedButtonIndex, mask);
                         joystick.emulatedButtonIndex = -1;
@@ -239,10 +239,10 @@ public abstract class Gamepad
     {
         // The event fires only on the first bit set, so a stick and a physical press together
         // raise one down event. Likewise, the up event fires only when the last bit clears.
-        bool flag = this.mButtonList[index].downMask == 0;
+        bool wasUp = this.mButtonList[index].downMask == 0;
         Gamepad.Button button = this.mButtonList[index];
         button.downMask |= mask;
-        if (flag && mask != 0 && Gamepad.OnButtonDown != null)
+        if (wasUp && mask != 0 && Gamepad.OnButtonDown != null)
         {
             Gamepad.OnButtonDown(this, index);
         }
@@ -250,10 +250,10 @@ public abstract class Gamepad
 
     protected void setButtonUp(int index, ushort mask)
     {
-        bool flag = this.mButtonList[index].downMask != 0;
+        bool wasDown = this.mButtonList[index].downMask != 0;
         Gamepad.Button button = this.mButtonList[index];
         button.downMask &= (ushort)~mask;
-        if (flag && this.mButtonList[index].downMask == 0 && Gamepad.OnButtonUp != null)
+        if (wasDown && this.mButtonList[index].downMask == 0 && Gamepad.OnButtonUp != null)
         {
             Gamepad.OnButtonUp(this, index);
         }
