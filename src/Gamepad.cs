@@ -86,7 +86,7 @@ public abstract class Gamepad
 
     public bool IsButtonDown(int index)
     {
-        return this.mButtonList[index].state > 80;
+        return this.mButtonList[index].state > Gamepad.kButtonThreshold;
     }
 
     public uint GetButtonAliasAt(int index)
@@ -151,7 +151,7 @@ public abstract class Gamepad
             }
             if (halfAngle < 0f)
             {
-                halfAngle = 0.2617994f;
+                halfAngle = Gamepad.kDefaultEmulatedButtonHalfAngle;
             }
             joystick.emulatedButtonHalfAngle = halfAngle;
             joystick.emulateButtons = enabled;
@@ -179,7 +179,7 @@ public abstract class Gamepad
         {
             // Directions only register past a length of 0.5. Below that, any held emulated button
             // is released.
-            if (joystick.position.magnitude > 0.5f)
+            if (joystick.position.magnitude > Gamepad.kEmulatedButtonMinLength)
             {
                 float angle = Mathf.Atan2(y, x);
                 // At most one emulated button is held at a time. Entering another direction's cone
@@ -224,11 +224,11 @@ public abstract class Gamepad
     protected void setButtonState(int index, byte state)
     {
         // Only crossings of the 80 threshold raise events, using bit 0.
-        if (state > 80 && this.mButtonList[index].state <= 80)
+        if (state > Gamepad.kButtonThreshold && this.mButtonList[index].state <= Gamepad.kButtonThreshold)
         {
             this.setButtonDown(index, 1);
         }
-        else if (state <= 80 && this.mButtonList[index].state > 80)
+        else if (state <= Gamepad.kButtonThreshold && this.mButtonList[index].state > Gamepad.kButtonThreshold)
         {
             this.setButtonUp(index, 1);
         }
@@ -395,7 +395,7 @@ public abstract class Gamepad
 
         public Vector2 position = Vector2.zero;
 
-        public float deadzone = 0.1f;
+        public float deadzone = Gamepad.kDefaultDeadzone;
 
         public int[] emulatedButtonList = new int[4];
 
