@@ -12,7 +12,7 @@ public class ControlManager {
 	List<int>[] padreleased;
 	Vector2[] prevstick;
 	KBManager kb;
-	int lastbutton;
+	int lastindex;
 	int[] padassignments;  // padassignments[controlid] = playerid;
 	Dictionary<string, SdlGamepad.ButtonIndex>[] padconfig;  // padconfig[controlid][action]
 	int[] padstickx;  // stick number
@@ -66,7 +66,7 @@ public class ControlManager {
 	{
 		// gamepad.index is used as an array index, so it must be 0 to 3.
 		padpressed[gamepad.index].Add(buttonIndex);
-		lastbutton = gamepad.index;
+		lastindex = gamepad.index;
 		lastwasgamepad = true;
 	}
 	
@@ -77,7 +77,7 @@ public class ControlManager {
 	
 	public virtual int LastControllerPressed	//  use LastPlayerPressed for menus
 	{
-		get { return lastbutton; }
+		get { return lastindex; }
 	}
 	
 	public virtual int LastPlayerPressed	// should be called by menus
@@ -86,8 +86,8 @@ public class ControlManager {
 			// A keyboard press stores the player id directly. A gamepad press stores the
 			// controller index, which is mapped to its player here.
 			if (lastwasgamepad)
-				return padassignments[lastbutton];
-			return lastbutton;
+				return padassignments[lastindex];
+			return lastindex;
 		}
 	}
 	
@@ -231,14 +231,14 @@ public class ControlManager {
 			
 		if (kb.KeyDown(Action, playerid))
 		{
-			lastbutton = playerid;
+			lastindex = playerid;
 			lastwasgamepad = false;
 			return true;
 		}
 
 		if (padpressed[GetController(playerid)].Contains((int)GetActionID(Action, GetController(playerid))))
 		{
-			lastbutton = GetController(playerid);
+			lastindex = GetController(playerid);
 			lastwasgamepad = true;
 			return true;
 		}
@@ -536,26 +536,26 @@ public class ControlManager {
 				if (Gamepad.GetGamepadAt(i).GetJoystickAt(padstickx[i]).x > 0.5f && prevstick[i].x <= 0.5f)
 				{
 					padpressed[i].Add((int)GetActionID("Right", i));
-					lastbutton = i;
+					lastindex = i;
 					lastwasgamepad = true;
 				}
 				else if (Gamepad.GetGamepadAt(i).GetJoystickAt(padstickx[i]).x < -0.5f && prevstick[i].x >= -0.5f)
 				{
 					padpressed[i].Add((int)GetActionID("Left", i));
-					lastbutton = i;
+					lastindex = i;
 					lastwasgamepad = true;
 				}
 				
 				if (Gamepad.GetGamepadAt(i).GetJoystickAt(padsticky[i]).y > 0.5f && prevstick[i].y <= 0.5f)
 				{
 					padpressed[i].Add((int)GetActionID("Up", i));
-					lastbutton = i;
+					lastindex = i;
 					lastwasgamepad = true;
 				}
 				else if (Gamepad.GetGamepadAt(i).GetJoystickAt(padsticky[i]).y < -0.5f && prevstick[i].y >= -0.5f)
 				{
 					padpressed[i].Add((int)GetActionID("Down", i));
-					lastbutton = i;
+					lastindex = i;
 					lastwasgamepad = true;
 				}
 				

@@ -2,14 +2,14 @@ using UnityEngine;
 
 /// <summary>
 /// Reads only the engine's named axes and buttons plus the keyboard, and gamepad remapping calls do
-/// nothing or return fixed values. The prevstick, kb and lastbutton fields here hide the base ones.
+/// nothing or return fixed values. The prevstick, kb and lastindex fields here hide the base ones.
 /// Methods that are not overridden still read the base's own state and its separate KBManager.
 /// </summary>
 public class ControlManagerL : ControlManager {
 
 	Vector2[] prevstick;
 	KBManager kb;
-	int lastbutton;
+	int lastindex;
 	
 	public ControlManagerL() : base()
 	{
@@ -21,12 +21,12 @@ public class ControlManagerL : ControlManager {
 	
 	public override int LastControllerPressed
 	{
-		get { return lastbutton; }
+		get { return lastindex; }
 	}
 	
 	public override int LastPlayerPressed
 	{
-		get { return lastbutton; }
+		get { return lastindex; }
 	}
 	
 	public override int GetStick(char axis, int controlid)
@@ -174,10 +174,10 @@ public class ControlManagerL : ControlManager {
 		if (playerid < 0 || playerid > 3)
 			return false;
 			
-		// lastbutton changes on keyboard or named-button presses only, never on stick directions.
+		// lastindex changes on keyboard or named-button presses only, never on stick directions.
 		if (kb.KeyDown(Action, playerid))
 		{
-			lastbutton = playerid;
+			lastindex = playerid;
 			return true;
 		}
 		if (Action == "Up")
@@ -202,7 +202,7 @@ public class ControlManagerL : ControlManager {
 		}
 		else if (Input.GetButtonDown(Action + playerid))
 		{
-			lastbutton = playerid;
+			lastindex = playerid;
 			return true;
 		}
 		
