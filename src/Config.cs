@@ -419,7 +419,7 @@ public class Config : GameState
 		if (btnmap.ContainsKey(Action) && btnmap[Action] == btn) {
 			return; // Nothing to do
 		}
-		int pnum = game.control.GetController(playernum);
+		int padid = game.control.GetController(playernum);
 		// If another pending action holds this button, the two swap. The other one takes this
 		// action's pending button, or its current button when none is pending.
 		if (btnmap.ContainsValue(btn)) {
@@ -428,13 +428,13 @@ public class Config : GameState
 			if (btnmap.ContainsKey(Action)) {
 				btnmap[btnAction] = btnmap[Action];
 			} else {
-				btnmap[btnAction] = game.control.GetActionID(Action, pnum);
+				btnmap[btnAction] = game.control.GetActionID(Action, padid);
 			}
 			btnmap[Action] = btn;
 			return;
 		}
 		// Another action holds this button in the applied scheme, so it takes this action's button.
-		bool hadDupe = game.control.GetButtonAction(btn, pnum) != Action;
+		bool hadDupe = game.control.GetButtonAction(btn, padid) != Action;
 		SdlGamepad.ButtonIndex newDupeButton = SdlGamepad.ButtonIndex.Guide; // Invalid button
 		if (btnmap.ContainsKey(Action)) {
 			newDupeButton = btnmap[Action];
@@ -445,9 +445,9 @@ public class Config : GameState
 		if (game.control.ButtonInUse(btn, game.control.GetController(playernum)) && hadDupe) {
 			// We decided against Guide in this case. Note that a button clash with the Guide button shouldn't be possible anyway, first clause is just for defensiveness
 			if (newDupeButton == SdlGamepad.ButtonIndex.Guide) {
-				newDupeButton = game.control.GetActionID(Action, pnum);
+				newDupeButton = game.control.GetActionID(Action, padid);
 			}
-			string btnAction = game.control.GetButtonAction(btn, pnum);
+			string btnAction = game.control.GetButtonAction(btn, padid);
 			if (btnmap.ContainsKey(btnAction)) {
 				btnmap[btnAction] = newDupeButton;
 			} else {
@@ -547,12 +547,12 @@ public class Config : GameState
 
 				if (methodnum == 0) {
 					if (Input.anyKeyDown) {
-						KeyCode temp = KBManager.GetLastKey();
+						KeyCode lastkey = KBManager.GetLastKey();
 						// Pressing the key that is already configured drops any pending change for
 						// this action, which reverts the row.
-						if (game.control.GetKeyCode(btnaction, playernum) == temp) {
-							if (keymap.ContainsValue(temp)) {
-								this.RemoveKeymapByKey(temp);
+						if (game.control.GetKeyCode(btnaction, playernum) == lastkey) {
+							if (keymap.ContainsValue(lastkey)) {
+								this.RemoveKeymapByKey(lastkey);
 							}
 							if (keymap.ContainsKey(btnaction)) {
 								keymap.Remove(btnaction);
@@ -566,12 +566,12 @@ public class Config : GameState
 
 						// Keys held by another player are refused with the error sound, and entry
 						// stays open.
-						if (KeyInUse(temp)) {
+						if (KeyInUse(lastkey)) {
 							Error(Errors.CONTROLLERINUSE);
 							return;
 						}
 
-						SetKeymap(btnaction, temp);
+						SetKeymap(btnaction, lastkey);
 						ReloadInputs();
 						entering = false;
 					}
@@ -579,11 +579,11 @@ public class Config : GameState
 					// Movement - Stick deflection assignment
 					if (cpos > 3)
 					{
-						int snum = game.control.LastControllerPressed;
+						int padid = game.control.LastControllerPressed;
 						// Check for analog stick deflection for any sticks; if detected, then store it and set entering to false
-						for (int j = 0, snumax = game.control.NumSticks(snum); j < snumax; j++)
+						for (int j = 0, numsticks = game.control.NumSticks(padid); j < numsticks; j++)
 						{
-							Vector2 axes = game.control.Joystick(snum, j);
+							Vector2 axes = game.control.Joystick(padid, j);
 							if (Mathf.Abs(axes.magnitude) > 0.45f) {
 								SetStickmap(cpos == 4 ? 'x' : 'y', j);
 								
@@ -593,11 +593,11 @@ public class Config : GameState
 							}
 						}
 					} else {
-						int temp = game.control.GetLastButton(game.control.LastControllerPressed);
+						int lastbtn = game.control.GetLastButton(game.control.LastControllerPressed);
 						// A value of -1 means no button was pressed this frame, so entry stays
 						// open.
-						if (temp != -1) {
-							SdlGamepad.ButtonIndex btn = ControlManager.ToButton(temp);
+						if (lastbtn != -1) {
+							SdlGamepad.ButtonIndex btn = ControlManager.ToButton(lastbtn);
 							// Pressing the button that is already configured drops any pending
 							// change for this action, which reverts the row.
 							if (game.control.GetActionID(btnaction, game.control.GetController(playernum)) == btn) {
