@@ -168,7 +168,7 @@ public class Control {
 	{
 		get {
 			float mx = 0f;
-			int lim = 1;
+			int maxindex = 1;
 			for (int i = 1; i < 5; i++)
 			{
 				// This temporarily sets id so XAxis reads controller i, then puts it back to 0.
@@ -177,13 +177,13 @@ public class Control {
 				id = i;
 				if (Mathf.Abs(XAxis) > Mathf.Abs(mx))
 				{
-					lim = i;
+					maxindex = i;
 					mx = XAxis;
 				}
 			}
 			id = 0;
 			
-			lastindex = lim;
+			lastindex = maxindex;
 			
 			return mx;
 		}
@@ -194,19 +194,19 @@ public class Control {
 		get {
 			float my = 0f;
 			
-			int lim = 1;
+			int maxindex = 1;
 			for (int i = 1; i < 5; i++)
 			{
 				id = i;
 				if (Mathf.Abs(YAxis) > Mathf.Abs(my))
 				{
-					lim = i;
+					maxindex = i;
 					my = YAxis;
 				}
 			}
 			id = 0;
 			
-			lastindex = lim;
+			lastindex = maxindex;
 			
 			return my;
 		}
