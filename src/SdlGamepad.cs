@@ -72,7 +72,7 @@ public class SdlGamepad : Gamepad
     /// </summary>
     private float getAxis(SDL.SDL_GameControllerAxis axis)
     {
-        return Mathf.Max(-1f, (float)SDL.SDL_GameControllerGetAxis(this.mController, axis) / 32767f);
+        return Mathf.Max(-1f, SDL.SDL_GameControllerGetAxis(this.mController, axis) / 32767f);
     }
 
     private IntPtr mController;
