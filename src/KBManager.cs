@@ -305,8 +305,8 @@ public class KBManager
     {
         // First throws when no action holds the code, so check KeyInUse before calling. Only the
         // first matching action is unbound.
-        KeyValuePair<string, KeyCode> key = keymap[playerid].First(kvp => kvp.Value == code);
+        KeyValuePair<string, KeyCode> pair = keymap[playerid].First(kvp => kvp.Value == code);
 
-        keymap[playerid][key.Key] = KeyCode.None;
+        keymap[playerid][pair.Key] = KeyCode.None;
     }
 }
