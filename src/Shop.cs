@@ -6,7 +6,7 @@ using System.Linq;
 /// <summary>
 /// Between-rounds shop state. It slides in, counts down CLOSINGTIME seconds while players move a
 /// cursor over three item slots, applies the chosen item to every player and then slides out into
-/// the next wave. An item id (0-45) indexes text2, descwave, memorytype, the "shop-item" sprites
+/// the next wave. An item id (0-45) indexes itemnames, descwave, memorytype, the "shop-item" sprites
 /// and the cases in ProcessUpgrade all at once. Adding an item therefore needs an entry in each of
 /// these, at the same position.
 /// </summary>
@@ -21,9 +21,9 @@ public class Shop : GameState
     private List<int> memorytype;
     private List<int> banlist;
     private List<int> rollinghats;
-    private List<string> text1;
-    private List<string> text2;
-    private List<string> text3;
+    private List<string> headertexts;
+    private List<string> itemnames;
+    private List<string> footertexts;
     private List<string> descwave;
     private List<string> descwavehat;
     private int[] sloteffect;
@@ -209,199 +209,199 @@ public class Shop : GameState
         this.memorytype.Add(2);
         this.memorytype.Add(1);
         this.memorytype.Add(2);
-        this.text1 = new List<string>();
-        this.text1.Add("Installs a Crustacean Integration Module on the Primary Axle within the Combustion Replicator to enable ");
-        this.text1.Add("Enhances the pistons of the Skeleton Grinder to crush skulls more effectively and awesomely, allowing ");
-        this.text1.Add("We uh...kinda lost your Bubble Clot Inhibitor. You can replace it with this Asynchronous Respirator for ");
-        this.text1.Add("Hey! You should try out ");
-        this.text1.Add("If you're a fish, don't miss this dish: ");
-        this.text1.Add("Tired of getting kicked off of daytime TV talkshows? Get yourself the all-new wonder product: ");
-        this.text1.Add("You bet your round, sculpted butt we're excited to give you ");
-        this.text1.Add("I was taking a walk in the park one day when I realized how much you'd like ");
-        this.text1.Add("Are you a man, or a mouse? A man chooses nothing. A mouse chooses ");
-        this.text1.Add("A buddy of mine was telling me about this new disease spreading overseas that infects the victim with ");
-        this.text1.Add("There once was this goat heralded as the Prophet for predicting the coming of ");
-        this.text1.Add("This morning there was a message in my cereal that said you wanted ");
-        this.text1.Add("Let me tell you, I just hate those fortune cookies that suggest you get ");
-        this.text1.Add("I'm ordering a couple pizzas. What toppings do you want? On mine, I'm definitely getting ");
-        this.text1.Add("If your mobile phone contract is ending soon, I suggest you upgrade your plan and get ");
-        this.text1.Add("Studies suggest that it's liable to make you a more violent individual, but you should really pick ");
-        this.text1.Add("Keep calm and enjoy ");
-        this.text1.Add("No matter what happens, never forget who it was that gave you ");
-        this.text1.Add("When the going gets tough, the tough get ");
-        this.text1.Add("Look, I know you've had it up to here with ");
-        this.text1.Add("This is an exclusive! You're the only one ever to receive ");
-        this.text1.Add("My sister was bitten by a moose once. No, really! She had to medicate the wound using ");
-        this.text1.Add("Don't judge a book by its cover! Who knows, you may end up really liking ");
-        this.text1.Add("Look, we need to talk. We care about you, and that's why you need to kick your addiction to ");
-        this.text1.Add("Go! Right now! Get ");
-        this.text1.Add("As soon as your new drivers are done downloading and installing you should receive ");
-        this.text1.Add("System.Exception.FileNotFound: Unable to locate resource: ");
-        this.text1.Add("Is it Shop Time already? Quickly, generate a description for ");
-        this.text1.Add("It's a bird! It's a plane! It's ");
-        this.text1.Add("Time. Is. Ticking! If you need help deciding what to pick, I would suggest ");
-        this.text1.Add("Out of what's available, your best bet is to probably go with ");
-        this.text1.Add("There used to be an overpowered weapon here. It's gone now. All that's left is ");
-        this.text1.Add("It's a bird! It's a plane! It's ");
-        this.text1.Add("Good news! You're finally respected enough to gain access to ");
-        this.text1.Add("A friend of mine is having a problem to do with ");
-        this.text1.Add("You would not believe how much effort is involved in acquiring ");
-        this.text1.Add("Accented characters aren't supported, so we had to rename ");
-        this.text1.Add("You know what's hard to find in stores these days? Something I like to call ");
-        this.text1.Add("As revealed on Kickstopper, the 250k stretch goal upgrade: ");
-        this.text1.Add("Before high-definition graphics were a thing, you couldn't even have ");
-        this.text1.Add("You won't believe these 7 crazy things you can do with ");
-        this.text1.Add("The only thing cuter than a basket of kittens is a basket of kittens with ");
-        this.text1.Add("Surgeon General's Warning: Waterproof cigars may contain ");
-        this.text1.Add("This description was created for the tutorial, but made its way in-game using the power of ");
-        this.text1.Add("Drinking too much salt water may cause you to hallucinate visions of ");
-        this.text1.Add("The Atlantis Government doesn't want you to know about their secret project: ");
-        this.text1.Add("If you're reading this, you probably don't just choose randomly and actually want ");
-        this.text1.Add("My friend used to say, \"Love Letters are the new fried chicken!\" in reference to ");
-        this.text1.Add("It doesn't matter how much you complain. We're not getting rid of ");
-        this.text1.Add("Half of the battle is knowing when to pick ");
-        this.text1.Add("You thought you were getting a new pet for your birthday but all you got was ");
-        this.text1.Add("Tired of figuring out what to pick? Go with the celebrity-endorsed choice: ");
-        this.text1.Add("For my New Years Resolution I promised I would stop having ");
-        this.text1.Add("You can take a basketball to the face, or you can take ");
-        this.text1.Add("I hope this |4|red text|0| doesn't discourage you too much from picking ");
-        this.text1.Add("The gift of heavy hands has offered you ");
-        this.text1.Add("You just found a secret that warps you straight to the ending. Just kidding! It's only ");
-        this.text1.Add("Share this on social media for a chance to win ");
-        this.text1.Add("New flavor text means new upgrades, such as ");
-        this.text1.Add("It's only funny until someone gets ");
-        this.text1.Add("Maybe you're born with it. Maybe it's ");
-        this.text1.Add("Good? Bad? You're the one with ");
-        this.text1.Add("When the moon hits your eye like a big pizza pie, that's ");
-        this.text1.Add("Stop me if you've heard this one before: ");
-        this.text1.Add("Ask not what your country can do for you. Ask what you can do for ");
-        this.text1.Add("Is this pure applesauce? Or does it have ");
-        this.text2 = new List<string>();
-        this.text2.Add("enhanced time dilation");
-        this.text2.Add("more friends");
-        this.text2.Add("way too many friends");
-        this.text2.Add("an innovative new control scheme");
-        this.text2.Add("party-vision");
-        this.text2.Add("this brand new hat");
-        this.text2.Add("cookies for breakfast");
-        this.text2.Add("an extra arm, or two");
-        this.text2.Add("increased bullet hardness");
-        this.text2.Add("a reinforced tailfin");
-        this.text2.Add("rapid fire");
-        this.text2.Add("this brand new hat");
+        this.headertexts = new List<string>();
+        this.headertexts.Add("Installs a Crustacean Integration Module on the Primary Axle within the Combustion Replicator to enable ");
+        this.headertexts.Add("Enhances the pistons of the Skeleton Grinder to crush skulls more effectively and awesomely, allowing ");
+        this.headertexts.Add("We uh...kinda lost your Bubble Clot Inhibitor. You can replace it with this Asynchronous Respirator for ");
+        this.headertexts.Add("Hey! You should try out ");
+        this.headertexts.Add("If you're a fish, don't miss this dish: ");
+        this.headertexts.Add("Tired of getting kicked off of daytime TV talkshows? Get yourself the all-new wonder product: ");
+        this.headertexts.Add("You bet your round, sculpted butt we're excited to give you ");
+        this.headertexts.Add("I was taking a walk in the park one day when I realized how much you'd like ");
+        this.headertexts.Add("Are you a man, or a mouse? A man chooses nothing. A mouse chooses ");
+        this.headertexts.Add("A buddy of mine was telling me about this new disease spreading overseas that infects the victim with ");
+        this.headertexts.Add("There once was this goat heralded as the Prophet for predicting the coming of ");
+        this.headertexts.Add("This morning there was a message in my cereal that said you wanted ");
+        this.headertexts.Add("Let me tell you, I just hate those fortune cookies that suggest you get ");
+        this.headertexts.Add("I'm ordering a couple pizzas. What toppings do you want? On mine, I'm definitely getting ");
+        this.headertexts.Add("If your mobile phone contract is ending soon, I suggest you upgrade your plan and get ");
+        this.headertexts.Add("Studies suggest that it's liable to make you a more violent individual, but you should really pick ");
+        this.headertexts.Add("Keep calm and enjoy ");
+        this.headertexts.Add("No matter what happens, never forget who it was that gave you ");
+        this.headertexts.Add("When the going gets tough, the tough get ");
+        this.headertexts.Add("Look, I know you've had it up to here with ");
+        this.headertexts.Add("This is an exclusive! You're the only one ever to receive ");
+        this.headertexts.Add("My sister was bitten by a moose once. No, really! She had to medicate the wound using ");
+        this.headertexts.Add("Don't judge a book by its cover! Who knows, you may end up really liking ");
+        this.headertexts.Add("Look, we need to talk. We care about you, and that's why you need to kick your addiction to ");
+        this.headertexts.Add("Go! Right now! Get ");
+        this.headertexts.Add("As soon as your new drivers are done downloading and installing you should receive ");
+        this.headertexts.Add("System.Exception.FileNotFound: Unable to locate resource: ");
+        this.headertexts.Add("Is it Shop Time already? Quickly, generate a description for ");
+        this.headertexts.Add("It's a bird! It's a plane! It's ");
+        this.headertexts.Add("Time. Is. Ticking! If you need help deciding what to pick, I would suggest ");
+        this.headertexts.Add("Out of what's available, your best bet is to probably go with ");
+        this.headertexts.Add("There used to be an overpowered weapon here. It's gone now. All that's left is ");
+        this.headertexts.Add("It's a bird! It's a plane! It's ");
+        this.headertexts.Add("Good news! You're finally respected enough to gain access to ");
+        this.headertexts.Add("A friend of mine is having a problem to do with ");
+        this.headertexts.Add("You would not believe how much effort is involved in acquiring ");
+        this.headertexts.Add("Accented characters aren't supported, so we had to rename ");
+        this.headertexts.Add("You know what's hard to find in stores these days? Something I like to call ");
+        this.headertexts.Add("As revealed on Kickstopper, the 250k stretch goal upgrade: ");
+        this.headertexts.Add("Before high-definition graphics were a thing, you couldn't even have ");
+        this.headertexts.Add("You won't believe these 7 crazy things you can do with ");
+        this.headertexts.Add("The only thing cuter than a basket of kittens is a basket of kittens with ");
+        this.headertexts.Add("Surgeon General's Warning: Waterproof cigars may contain ");
+        this.headertexts.Add("This description was created for the tutorial, but made its way in-game using the power of ");
+        this.headertexts.Add("Drinking too much salt water may cause you to hallucinate visions of ");
+        this.headertexts.Add("The Atlantis Government doesn't want you to know about their secret project: ");
+        this.headertexts.Add("If you're reading this, you probably don't just choose randomly and actually want ");
+        this.headertexts.Add("My friend used to say, \"Love Letters are the new fried chicken!\" in reference to ");
+        this.headertexts.Add("It doesn't matter how much you complain. We're not getting rid of ");
+        this.headertexts.Add("Half of the battle is knowing when to pick ");
+        this.headertexts.Add("You thought you were getting a new pet for your birthday but all you got was ");
+        this.headertexts.Add("Tired of figuring out what to pick? Go with the celebrity-endorsed choice: ");
+        this.headertexts.Add("For my New Years Resolution I promised I would stop having ");
+        this.headertexts.Add("You can take a basketball to the face, or you can take ");
+        this.headertexts.Add("I hope this |4|red text|0| doesn't discourage you too much from picking ");
+        this.headertexts.Add("The gift of heavy hands has offered you ");
+        this.headertexts.Add("You just found a secret that warps you straight to the ending. Just kidding! It's only ");
+        this.headertexts.Add("Share this on social media for a chance to win ");
+        this.headertexts.Add("New flavor text means new upgrades, such as ");
+        this.headertexts.Add("It's only funny until someone gets ");
+        this.headertexts.Add("Maybe you're born with it. Maybe it's ");
+        this.headertexts.Add("Good? Bad? You're the one with ");
+        this.headertexts.Add("When the moon hits your eye like a big pizza pie, that's ");
+        this.headertexts.Add("Stop me if you've heard this one before: ");
+        this.headertexts.Add("Ask not what your country can do for you. Ask what you can do for ");
+        this.headertexts.Add("Is this pure applesauce? Or does it have ");
+        this.itemnames = new List<string>();
+        this.itemnames.Add("enhanced time dilation");
+        this.itemnames.Add("more friends");
+        this.itemnames.Add("way too many friends");
+        this.itemnames.Add("an innovative new control scheme");
+        this.itemnames.Add("party-vision");
+        this.itemnames.Add("this brand new hat");
+        this.itemnames.Add("cookies for breakfast");
+        this.itemnames.Add("an extra arm, or two");
+        this.itemnames.Add("increased bullet hardness");
+        this.itemnames.Add("a reinforced tailfin");
+        this.itemnames.Add("rapid fire");
+        this.itemnames.Add("this brand new hat");
         // Each Spooky branch adds exactly one string, so ids 12-16 stay aligned with the weapon
         // cases in ProcessUpgrade whichever text is used.
         if (Game1.Spooky)
-            this.text2.Add("volatile packages of pure sugar");
+            this.itemnames.Add("volatile packages of pure sugar");
         else
-            this.text2.Add("a brand new boomstick");
+            this.itemnames.Add("a brand new boomstick");
         if (Game1.Spooky)
-            this.text2.Add("some stale candy corn");
+            this.itemnames.Add("some stale candy corn");
         else
-            this.text2.Add("a lint-free machine gun");
+            this.itemnames.Add("a lint-free machine gun");
         if (Game1.Spooky)
-            this.text2.Add("some heavy-duty swirl candy");
+            this.itemnames.Add("some heavy-duty swirl candy");
         else
-            this.text2.Add("an entire freakin' cannon");
+            this.itemnames.Add("an entire freakin' cannon");
         if (Game1.Spooky)
-            this.text2.Add("a lifetime supply of candy");
+            this.itemnames.Add("a lifetime supply of candy");
         else
-            this.text2.Add("a sciencey 'pew-pew' machine");
+            this.itemnames.Add("a sciencey 'pew-pew' machine");
         if (Game1.Spooky)
-            this.text2.Add("a bunch of hard candy");
+            this.itemnames.Add("a bunch of hard candy");
         else
-            this.text2.Add("a kinda gross mucus launcher");
-        this.text2.Add("a safe place to play");
-        this.text2.Add("severe loneliness");
-        this.text2.Add("a brand new home");
-        this.text2.Add("molecule miniturizing formula");
-        this.text2.Add("a high-friction gun barrel");
-        this.text2.Add("absolutely butts");
-        this.text2.Add("a horrible night to have a curse");
-        this.text2.Add("a rainbow arsenal");
-        this.text2.Add("growth hormones");
-        this.text2.Add("reduced buoyancy");
-        this.text2.Add("the eyes of an eagle");
-        this.text2.Add("a lousy cameraperson");
-        this.text2.Add("an emergency fish-aid kit");
-        this.text2.Add("a complete makeover");
-        this.text2.Add("super rubbery scales");
-        this.text2.Add("the ol' bait and switch");
-        this.text2.Add("a Friendship Tether");
-        this.text2.Add("reduced gravity");
-        this.text2.Add("a cloaking field");
-        this.text2.Add("an awkward silence");
-        this.text2.Add("slow-motion reloading");
-        this.text2.Add("attractive personalities");
-        this.text2.Add("repulsive personalities");
-        this.text2.Add("a school of fish");
-        this.text2.Add("local splitscreen");
-        this.text2.Add("frictionless waters");
-        this.text2.Add("the planet's energy");
-        this.text2.Add("this brand new hat");
-        this.text2.Add("the glorious staff roll");
+            this.itemnames.Add("a kinda gross mucus launcher");
+        this.itemnames.Add("a safe place to play");
+        this.itemnames.Add("severe loneliness");
+        this.itemnames.Add("a brand new home");
+        this.itemnames.Add("molecule miniturizing formula");
+        this.itemnames.Add("a high-friction gun barrel");
+        this.itemnames.Add("absolutely butts");
+        this.itemnames.Add("a horrible night to have a curse");
+        this.itemnames.Add("a rainbow arsenal");
+        this.itemnames.Add("growth hormones");
+        this.itemnames.Add("reduced buoyancy");
+        this.itemnames.Add("the eyes of an eagle");
+        this.itemnames.Add("a lousy cameraperson");
+        this.itemnames.Add("an emergency fish-aid kit");
+        this.itemnames.Add("a complete makeover");
+        this.itemnames.Add("super rubbery scales");
+        this.itemnames.Add("the ol' bait and switch");
+        this.itemnames.Add("a Friendship Tether");
+        this.itemnames.Add("reduced gravity");
+        this.itemnames.Add("a cloaking field");
+        this.itemnames.Add("an awkward silence");
+        this.itemnames.Add("slow-motion reloading");
+        this.itemnames.Add("attractive personalities");
+        this.itemnames.Add("repulsive personalities");
+        this.itemnames.Add("a school of fish");
+        this.itemnames.Add("local splitscreen");
+        this.itemnames.Add("frictionless waters");
+        this.itemnames.Add("the planet's energy");
+        this.itemnames.Add("this brand new hat");
+        this.itemnames.Add("the glorious staff roll");
         // Closing phrases, chosen independently of the item.
-        this.text3 = new List<string>();
-        this.text3.Add(". How'd we pay for it, you ask? By putting the fun back into crowdfunding!");
-        this.text3.Add(", if it suits your fancy. You cute little thing, you!");
-        this.text3.Add("...n-not that I want you to, b-b-baka... Tsundere tropes suck!");
-        this.text3.Add(", but it's not my fault if your mum finds out!");
-        this.text3.Add(". It reminds me of when I was young...");
-        this.text3.Add(". It's even better than that game everyone keeps talking about!");
-        this.text3.Add(". This upgrade is seriously OP (maybe)!");
-        this.text3.Add("! Grab it before the game gets rebalanced!");
-        this.text3.Add("...You owe me, though. You owe me big time. Like, really big.");
-        this.text3.Add(". So what do you say? That strike your fancy?");
-        this.text3.Add("...but your senpai still won't notice you...");
-        this.text3.Add(" dot tumbler dot com.");
-        this.text3.Add("...But one of these days it's gonna bite you from behind.");
-        this.text3.Add(". This one's crucial for speedruns!");
-        this.text3.Add(". Banned in tournament play!");
-        this.text3.Add(". According to the strategy guide, this one's kinda \"meh\".");
-        this.text3.Add(". I saw it in a Let's Play video!");
-        this.text3.Add(". Handy for getting at those hard-to-reach places.");
-        this.text3.Add("! It was all over the Twitterverse a few hours back!");
-        this.text3.Add(". It also comes with free Wi-Fi. So there's that, too.");
-        this.text3.Add(". Online reviews are kind of all over the place as usual, though.");
-        this.text3.Add(". Why are you still reading this? Just pick it already!");
-        this.text3.Add("...Just...wash your hands first. You're filthy!");
-        this.text3.Add(". It sure beats having a gambling problem, that's for sure!");
-        this.text3.Add(" and with that by your side, there's nothing you can't do!");
-        this.text3.Add(". And I better not be hearing any complaints about fairness, either!");
-        this.text3.Add(" but it's up to YOU to prove all that R&D was worth the time and money.");
-        this.text3.Add("! It's super effective!");
-        this.text3.Add(". It's a secret to everybody.");
-        this.text3.Add(". But enough talk - have at you!");
-        this.text3.Add("...but don't cross the streams! Don't cross the rivers, either!");
-        this.text3.Add(". It's even better in 1080p!");
-        this.text3.Add(". You'll probably lose this round if you choose it, though.");
-        this.text3.Add(". Take it, and ride into the sunset!");
-        this.text3.Add(". Make your parents proud! Your sad, disappointed parents.");
-        this.text3.Add(". Do not microwave!");
-        this.text3.Add(" - but if you're not satisfied, you can always sell it online!");
-        this.text3.Add(". It's something you actually CAN take from strangers!");
-        this.text3.Add(", because it's as satisfying as shorts in the winter time!");
-        this.text3.Add(", for those long, boring car rides.");
-        this.text3.Add(". Banned in over 190 countries, but these are international waters!");
-        this.text3.Add(". If this shows up in the Demo version, count yourself lucky.");
-        this.text3.Add(". Only downside is, it tastes like battery acid. Don't ask how I know.");
-        this.text3.Add(". It's not made with real coffee beans, but its got the same kick!");
-        this.text3.Add(", but you're still going to want to have that rash looked at.");
-        this.text3.Add(". It works super well on tablet PCs, too!");
-        this.text3.Add("...and thank you for your kind patronage! Your bill is in the mail.");
-        this.text3.Add(". Without it, you're basically a turd out there.");
-        this.text3.Add("...I mean, let's face it. You're not gonna do any better than that.");
-        this.text3.Add(". This one's platform-exclusive!");
-        this.text3.Add(". Please pick this one. We worked hard implementing it!");
-        this.text3.Add(" - even cats like it!");
-        this.text3.Add(" - because you deserve it!");
-        this.text3.Add("...but one way or another, you'll find out that the dog is dead.");
-        this.text3.Add(". It even comes with a free frozen yogurt!");
-        this.text3.Add("! Grab it while it's hot!");
-        this.text3.Add(". It might leave you feeling sad and empty, though!");
-        this.text3.Add(", but there might be compatibility issues with your current loadout.");
-        this.text3.Add("...ugh, now things are just awkward.");
-        this.text3.Add(" - but beware! All who choose this end up cursed! Sometimes.");
+        this.footertexts = new List<string>();
+        this.footertexts.Add(". How'd we pay for it, you ask? By putting the fun back into crowdfunding!");
+        this.footertexts.Add(", if it suits your fancy. You cute little thing, you!");
+        this.footertexts.Add("...n-not that I want you to, b-b-baka... Tsundere tropes suck!");
+        this.footertexts.Add(", but it's not my fault if your mum finds out!");
+        this.footertexts.Add(". It reminds me of when I was young...");
+        this.footertexts.Add(". It's even better than that game everyone keeps talking about!");
+        this.footertexts.Add(". This upgrade is seriously OP (maybe)!");
+        this.footertexts.Add("! Grab it before the game gets rebalanced!");
+        this.footertexts.Add("...You owe me, though. You owe me big time. Like, really big.");
+        this.footertexts.Add(". So what do you say? That strike your fancy?");
+        this.footertexts.Add("...but your senpai still won't notice you...");
+        this.footertexts.Add(" dot tumbler dot com.");
+        this.footertexts.Add("...But one of these days it's gonna bite you from behind.");
+        this.footertexts.Add(". This one's crucial for speedruns!");
+        this.footertexts.Add(". Banned in tournament play!");
+        this.footertexts.Add(". According to the strategy guide, this one's kinda \"meh\".");
+        this.footertexts.Add(". I saw it in a Let's Play video!");
+        this.footertexts.Add(". Handy for getting at those hard-to-reach places.");
+        this.footertexts.Add("! It was all over the Twitterverse a few hours back!");
+        this.footertexts.Add(". It also comes with free Wi-Fi. So there's that, too.");
+        this.footertexts.Add(". Online reviews are kind of all over the place as usual, though.");
+        this.footertexts.Add(". Why are you still reading this? Just pick it already!");
+        this.footertexts.Add("...Just...wash your hands first. You're filthy!");
+        this.footertexts.Add(". It sure beats having a gambling problem, that's for sure!");
+        this.footertexts.Add(" and with that by your side, there's nothing you can't do!");
+        this.footertexts.Add(". And I better not be hearing any complaints about fairness, either!");
+        this.footertexts.Add(" but it's up to YOU to prove all that R&D was worth the time and money.");
+        this.footertexts.Add("! It's super effective!");
+        this.footertexts.Add(". It's a secret to everybody.");
+        this.footertexts.Add(". But enough talk - have at you!");
+        this.footertexts.Add("...but don't cross the streams! Don't cross the rivers, either!");
+        this.footertexts.Add(". It's even better in 1080p!");
+        this.footertexts.Add(". You'll probably lose this round if you choose it, though.");
+        this.footertexts.Add(". Take it, and ride into the sunset!");
+        this.footertexts.Add(". Make your parents proud! Your sad, disappointed parents.");
+        this.footertexts.Add(". Do not microwave!");
+        this.footertexts.Add(" - but if you're not satisfied, you can always sell it online!");
+        this.footertexts.Add(". It's something you actually CAN take from strangers!");
+        this.footertexts.Add(", because it's as satisfying as shorts in the winter time!");
+        this.footertexts.Add(", for those long, boring car rides.");
+        this.footertexts.Add(". Banned in over 190 countries, but these are international waters!");
+        this.footertexts.Add(". If this shows up in the Demo version, count yourself lucky.");
+        this.footertexts.Add(". Only downside is, it tastes like battery acid. Don't ask how I know.");
+        this.footertexts.Add(". It's not made with real coffee beans, but its got the same kick!");
+        this.footertexts.Add(", but you're still going to want to have that rash looked at.");
+        this.footertexts.Add(". It works super well on tablet PCs, too!");
+        this.footertexts.Add("...and thank you for your kind patronage! Your bill is in the mail.");
+        this.footertexts.Add(". Without it, you're basically a turd out there.");
+        this.footertexts.Add("...I mean, let's face it. You're not gonna do any better than that.");
+        this.footertexts.Add(". This one's platform-exclusive!");
+        this.footertexts.Add(". Please pick this one. We worked hard implementing it!");
+        this.footertexts.Add(" - even cats like it!");
+        this.footertexts.Add(" - because you deserve it!");
+        this.footertexts.Add("...but one way or another, you'll find out that the dog is dead.");
+        this.footertexts.Add(". It even comes with a free frozen yogurt!");
+        this.footertexts.Add("! Grab it while it's hot!");
+        this.footertexts.Add(". It might leave you feeling sad and empty, though!");
+        this.footertexts.Add(", but there might be compatibility issues with your current loadout.");
+        this.footertexts.Add("...ugh, now things are just awkward.");
+        this.footertexts.Add(" - but beware! All who choose this end up cursed! Sometimes.");
         // Wave banner text, indexed by item id. Id 45 (credits) maps to an empty banner. The hat
         // ids 5, 11 and 44 are never read from here, because ProcessUpgrade uses descwavehat for
         // them.
@@ -684,7 +684,7 @@ public class Shop : GameState
         List<Player> players = this.game.data.players;
         while (true)
         {
-            int index = this.game.rand.Next(this.text2.Count);
+            int index = this.game.rand.Next(this.itemnames.Count);
             if (index != 45 && index != this.prev[0] && (index != this.prev[1] && index != this.prev[2]) && (!this.game.data.IsBossRound(this.RID) || !this.bossbanned.Contains(index)) && (!this.playbanned.Contains(index) && !this.banlist.Contains(index)))
             {
                 bool flag = true;
@@ -727,8 +727,8 @@ public class Shop : GameState
     }
 
     /// <summary>
-    /// Builds a description as header + item name + footer. Example: text1[3] + text2[10] +
-    /// text3[21] gives "Hey! You should try out rapid fire. Why are you still reading this? Just
+    /// Builds a description as header + item name + footer. Example: headertexts[3] + itemnames[10] +
+    /// footertexts[21] gives "Hey! You should try out rapid fire. Why are you still reading this? Just
     /// pick it already!". On Easy, or before round 5 outside boss rush, the item name is wrapped in
     /// |2| … |0| markers, the same markup style as the |4|red text|0| header.
     /// </summary>
@@ -738,16 +738,16 @@ public class Shop : GameState
         int index;
         while (true)
         {
-            index = this.game.rand.Next(this.text1.Count);
+            index = this.game.rand.Next(this.headertexts.Count);
             if (index != this.header[0] && index != this.header[1] && index != this.header[2])
             {
-                str = this.text1[index];
+                str = this.headertexts[index];
                 if (!this.game.data.Easy && (this.RID >= 5 || this.game.data.IsBossRush))
                 {
-                    str += this.text2[ability];
+                    str += this.itemnames[ability];
                     break;
                 }
-                str = str + "|2|" + this.text2[ability] + "|0|";
+                str = str + "|2|" + this.itemnames[ability] + "|0|";
                 break;
             }
         }
@@ -757,10 +757,10 @@ public class Shop : GameState
         this.header[this.sloteffect.Length - 1] = index;
         while (true)
         {
-            index = this.game.rand.Next(this.text3.Count);
+            index = this.game.rand.Next(this.footertexts.Count);
             if (index != this.footer[0] && index != this.footer[1] && index != this.footer[2])
             {
-                str += this.text3[index];
+                str += this.footertexts[index];
                 break;
             }
         }
