@@ -684,42 +684,42 @@ public class Shop : GameState
         List<Player> players = this.game.data.players;
         while (true)
         {
-            int index = this.game.rand.Next(this.itemnames.Count);
-            if (index != 45 && index != this.prev[0] && (index != this.prev[1] && index != this.prev[2]) && (!this.game.data.IsBossRound(this.RID) || !this.bossbanned.Contains(index)) && (!this.playbanned.Contains(index) && !this.banlist.Contains(index)))
+            int itemid = this.game.rand.Next(this.itemnames.Count);
+            if (itemid != 45 && itemid != this.prev[0] && (itemid != this.prev[1] && itemid != this.prev[2]) && (!this.game.data.IsBossRound(this.RID) || !this.bossbanned.Contains(itemid)) && (!this.playbanned.Contains(itemid) && !this.banlist.Contains(itemid)))
             {
-                bool flag = true;
-                for (int index1 = this.sloteffect.Length - 1; index1 >= 0; --index1)
+                bool unused = true;
+                for (int i = this.sloteffect.Length - 1; i >= 0; --i)
                 {
-                    if (index == this.sloteffect[index1])
+                    if (itemid == this.sloteffect[i])
                     {
-                        flag = false;
+                        unused = false;
                         break;
                     }
                 }
-                if (flag)
+                if (unused)
                 {
                     // Weapon items are skipped when the first player already holds that weapon.
                     // The pairs match the SetWeapon calls in ProcessUpgrade: 12→2, 13→1, 14→4,
                     // 15→3, 16→5.
-                    if (index == 12 && players[0].Weapon == 2)
+                    if (itemid == 12 && players[0].Weapon == 2)
                         continue;
-                    else if (index == 13 && players[0].Weapon == 1)
+                    else if (itemid == 13 && players[0].Weapon == 1)
                         continue;
-                    else if (index == 14 && players[0].Weapon == 4)
+                    else if (itemid == 14 && players[0].Weapon == 4)
                         continue;
-                    else if (index == 15 && players[0].Weapon == 3)
+                    else if (itemid == 15 && players[0].Weapon == 3)
                         continue;
-                    else if (index == 16 && players[0].Weapon == 5)
+                    else if (itemid == 16 && players[0].Weapon == 5)
                         continue;
                     // Once any hat is placed, all three hat ids are banned, so a shop shows at
                     // most one hat. These bans last until CommonSetup clears playbanned.
-                    if (this.IsHat(index))
+                    if (this.IsHat(itemid))
                     {
                         this.playbanned.Add(5);
                         this.playbanned.Add(11);
                         this.playbanned.Add(44);
                     }
-                    this.sloteffect[slot] = index;
+                    this.sloteffect[slot] = itemid;
                     break;
                 }
             }
@@ -793,7 +793,7 @@ public class Shop : GameState
     /// </summary>
     private void ProcessUpgrade()
     {
-        int num1 = -1;
+        int hatid = -1;
         List<Player> players = this.game.data.players;
         switch (this.sloteffect[this.cursorpos])
         {
@@ -824,18 +824,18 @@ public class Shop : GameState
                 // from the last HATWINDOW hats handed out. No hat is put on here, so nothing is
                 // recorded or tallied twice. This needs more than HATWINDOW + 1 hats, otherwise
                 // the loop never ends.
-                do num1 = this.game.rand.Next(Player.HATS);
-                while (num1 == (int)players[0].Hattribute || this.rollinghats.Contains(num1));
+                do hatid = this.game.rand.Next(Player.HATS);
+                while (hatid == (int)players[0].Hattribute || this.rollinghats.Contains(hatid));
                 // rollinghats is a sliding window holding at most HATWINDOW ids, with the oldest
                 // dropped first.
-                this.rollinghats.Add(num1);
+                this.rollinghats.Add(hatid);
                 if (this.rollinghats.Count > Shop.HATWINDOW)
                     this.rollinghats.RemoveAt(0);
                 foreach (Player player in players)
                 {
                     // Players with no lives left don't receive the hat.
-                    if (player.Lives > 0 && num1 != -1)
-                        player.ApplyHat(num1);
+                    if (player.Lives > 0 && hatid != -1)
+                        player.ApplyHat(hatid);
                 }
                 break;
             case 6:
@@ -1024,12 +1024,12 @@ public class Shop : GameState
             this.game.SetAchievement(13);
         if (players.Any(pc => pc.HasHat(Hat.Hattr.MASK)) && players.Any(pc => pc.HasCape))
             this.game.SetAchievement(15);
-        // Hat items take their banner from the rolled hat. num1 can only still be -1 if one of the
+        // Hat items take their banner from the rolled hat. hatid can only still be -1 if one of the
         // hat cases didn't run.
         if (this.sloteffect[this.cursorpos] == 5 || this.sloteffect[this.cursorpos] == 11 || this.sloteffect[this.cursorpos] == 44)
         {
-            if (num1 > -1)
-                this.game.data.waveupgrade = this.descwavehat[num1];
+            if (hatid > -1)
+                this.game.data.waveupgrade = this.descwavehat[hatid];
             else
                 this.game.data.waveupgrade = "HAT ID ERROR ???";
         }
@@ -1113,7 +1113,7 @@ public class Shop : GameState
                 }
                 else
                 {
-                    int cursorpos = this.cursorpos;
+                    int oldcursorpos = this.cursorpos;
                     if (this.game.KeyPressedByPlayers("Right") && this.cursorpos < 2)
                     {
                         ++this.cursorpos;
@@ -1124,7 +1124,7 @@ public class Shop : GameState
                         --this.cursorpos;
                         this.game.sfx.Play("menuup");
                     }
-                    if (cursorpos != this.cursorpos)
+                    if (oldcursorpos != this.cursorpos)
                     {
                         // Slot 0 → (-12, 27), slot 1 → (116, 51), slot 2 → (244, 27). The middle
                         // slot sits 24 higher, like its item.
