@@ -1128,8 +1128,8 @@ public class Shop : GameState
                     {
                         // Slot 0 → (-12, 27), slot 1 → (116, 51), slot 2 → (244, 27). The middle
                         // slot sits 24 higher, like its item.
-                        this.cursorfc.x = (float)(-12 + 128 * this.cursorpos);
-                        this.cursorfc.y = (float)(27 + (this.cursorpos % 2 == 1 ? 24 : 0));
+                        this.cursorfc.x = -12 + 128 * this.cursorpos;
+                        this.cursorfc.y = 27 + (this.cursorpos % 2 == 1 ? 24 : 0);
                         if (this.cursorpos == 0)
                             this.leftarrow.isVisible = false;
                         else
