@@ -872,9 +872,9 @@ public class Player : Ship
             }
             else //multi-confetti shots: shotgun and PEL
             {
-                int blarg;
-                if (btype == 5) blarg = 3; else blarg = 9;
-                for (int x = 0; x < blarg; x++)
+                int confetticount;
+                if (btype == 5) confetticount = 3; else confetticount = 9;
+                for (int x = 0; x < confetticount; x++)
                 {
                     ImageEffect _i = new ImageEffect(game, 1, shotpos, new Vector2(8, game.rand.Next(15) - 7), (0.9f + (float)game.rand.NextDouble() * 0.06f), 0.333f + game.rand.Next(30) * 0.0167f);
                     _i.SetColor(Wave.ConfettiColor(game.rand.Next(11)));
@@ -1355,7 +1355,7 @@ public class Player : Ship
             if (hat == null)
                 ApplyHat(41); //turn RLK
             else
-                ApplyHat(((int)hat.Hattribute + 1) % 45);
+                ApplyHat(((int)hat.Hattribute + 1) % Player.HATS);
         }
         if (Game1.Cheats && Input.GetKeyDown(KeyCode.I))
         {
