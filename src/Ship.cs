@@ -236,18 +236,18 @@ public class Ship : FContainer
       return;
       }
 
-    int num;
+    int confetticount;
 
     if(game.data.players.Any((pc) => pc.PartyVision) || game.data.players.Any((pc) => pc.HasHat(Hat.Hattr.CLOWN)))
       {
-      num = confetti * 2;
+      confetticount = confetti * 2;
       }
     else
       {
-      num = confetti;
+      confetticount = confetti;
       }
 
-    CreateConfetti(game, wavestage, pos, num);
+    CreateConfetti(game, wavestage, pos, confetticount);
 
     if(removechildren)
       {
