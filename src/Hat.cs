@@ -567,16 +567,16 @@ public class HatComm : Hat
 
         player = p;
 
-        int L = 210;
+        int traillength = 210;
         // Builds 209 segments (i runs 1..209) spaced 4 px apart, starting 14 px behind the fish
         // and 4 px lower in y, so the trail starts laid out straight.
-        for (int i = 1; i < L; i++)
+        for (int i = 1; i < traillength; i++)
             AddPart(p.Position - new Vector2(i * 4 + 10, 4));
 
         // Fades the last 19 segments. trail[208] gets 0.05 and trail[190] gets 0.95, so the tail
-        // end thins out. The indexes depend on the list holding exactly L - 1 entries.
+        // end thins out. The indexes depend on the list holding exactly traillength - 1 entries.
         for (int i = 1; i < 20; i++)
-            trail[L - i - 1].alpha = 0.05f * i;
+            trail[traillength - i - 1].alpha = 0.05f * i;
 
         cooldown = 0;
 
@@ -921,19 +921,19 @@ public class HatFez : Hat
                                           foam.Count < 2 ? 34 : 33,
                                           new Vector2(game.rand.Next(24) * 20 - 160,
                                                       game.rand.Next(15) * 20 - 140));
-                    bool ok = false;
+                    bool overlaps = false;
                     Rect r = b.gHitbox();
                     foreach (Bullet fo in foam)
                     {
-                        // ok is true when the candidate overlaps one already picked. Such
+                        // overlaps is true when the candidate overlaps one already picked. Such
                         // candidates are dropped and a new spot is drawn.
                         if (fo.gHitbox().CheckIntersect(r))
                         {
-                            ok = true;
+                            overlaps = true;
                             break;
                         }
                     }
-                    if (!ok)
+                    if (!overlaps)
                         foam.Add(b);
                 }
                 foreach (Bullet f in foam)
