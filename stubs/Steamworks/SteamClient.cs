@@ -1,5 +1,5 @@
 // A plain stand-in for the Steam client behind Steamworks.NET's static API classes, written from the
-// game's callers (src/steamscript.cs). One local user; awards and leaderboards are kept in
+// game's callers (src/SteamScript.cs). One local user; awards and leaderboards are kept in
 // SteamStats.txt and the cloud files in a folder, both under Application.dataPath.
 using System;
 using System.Collections.Generic;

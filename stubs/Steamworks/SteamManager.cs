@@ -1,5 +1,5 @@
 // A plain stand-in for the Steam client's SteamManager (the Steamworks.NET example singleton),
-// written from the game's callers (src/steamscript.cs). Nothing else here talks to Steam.
+// written from the game's callers (src/SteamScript.cs). Nothing else here talks to Steam.
 using UnityEngine;
 using Steamworks;
 

@@ -1,5 +1,5 @@
 // A plain stand-in for the Steamworks.NET binding of the Steam client: its handles, enums, result
-// structs and callback registration, written from the game's callers (src/steamscript.cs).
+// structs and callback registration, written from the game's callers (src/SteamScript.cs).
 using System.Collections.Generic;
 
 namespace Steamworks
