@@ -327,10 +327,10 @@ public class SteamScript
     /// </summary>
     public LeaderboardStats GetMyLeaderboardScore()
     {
-        LeaderboardEntry_t m_LeaderboardEntry;
-        bool gotit = SteamUserStats.GetDownloadedLeaderboardEntry(m_SteamLeaderboardEntries, 0, out m_LeaderboardEntry, null, 0 );
+        LeaderboardEntry_t entry;
+        bool gotit = SteamUserStats.GetDownloadedLeaderboardEntry(m_SteamLeaderboardEntries, 0, out entry, null, 0 );
         if (gotit)
-            return new LeaderboardStats(SteamFriends.GetFriendPersonaName(m_LeaderboardEntry.m_steamIDUser), m_LeaderboardEntry.m_nScore, m_LeaderboardEntry.m_nGlobalRank);
+            return new LeaderboardStats(SteamFriends.GetFriendPersonaName(entry.m_steamIDUser), entry.m_nScore, entry.m_nGlobalRank);
         else
             return new LeaderboardStats(String.Empty, -1, -1);
     }
@@ -340,10 +340,10 @@ public class SteamScript
     /// </summary>
     public LeaderboardStats GetLeaderboardEntry(int id)
     {
-        LeaderboardEntry_t m_LeaderboardEntry;
-        bool gotit = SteamUserStats.GetDownloadedLeaderboardEntry(m_SteamLeaderboardEntries, id, out m_LeaderboardEntry, null, 0 );
+        LeaderboardEntry_t entry;
+        bool gotit = SteamUserStats.GetDownloadedLeaderboardEntry(m_SteamLeaderboardEntries, id, out entry, null, 0 );
         if (gotit)
-            return new LeaderboardStats(SteamFriends.GetFriendPersonaName(m_LeaderboardEntry.m_steamIDUser), m_LeaderboardEntry.m_nScore, m_LeaderboardEntry.m_nGlobalRank);
+            return new LeaderboardStats(SteamFriends.GetFriendPersonaName(entry.m_steamIDUser), entry.m_nScore, entry.m_nGlobalRank);
         else
             return new LeaderboardStats(String.Empty, -1, -1);
     }
@@ -388,9 +388,9 @@ public class SteamScript
     /// </summary>
     public void DoCloudSave()
     {
-        String d = game.GetSaveData();
-        byte[] data = new Byte[d.Length*2];
-        Buffer.BlockCopy(d.ToCharArray(), 0, data, 0, data.Length);
+        String saveData = game.GetSaveData();
+        byte[] data = new Byte[saveData.Length*2];
+        Buffer.BlockCopy(saveData.ToCharArray(), 0, data, 0, data.Length);
         if (SteamRemoteStorage.FileWrite(FNAME, data, data.Length))
             Debug.Log("Cloud write successful: " + data.Length + " bytes written.");
         else
