@@ -226,8 +226,7 @@ public class SteamScript
                 foreach (Achievement_t ach in m_Achievements)
                 {
                     bool unlocked = ach.m_bAchieved;
-                    bool ret = SteamUserStats.GetAchievement(ach.m_strName, out ach.m_bAchieved);
-                    if (ret)
+                    if (SteamUserStats.GetAchievement(ach.m_strName, out ach.m_bAchieved))
                     {
                         // Sets again an unlock made before the stats arrived; its store is still queued.
                         if (unlocked && !ach.m_bAchieved)
@@ -328,8 +327,7 @@ public class SteamScript
     public LeaderboardStats GetMyLeaderboardScore()
     {
         LeaderboardEntry_t entry;
-        bool gotit = SteamUserStats.GetDownloadedLeaderboardEntry(m_SteamLeaderboardEntries, 0, out entry, null, 0 );
-        if (gotit)
+        if (SteamUserStats.GetDownloadedLeaderboardEntry(m_SteamLeaderboardEntries, 0, out entry, null, 0 ))
             return new LeaderboardStats(SteamFriends.GetFriendPersonaName(entry.m_steamIDUser), entry.m_nScore, entry.m_nGlobalRank);
         else
             return new LeaderboardStats(String.Empty, -1, -1);
@@ -341,8 +339,7 @@ public class SteamScript
     public LeaderboardStats GetLeaderboardEntry(int id)
     {
         LeaderboardEntry_t entry;
-        bool gotit = SteamUserStats.GetDownloadedLeaderboardEntry(m_SteamLeaderboardEntries, id, out entry, null, 0 );
-        if (gotit)
+        if (SteamUserStats.GetDownloadedLeaderboardEntry(m_SteamLeaderboardEntries, id, out entry, null, 0 ))
             return new LeaderboardStats(SteamFriends.GetFriendPersonaName(entry.m_steamIDUser), entry.m_nScore, entry.m_nGlobalRank);
         else
             return new LeaderboardStats(String.Empty, -1, -1);
@@ -412,8 +409,7 @@ public class SteamScript
         if (!m_bRequestedStats)
         {
             // Retried each frame until Steam accepts the request.
-            bool bSuccess = SteamUserStats.RequestCurrentStats();
-            m_bRequestedStats = bSuccess;
+            m_bRequestedStats = SteamUserStats.RequestCurrentStats();
         }
 
         if (!m_bStatsValid)
@@ -421,8 +417,7 @@ public class SteamScript
 
         if (m_bStoreStats)
         {
-            bool bSuccess = SteamUserStats.StoreStats();
-            m_bStoreStats = !bSuccess;
+            m_bStoreStats = !SteamUserStats.StoreStats();
         }
 
         // If we're set for a cloud load, do that now
