@@ -36,9 +36,7 @@ public class DataManager {
       for (int i = 0; i < AchievementEngine.COUNT; i++) {
         game.profile.Achievements[i] = (PlayerPrefs.GetInt("A"+i,0) == 0) ? false : true;
       }
-      // The hat count of 45 is repeated in WriteData and GetSaveData. All three must agree, and
-      // HatInfo must hold at least 45 entries.
-      for (int i = 0; i < 45; i++) {
+      for (int i = 0; i < Player.HATS; i++) {
         game.profile.HatInfo[i] = (PlayerPrefs.GetInt("Hat"+i,0) == 0) ? false : true;
       }
       game.sfx.SFXVolume = PlayerPrefs.GetFloat("SFX",1f);
@@ -108,7 +106,7 @@ public class DataManager {
       for (int i = 0; i < AchievementEngine.COUNT; i++) {
         PlayerPrefs.SetInt("A"+i,game.profile.Achievements[i] ? 1 : 0);
       }
-      for (int i = 0; i < 45; i++) {
+      for (int i = 0; i < Player.HATS; i++) {
         PlayerPrefs.SetInt("Hat"+i,game.profile.HatInfo[i] ? 1 : 0);
       }
       PlayerPrefs.SetFloat("SFX",game.sfx.SFXVolume);
@@ -160,7 +158,7 @@ public class DataManager {
     for (int i = 0; i < AchievementEngine.COUNT; i++) {
       saveStr += ",A" + i + ":" + ((game.profile.Achievements[i]) ? 1 : 0);
     }
-    for (int i = 0; i < 45; i++) {
+    for (int i = 0; i < Player.HATS; i++) {
       saveStr += ",H" + i + ":" + ((game.profile.HatInfo[i]) ? 1 : 0);
     }
     for (int i = 0; i < 4; i++) {
@@ -172,7 +170,7 @@ public class DataManager {
       saveStr += ",Down" + i + "k:" + (int)(game.control.GetKeyCode("Down",i));
       saveStr += ",Left" + i + "k:" + (int)(game.control.GetKeyCode("Left",i));
       saveStr += ",Right" + i + "k:" + (int)(game.control.GetKeyCode("Right",i));
-      saveStr += ",PadPlayer" + i + ":" + (int)(game.control.GetController(i));
+      saveStr += ",PadPlayer" + i + ":" + game.control.GetController(i);
 
       saveStr += ",Shoot" + i + "g:" + (int)(game.control.GetActionID("Shoot",i));
       saveStr += ",Back" + i + "g:" + (int)(game.control.GetActionID("Back",i));
@@ -182,8 +180,8 @@ public class DataManager {
       saveStr += ",Down" + i + "g:" + (int)(game.control.GetActionID("Down",i));
       saveStr += ",Left" + i + "g:" + (int)(game.control.GetActionID("Left",i));
       saveStr += ",Right" + i + "g:" + (int)(game.control.GetActionID("Right",i));
-      saveStr += ",XAxis" + i + ":" + (int)(game.control.GetStick('x',i));
-      saveStr += ",YAxis" + i + ":" + (int)(game.control.GetStick('y',i));
+      saveStr += ",XAxis" + i + ":" + game.control.GetStick('x',i);
+      saveStr += ",YAxis" + i + ":" + game.control.GetStick('y',i);
     }
     // The closing "." entry has no colon, so UpdateSaveData skips it.
     saveStr += ",.";
