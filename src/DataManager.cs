@@ -264,15 +264,15 @@ public class DataManager {
   }
 
   /// <summary>
-  /// arg1 must be the action name, one player digit, and then 'k' (key) or 'g' (pad button), for
+  /// name must be the action name, one player digit, and then 'k' (key) or 'g' (pad button), for
   /// example "Special2g". Any other length or suffix is ignored.
   /// </summary>
-  private void UpdateControlScheme(string Action, string arg1, string arg2) {
-    if (arg1.Length != Action.Length+2) { return; }
-    if (arg1[arg1.Length-1] == 'k') {
-      game.control.SetNewKey(Action,(int)char.GetNumericValue(arg1[Action.Length]),(KeyCode)Convert.ToInt32(arg2));
-    } else if (arg1[arg1.Length-1] == 'g') {
-      game.control.SetNewButton(Action,(int)char.GetNumericValue(arg1[Action.Length]),(SdlGamepad.ButtonIndex)Convert.ToInt32(arg2));
+  private void UpdateControlScheme(string Action, string name, string value) {
+    if (name.Length != Action.Length+2) { return; }
+    if (name[name.Length-1] == 'k') {
+      game.control.SetNewKey(Action,(int)char.GetNumericValue(name[Action.Length]),(KeyCode)Convert.ToInt32(value));
+    } else if (name[name.Length-1] == 'g') {
+      game.control.SetNewButton(Action,(int)char.GetNumericValue(name[Action.Length]),(SdlGamepad.ButtonIndex)Convert.ToInt32(value));
     }
   }
 
