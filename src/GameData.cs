@@ -21,11 +21,11 @@ public class GameData
     private float startkills;
     private bool bossrush;
 
-    public GameData(Game1 g, int gamedifficulty, bool isbossrush, List<Player> p)
+    public GameData(Game1 g, int gamedifficulty, bool isbossrush, List<Player> playerList)
     {
         this.game = g;
         this.difficulty = gamedifficulty;
-        this.players = p;
+        this.players = playerList;
         this.bossrush = isbossrush;
         this.Restart();
     }
@@ -138,35 +138,35 @@ public class GameData
         this.players.Add(pl);
         // The joiner copies the cape, weapon and every upgrade from whoever holds slot 0, so
         // shared upgrades stay in step mid-run.
-        Player p = this.players[0];
-        if (p.HasCape)
+        Player first = this.players[0];
+        if (first.HasCape)
         {
             pl.GetCape();
         }
-        pl.SetWeapon(p.Weapon);
-        pl.SetUpgrade(Upgrade.UP.INVERTED, p.GetUpgrade(Upgrade.UP.INVERTED));
-        pl.SetUpgrade(Upgrade.UP.SLOWFISH, p.GetUpgrade(Upgrade.UP.SLOWFISH));
-        pl.SetUpgrade(Upgrade.UP.ARMS, p.GetUpgrade(Upgrade.UP.ARMS));
-        pl.SetUpgrade(Upgrade.UP.DAMAGE, p.GetUpgrade(Upgrade.UP.DAMAGE));
-        pl.SetUpgrade(Upgrade.UP.FAST, p.GetUpgrade(Upgrade.UP.FAST));
-        pl.SetUpgrade(Upgrade.UP.RAPIDFIRE, p.GetUpgrade(Upgrade.UP.RAPIDFIRE));
-        pl.SetUpgrade(Upgrade.UP.TINY, p.GetUpgrade(Upgrade.UP.TINY));
-        pl.SetUpgrade(Upgrade.UP.SLOWBULLETS, p.GetUpgrade(Upgrade.UP.SLOWBULLETS));
-        pl.SetUpgrade(Upgrade.UP.BOUNCY, p.GetUpgrade(Upgrade.UP.BOUNCY));
-        pl.SetUpgrade(Upgrade.UP.RUBBERY, p.GetUpgrade(Upgrade.UP.RUBBERY));
-        pl.SetUpgrade(Upgrade.UP.RAINBOWGUN, p.GetUpgrade(Upgrade.UP.RAINBOWGUN));
-        pl.SetUpgrade(Upgrade.UP.SINKING, p.GetUpgrade(Upgrade.UP.SINKING));
-        pl.SetUpgrade(Upgrade.UP.EAGLE, p.GetUpgrade(Upgrade.UP.EAGLE));
-        pl.SetUpgrade(Upgrade.UP.BAITSWITCH, p.GetUpgrade(Upgrade.UP.BAITSWITCH));
-        pl.SetUpgrade(Upgrade.UP.TETHER, p.GetUpgrade(Upgrade.UP.TETHER));
-        pl.SetUpgrade(Upgrade.UP.FLOATING, p.GetUpgrade(Upgrade.UP.FLOATING));
-        pl.SetUpgrade(Upgrade.UP.CLOAKED, p.GetUpgrade(Upgrade.UP.CLOAKED));
-        pl.SetUpgrade(Upgrade.UP.SLOWRELOAD, p.GetUpgrade(Upgrade.UP.SLOWRELOAD));
-        pl.SetUpgrade(Upgrade.UP.ATTRACTIVE, p.GetUpgrade(Upgrade.UP.ATTRACTIVE));
-        pl.SetUpgrade(Upgrade.UP.REPULSIVE, p.GetUpgrade(Upgrade.UP.REPULSIVE));
-        pl.SetUpgrade(Upgrade.UP.FRICTIONLESS, p.GetUpgrade(Upgrade.UP.FRICTIONLESS));
-        pl.SetUpgrade(Upgrade.UP.CHARGE, p.GetUpgrade(Upgrade.UP.CHARGE));
-        pl.SetUpgrade(Upgrade.UP.CREDITS, p.GetUpgrade(Upgrade.UP.CREDITS));
+        pl.SetWeapon(first.Weapon);
+        pl.SetUpgrade(Upgrade.UP.INVERTED, first.GetUpgrade(Upgrade.UP.INVERTED));
+        pl.SetUpgrade(Upgrade.UP.SLOWFISH, first.GetUpgrade(Upgrade.UP.SLOWFISH));
+        pl.SetUpgrade(Upgrade.UP.ARMS, first.GetUpgrade(Upgrade.UP.ARMS));
+        pl.SetUpgrade(Upgrade.UP.DAMAGE, first.GetUpgrade(Upgrade.UP.DAMAGE));
+        pl.SetUpgrade(Upgrade.UP.FAST, first.GetUpgrade(Upgrade.UP.FAST));
+        pl.SetUpgrade(Upgrade.UP.RAPIDFIRE, first.GetUpgrade(Upgrade.UP.RAPIDFIRE));
+        pl.SetUpgrade(Upgrade.UP.TINY, first.GetUpgrade(Upgrade.UP.TINY));
+        pl.SetUpgrade(Upgrade.UP.SLOWBULLETS, first.GetUpgrade(Upgrade.UP.SLOWBULLETS));
+        pl.SetUpgrade(Upgrade.UP.BOUNCY, first.GetUpgrade(Upgrade.UP.BOUNCY));
+        pl.SetUpgrade(Upgrade.UP.RUBBERY, first.GetUpgrade(Upgrade.UP.RUBBERY));
+        pl.SetUpgrade(Upgrade.UP.RAINBOWGUN, first.GetUpgrade(Upgrade.UP.RAINBOWGUN));
+        pl.SetUpgrade(Upgrade.UP.SINKING, first.GetUpgrade(Upgrade.UP.SINKING));
+        pl.SetUpgrade(Upgrade.UP.EAGLE, first.GetUpgrade(Upgrade.UP.EAGLE));
+        pl.SetUpgrade(Upgrade.UP.BAITSWITCH, first.GetUpgrade(Upgrade.UP.BAITSWITCH));
+        pl.SetUpgrade(Upgrade.UP.TETHER, first.GetUpgrade(Upgrade.UP.TETHER));
+        pl.SetUpgrade(Upgrade.UP.FLOATING, first.GetUpgrade(Upgrade.UP.FLOATING));
+        pl.SetUpgrade(Upgrade.UP.CLOAKED, first.GetUpgrade(Upgrade.UP.CLOAKED));
+        pl.SetUpgrade(Upgrade.UP.SLOWRELOAD, first.GetUpgrade(Upgrade.UP.SLOWRELOAD));
+        pl.SetUpgrade(Upgrade.UP.ATTRACTIVE, first.GetUpgrade(Upgrade.UP.ATTRACTIVE));
+        pl.SetUpgrade(Upgrade.UP.REPULSIVE, first.GetUpgrade(Upgrade.UP.REPULSIVE));
+        pl.SetUpgrade(Upgrade.UP.FRICTIONLESS, first.GetUpgrade(Upgrade.UP.FRICTIONLESS));
+        pl.SetUpgrade(Upgrade.UP.CHARGE, first.GetUpgrade(Upgrade.UP.CHARGE));
+        pl.SetUpgrade(Upgrade.UP.CREDITS, first.GetUpgrade(Upgrade.UP.CREDITS));
         // Boss rush needs no case here because the method already returned for it.
         if (this.Easy)
         {
@@ -369,10 +369,10 @@ public class GameData
         {
             return "AWFUL!!!";
         }
-        int num = (int)(ts / 60f);
+        int minutes = (int)(ts / 60f);
         return string.Concat(new object[]
         {
-            num,
+            minutes,
             ":",
             (ts % 60f >= 10f) ? string.Empty : "0",
             (ts % 60f).ToString("0.000")
