@@ -241,19 +241,19 @@ public class GameData
     /// Wraps from the last slot to the first. An unknown pid gives slot -1, which yields the first
     /// player's PID.
     /// </summary>
-    public int GetNextPID(int startpos)
+    public int GetNextPID(int pid)
     {
-        return this.players[(this.GetPlayerSlot(startpos) + 1) % this.PlayerCount].PID;
+        return this.players[(this.GetPlayerSlot(pid) + 1) % this.PlayerCount].PID;
     }
 
-    public int GetPrevPID(int startpos)
+    public int GetPrevPID(int pid)
     {
         // Slot 0 wraps to the last player.
-        if (this.GetPlayerSlot(startpos) == 0)
+        if (this.GetPlayerSlot(pid) == 0)
         {
             return this.players[this.PlayerCount - 1].PID;
         }
-        return this.players[this.GetPlayerSlot(startpos) - 1].PID;
+        return this.players[this.GetPlayerSlot(pid) - 1].PID;
     }
 
     public int FirstPID
