@@ -36,9 +36,7 @@ public class DataManager {
       for (int i = 0; i < AchievementEngine.COUNT; i++) {
         game.profile.Achievements[i] = (PlayerPrefs.GetInt("A"+i,0) == 0) ? false : true;
       }
-      // The hat count of 45 is repeated in WriteData and GetSaveData. All three must agree, and
-      // HatInfo must hold at least 45 entries.
-      for (int i = 0; i < 45; i++) {
+      for (int i = 0; i < Player.HATS; i++) {
         game.profile.HatInfo[i] = (PlayerPrefs.GetInt("Hat"+i,0) == 0) ? false : true;
       }
       game.sfx.SFXVolume = PlayerPrefs.GetFloat("SFX",1f);
@@ -108,7 +106,7 @@ public class DataManager {
       for (int i = 0; i < AchievementEngine.COUNT; i++) {
         PlayerPrefs.SetInt("A"+i,game.profile.Achievements[i] ? 1 : 0);
       }
-      for (int i = 0; i < 45; i++) {
+      for (int i = 0; i < Player.HATS; i++) {
         PlayerPrefs.SetInt("Hat"+i,game.profile.HatInfo[i] ? 1 : 0);
       }
       PlayerPrefs.SetFloat("SFX",game.sfx.SFXVolume);
@@ -160,7 +158,7 @@ public class DataManager {
     for (int i = 0; i < AchievementEngine.COUNT; i++) {
       saveStr += ",A" + i + ":" + ((game.profile.Achievements[i]) ? 1 : 0);
     }
-    for (int i = 0; i < 45; i++) {
+    for (int i = 0; i < Player.HATS; i++) {
       saveStr += ",H" + i + ":" + ((game.profile.HatInfo[i]) ? 1 : 0);
     }
     for (int i = 0; i < 4; i++) {
@@ -172,7 +170,7 @@ public class DataManager {
       saveStr += ",Down" + i + "k:" + (int)(game.control.GetKeyCode("Down",i));
       saveStr += ",Left" + i + "k:" + (int)(game.control.GetKeyCode("Left",i));
       saveStr += ",Right" + i + "k:" + (int)(game.control.GetKeyCode("Right",i));
-      saveStr += ",PadPlayer" + i + ":" + (int)(game.control.GetController(i));
+      saveStr += ",PadPlayer" + i + ":" + game.control.GetController(i);
 
       saveStr += ",Shoot" + i + "g:" + (int)(game.control.GetActionID("Shoot",i));
       saveStr += ",Back" + i + "g:" + (int)(game.control.GetActionID("Back",i));
@@ -182,8 +180,8 @@ public class DataManager {
       saveStr += ",Down" + i + "g:" + (int)(game.control.GetActionID("Down",i));
       saveStr += ",Left" + i + "g:" + (int)(game.control.GetActionID("Left",i));
       saveStr += ",Right" + i + "g:" + (int)(game.control.GetActionID("Right",i));
-      saveStr += ",XAxis" + i + ":" + (int)(game.control.GetStick('x',i));
-      saveStr += ",YAxis" + i + ":" + (int)(game.control.GetStick('y',i));
+      saveStr += ",XAxis" + i + ":" + game.control.GetStick('x',i);
+      saveStr += ",YAxis" + i + ":" + game.control.GetStick('y',i);
     }
     // The closing "." entry has no colon, so UpdateSaveData skips it.
     saveStr += ",.";
@@ -266,15 +264,15 @@ public class DataManager {
   }
 
   /// <summary>
-  /// arg1 must be the action name, one player digit, and then 'k' (key) or 'g' (pad button), for
+  /// name must be the action name, one player digit, and then 'k' (key) or 'g' (pad button), for
   /// example "Special2g". Any other length or suffix is ignored.
   /// </summary>
-  private void UpdateControlScheme(string Action, string arg1, string arg2) {
-    if (arg1.Length != Action.Length+2) { return; }
-    if (arg1[arg1.Length-1] == 'k') {
-      game.control.SetNewKey(Action,(int)char.GetNumericValue(arg1[Action.Length]),(KeyCode)Convert.ToInt32(arg2));
-    } else if (arg1[arg1.Length-1] == 'g') {
-      game.control.SetNewButton(Action,(int)char.GetNumericValue(arg1[Action.Length]),(SdlGamepad.ButtonIndex)Convert.ToInt32(arg2));
+  private void UpdateControlScheme(string Action, string name, string value) {
+    if (name.Length != Action.Length+2) { return; }
+    if (name[name.Length-1] == 'k') {
+      game.control.SetNewKey(Action,(int)char.GetNumericValue(name[Action.Length]),(KeyCode)Convert.ToInt32(value));
+    } else if (name[name.Length-1] == 'g') {
+      game.control.SetNewButton(Action,(int)char.GetNumericValue(name[Action.Length]),(SdlGamepad.ButtonIndex)Convert.ToInt32(value));
     }
   }
 
