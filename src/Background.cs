@@ -22,7 +22,7 @@ public class Background : FContainer
 			this.bolt = new AniManager("backgrounds-lightning" + this.boltversion + "-", 3);
 			this.bolt.AddBasicPose(3, 0.08f);
 			this.bolt.SetMode(AniManager.MODE.ONCE);
-			this.bolt.y = (float)Game1.HHEIGHT - 10f;
+			this.bolt.y = Game1.HHEIGHT - 10f;
 			this.bolt.anchorY = 1f;
 			this.bolt.alpha = 0f;
 			this.AddChild(this.bolt);
@@ -30,8 +30,8 @@ public class Background : FContainer
 			// sky, lit sky.
 			this.bolt.MoveToBack();
 			this.flash = new FSprite("bg-white");
-			this.flash.width = (float)Game1.WIDTH;
-			this.flash.height = (float)Game1.HEIGHT;
+			this.flash.width = Game1.WIDTH;
+			this.flash.height = Game1.HEIGHT;
 			this.flash.alpha = 0f;
 			// The flash sprite is still made and faded when it is not added, so FlashVolume gives
 			// the same curve either way.
@@ -42,7 +42,7 @@ public class Background : FContainer
 			this.flash.MoveToBack();
 			this.bgtex = new FSprite("horrible-night-dark");
 			this.bgtex.color = c;
-			this.bgtex.width = (float)Game1.WIDTH;
+			this.bgtex.width = Game1.WIDTH;
 			this.AddChild(this.bgtex);
 			this.bgtex.element = this.bgtex.element.Clone();
 			this.uvstart = this.bgtex.element.uvTopLeft.x;
@@ -50,7 +50,7 @@ public class Background : FContainer
 			this.uvhalf = (this.uvend - this.uvstart) * 0.5f + this.uvstart;
 			this.uvhlength = (this.uvend - this.uvstart) * 0.5f;
 			this.texlit = new FSprite("horrible-night-lit");
-			this.texlit.width = (float)Game1.WIDTH;
+			this.texlit.width = Game1.WIDTH;
 			this.texlit.isVisible = false;
 			this.AddChild(this.texlit);
 			this.texlit.element = this.texlit.element.Clone();
@@ -84,7 +84,7 @@ public class Background : FContainer
 					this.bolt.SetPose(0);
 					// The bolt lands at one of eight spots, 70 to 560 pixels in from the left
 					// edge.
-					this.bolt.x = -(float)Game1.HWIDTH + (float)(this.game.rand.Next(1, 9) * 70);
+					this.bolt.x = -Game1.HWIDTH + this.game.rand.Next(1, 9) * 70;
 				}
 				this.texlit.element.uvTopLeft.x = this.bgtex.element.uvTopLeft.x - this.litoffset;
 				this.texlit.element.uvBottomLeft.x = this.texlit.element.uvTopLeft.x;
@@ -137,7 +137,7 @@ public class Background : FContainer
 				this.rate *= -1f;
 			}
 			// The start scale is 0.5, 0.75 or 1.
-			this.tex.scale = (float)this.game.rand.Next(1, 4) * 0.25f + 0.25f;
+			this.tex.scale = this.game.rand.Next(1, 4) * 0.25f + 0.25f;
 			this.vibrateoffset = 0f;
 			this.vibrate = 0f;
 			this.scalevel2 = (float)this.game.rand.NextDouble() * 0.5f - 0.25f;
@@ -167,11 +167,11 @@ public class Background : FContainer
 			this.y += this.velocity.y * 60f * dtime;
 			// Reverses only when moving outward, so a sprite still past the edge is not flipped
 			// every frame. Width is used for both axes.
-			if ((this.x - this.tex.width / 2f < (float)(-(float)Game1.HWIDTH) && this.velocity.x < 0f) || (this.x + this.tex.width / 2f > (float)Game1.HWIDTH && this.velocity.x > 0f))
+			if ((this.x - this.tex.width / 2f < -Game1.HWIDTH && this.velocity.x < 0f) || (this.x + this.tex.width / 2f > Game1.HWIDTH && this.velocity.x > 0f))
 			{
 				this.velocity.x = this.velocity.x * -1f;
 			}
-			if ((this.y - this.tex.width / 2f < (float)(-(float)Game1.HHEIGHT) && this.velocity.y < 0f) || (this.y + this.tex.width / 2f > (float)Game1.HHEIGHT && this.velocity.y > 0f))
+			if ((this.y - this.tex.width / 2f < -Game1.HHEIGHT && this.velocity.y < 0f) || (this.y + this.tex.width / 2f > Game1.HHEIGHT && this.velocity.y > 0f))
 			{
 				this.velocity.y = this.velocity.y * -1f;
 			}
@@ -235,12 +235,12 @@ public class Background : FContainer
 				break;
 			case 10:
 				this.bgtex = new FSprite("bg-clouds0");
-				this.bgtex.y = (float)(-(float)Game1.HHEIGHT + 59);
+				this.bgtex.y = -Game1.HHEIGHT + 59;
 				this.rate = 0.5f * baserate;
 				break;
 			case 11:
 				this.bgtex = new FSprite("bg-clouds1");
-				this.bgtex.y = (float)(-(float)Game1.HHEIGHT + 40);
+				this.bgtex.y = -Game1.HHEIGHT + 40;
 				this.rate = 0.58f * baserate;
 				break;
 			case 12:
@@ -249,37 +249,37 @@ public class Background : FContainer
 				break;
 			case 20:
 				this.bgtex = new FSprite("trees0");
-				this.bgtex.y = (float)(-(float)Game1.HHEIGHT + 54);
+				this.bgtex.y = -Game1.HHEIGHT + 54;
 				this.rate = 0.72f * baserate;
 				this.landscape = true;
 				break;
 			case 21:
 				this.bgtex = new FSprite("trees1");
-				this.bgtex.y = (float)(-(float)Game1.HHEIGHT + 23);
+				this.bgtex.y = -Game1.HHEIGHT + 23;
 				this.rate = 0.8f * baserate;
 				this.landscape = true;
 				break;
 			case 22:
 				this.bgtex = new FSprite("trees0top");
-				this.bgtex.y = (float)Game1.HHEIGHT - 54f;
+				this.bgtex.y = Game1.HHEIGHT - 54f;
 				this.rate = 0.72f * baserate;
 				this.landscape = true;
 				break;
 			case 23:
 				this.bgtex = new FSprite("trees1top");
-				this.bgtex.y = (float)Game1.HHEIGHT - 23f;
+				this.bgtex.y = Game1.HHEIGHT - 23f;
 				this.rate = 0.8f * baserate;
 				this.landscape = true;
 				break;
 			case 30:
 				this.bgtex = new FSprite("cliff");
-				this.bgtex.y = (float)(-(float)Game1.HHEIGHT + 41);
+				this.bgtex.y = -Game1.HHEIGHT + 41;
 				this.rate = baserate;
 				this.landscape = true;
 				break;
 			case 31:
 				this.bgtex = new FSprite("clifftop");
-				this.bgtex.y = (float)Game1.HHEIGHT - 41f;
+				this.bgtex.y = Game1.HHEIGHT - 41f;
 				this.rate = baserate;
 				this.landscape = true;
 				break;
@@ -297,7 +297,7 @@ public class Background : FContainer
 				this.bgtex = new FSprite("city0");
 				if (!Game1.Spooky)
 				{
-					this.bgtex.y = (float)(-(float)Game1.HHEIGHT + 64);
+					this.bgtex.y = -Game1.HHEIGHT + 64;
 				}
 				this.rate = 1.08f * baserate;
 				this.landscape = true;
@@ -310,7 +310,7 @@ public class Background : FContainer
 				}
 				else
 				{
-					this.bgtex.y = (float)(-(float)Game1.HHEIGHT + 64);
+					this.bgtex.y = -Game1.HHEIGHT + 64;
 					this.rate = 1.16f * baserate;
 				}
 				this.landscape = true;
@@ -319,7 +319,7 @@ public class Background : FContainer
 				this.bgtex = new FSprite("city2");
 				if (!Game1.Spooky)
 				{
-					this.bgtex.y = (float)(-(float)Game1.HHEIGHT + 59);
+					this.bgtex.y = -Game1.HHEIGHT + 59;
 				}
 				this.rate = 1.24f * baserate;
 				this.landscape = true;
@@ -341,31 +341,31 @@ public class Background : FContainer
 				break;
 			case 100:
 				this.bgtex = new FSprite("ruins-light");
-				this.bgtex.y = (float)Game1.HHEIGHT - 47f;
+				this.bgtex.y = Game1.HHEIGHT - 47f;
 				this.rate = 0.5f;
 				this.landscape = true;
 				break;
 			case 101:
 				this.bgtex = new FSprite("ruins-bg");
-				this.bgtex.y = (float)(-(float)Game1.HHEIGHT + 42);
+				this.bgtex.y = -Game1.HHEIGHT + 42;
 				this.rate = 2.25f;
 				this.landscape = true;
 				break;
 			case 102:
 				this.bgtex = new FSprite("ruins-fg");
-				this.bgtex.y = (float)(-(float)Game1.HHEIGHT + 28);
+				this.bgtex.y = -Game1.HHEIGHT + 28;
 				this.rate = 3f;
 				this.landscape = true;
 				break;
 			case 103:
 				this.bgtex = new FSprite("seafloor-bg");
-				this.bgtex.y = (float)(-(float)Game1.HHEIGHT + 27);
+				this.bgtex.y = -Game1.HHEIGHT + 27;
 				this.rate = 4.5f;
 				this.landscape = true;
 				break;
 			case 104:
 				this.bgtex = new FSprite("seafloor-fg");
-				this.bgtex.y = (float)(-(float)Game1.HHEIGHT + 47);
+				this.bgtex.y = -Game1.HHEIGHT + 47;
 				this.rate = 6f;
 				this.landscape = true;
 				break;
@@ -376,21 +376,21 @@ public class Background : FContainer
 			case 106:
 				this.bgtex = new FSprite("cemetery-ground3");
 				this.rate = 8f;
-				this.bgtex.y = 38f - (float)Game1.HHEIGHT;
+				this.bgtex.y = 38f - Game1.HHEIGHT;
 				c = Color.white;
 				this.landscape = true;
 				break;
 			case 107:
 				this.bgtex = new FSprite("cemetery-ground2");
 				this.rate = 13f;
-				this.bgtex.y = 38f - (float)Game1.HHEIGHT;
+				this.bgtex.y = 38f - Game1.HHEIGHT;
 				c = Color.white;
 				this.landscape = true;
 				break;
 			case 108:
 				this.bgtex = new FSprite("cemetery-ground1");
 				this.rate = 18f;
-				this.bgtex.y = 38f - (float)Game1.HHEIGHT;
+				this.bgtex.y = 38f - Game1.HHEIGHT;
 				c = Color.white;
 				this.landscape = true;
 				break;
@@ -451,11 +451,11 @@ public class Background : FContainer
 			// for layers left at y 0; strips placed at the top or bottom keep their own height.
 			if (this.bgtex.x == 0f)
 			{
-				this.bgtex.width = (float)Game1.WIDTH;
+				this.bgtex.width = Game1.WIDTH;
 			}
 			if (this.bgtex.y == 0f)
 			{
-				this.bgtex.height = (float)Game1.HEIGHT;
+				this.bgtex.height = Game1.HEIGHT;
 			}
 			this.AddChild(this.bgtex);
 			// Cloned so the UV edits in Update change only this sprite, not every sprite that
@@ -580,14 +580,14 @@ public class Background : FContainer
 		this.fcparty = new FContainer();
 		this.fcparty.isVisible = false;
 		this.AddChild(this.fcparty);
-		FSprite fSprite = new FSprite("bg-white");
-		fSprite.width = (float)Game1.WIDTH;
-		fSprite.height = (float)Game1.HEIGHT;
-		fSprite.color = Color.black;
-		this.fcparty.AddChild(fSprite);
+		FSprite blackbg = new FSprite("bg-white");
+		blackbg.width = Game1.WIDTH;
+		blackbg.height = Game1.HEIGHT;
+		blackbg.color = Color.black;
+		this.fcparty.AddChild(blackbg);
 		this.colorbg = new FSprite("bg-white");
-		this.colorbg.width = (float)Game1.WIDTH;
-		this.colorbg.height = (float)Game1.HEIGHT;
+		this.colorbg.width = Game1.WIDTH;
+		this.colorbg.height = Game1.HEIGHT;
 		this.fcparty.AddChild(this.colorbg);
 		this.ptspots = new FSprite[2];
 		this.ptspots[0] = new FSprite("bg-partyspot");
@@ -616,7 +616,7 @@ public class Background : FContainer
 		this.fcparty.AddChild(this.partytext);
 		this.crowd = new AniManager("bg-partydance", 2);
 		this.crowd.AddBasicPose(2, 0.35f);
-		this.crowd.y = (float)(-(float)Game1.HHEIGHT) + this.crowd.height / 2f;
+		this.crowd.y = -Game1.HHEIGHT + this.crowd.height / 2f;
 		this.fcparty.AddChild(this.crowd);
 		this.partyticker = 0f;
 		this.partytickertext = 0f;
@@ -649,9 +649,9 @@ public class Background : FContainer
 	/// </summary>
 	private void FinishSetup()
 	{
-		foreach (Background.BGUV current in this.bguvs)
+		foreach (Background.BGUV layer in this.bguvs)
 		{
-			this.AddChild(current);
+			this.AddChild(layer);
 		}
 		if (this.game.PartyTime)
 		{
@@ -661,13 +661,13 @@ public class Background : FContainer
 	private Color GenerateRandomColor()
 	{
 		// Each channel is 0.2 to 1.0 in steps of 0.2, so the colour is never black.
-		return new Color(0.2f * (float)this.game.rand.Next(1, 6), 0.2f * (float)this.game.rand.Next(1, 6), 0.2f * (float)this.game.rand.Next(1, 6));
+		return new Color(0.2f * this.game.rand.Next(1, 6), 0.2f * this.game.rand.Next(1, 6), 0.2f * this.game.rand.Next(1, 6));
 	}
 	public void EndRound()
 	{
-		foreach (Background.BGUV current in this.bguvs)
+		foreach (Background.BGUV layer in this.bguvs)
 		{
-			current.EndRound();
+			layer.EndRound();
 		}
 	}
 	public bool SetEffect(int val, float baserate, Color c)
@@ -719,10 +719,10 @@ public class Background : FContainer
 		{
 			return false;
 		}
-		int num = this.game.rand.Next(2);
+		int half = this.game.rand.Next(2);
 		if (this.OneMore)
 		{
-			this.bguvs.Add(new Background.BGUV(this.game, baserate, val, c, num == 1));
+			this.bguvs.Add(new Background.BGUV(this.game, baserate, val, c, half == 1));
 		}
 		else
 		{
@@ -750,7 +750,7 @@ public class Background : FContainer
 			{
 				if (this.OneMore)
 				{
-					this.bguvs.Add(new Background.BGUV(this.game, baserate, 21, c, num == 1));
+					this.bguvs.Add(new Background.BGUV(this.game, baserate, 21, c, half == 1));
 				}
 				else
 				{
@@ -763,7 +763,7 @@ public class Background : FContainer
 				{
 					if (this.OneMore)
 					{
-						this.bguvs.Add(new Background.BGUV(this.game, baserate, 41, c, num == 1));
+						this.bguvs.Add(new Background.BGUV(this.game, baserate, 41, c, half == 1));
 					}
 					else
 					{
@@ -879,13 +879,13 @@ public class Background : FContainer
 	public void New(int level, bool cursed, int bossID)
 	{
 		this.Unflip();
-		foreach (Background.BGUV current in this.bguvs)
+		foreach (Background.BGUV layer in this.bguvs)
 		{
-			this.RemoveChild(current);
+			this.RemoveChild(layer);
 		}
 		this.bguvs.Clear();
 		// Level 0 gives 1 and level 5 gives 3.
-		this.rate = 1f + (float)level * 0.4f;
+		this.rate = 1f + level * 0.4f;
 		this.lightning = false;
 		this.fixedsfx = false;
 		// The credits upgrade overrides both bosses and curses.
@@ -905,14 +905,14 @@ public class Background : FContainer
 				if (bossID == 0)
 				{
 					// 0.00392156886 is 1/255, so these are 0–255 channel values.
-					this.bg.color = new Color(0f, 31f * (0.00392156886f * 1f), 93f * (0.00392156886f * 1f));
+					this.bg.color = new Color(0f, 31f * 0.00392156886f, 93f * 0.00392156886f);
 					this.SetEffect(100, 1f, this.BGColor);
 				}
 				else
 				{
 					if (bossID == 1)
 					{
-						this.bg.color = new Color(0f, 100f * (0.00392156886f * 1f), 115f * (0.00392156886f * 1f));
+						this.bg.color = new Color(0f, 100f * 0.00392156886f, 115f * 0.00392156886f);
 						this.SetEffect(103, 1f, this.BGColor);
 						// Under CheapBG, SetEffect rerolls the 6 here to a random family.
 						this.SetEffect(6, 4f, this.BGColor);
@@ -950,7 +950,7 @@ public class Background : FContainer
 											// Places three columns 200 apart starting 120 from the
 											// left, and two rows 160 apart starting 100 from the
 											// bottom.
-											buttGround.SetButtPos(new Vector2((float)(i % 3 * 200 + 120 - Game1.WIDTH / 2), (float)(i / 3 * 160 + 100 - Game1.HEIGHT / 2)));
+											buttGround.SetButtPos(new Vector2(i % 3 * 200 + 120 - Game1.HWIDTH, i / 3 * 160 + 100 - Game1.HHEIGHT));
 											this.bguvs.Add(buttGround);
 										}
 									}
@@ -975,13 +975,13 @@ public class Background : FContainer
 		}
 		if (!cursed)
 		{
-			bool flag = true;
-			bool flag2 = true;
-			int num = 0;
+			bool added = true;
+			bool needsky = true;
+			int picks = 0;
 			// Makes up to three picks. A pick blocked by locked1 or locked2 is rerolled without
 			// counting, and any false from SetEffect (a repeated family or the layer cap) ends the
 			// loop.
-			while (flag && num < 3)
+			while (added && picks < 3)
 			{
 				int val = this.game.rand.Next(7);
 				// Family 4 is kept out below level 3 and when NextBoss is 0. Family 5 is kept out
@@ -994,18 +994,18 @@ public class Background : FContainer
 				{
 					continue;
 				}
-				flag = this.SetEffect(val, this.rate, this.BGColor, flag2);
-				num++;
+				added = this.SetEffect(val, this.rate, this.BGColor, needsky);
+				picks++;
 				// needsky stays on until a non-landscape layer exists, so the first counted pick
 				// is turned into a sky unless the CheapBG reroll in SetEffect lands on a
 				// landscape.
-				if (flag2)
+				if (needsky)
 				{
-					foreach (Background.BGUV current2 in this.bguvs)
+					foreach (Background.BGUV layer in this.bguvs)
 					{
-						if (!current2.Landscape)
+						if (!layer.Landscape)
 						{
-							flag2 = false;
+							needsky = false;
 							break;
 						}
 					}
@@ -1079,7 +1079,7 @@ public class Background : FContainer
 					}
 				}
 			}
-			this.crowd.scaleX = (float)(flipcrowd ? -1 : 1);
+			this.crowd.scaleX = flipcrowd ? -1 : 1;
 			this.fcparty.isVisible = true;
 			for (int i = 0; i < this.bguvs.Count; i++)
 			{
@@ -1117,41 +1117,41 @@ public class Background : FContainer
 	/// </summary>
 	private void UpdateLightPositions(float ptick)
 	{
-		int num = 60;
-		int num2 = Game1.WIDTH - 2 * num;
+		int margin = 60;
+		int span = Game1.WIDTH - 2 * margin;
 		if (ptick == 0f)
 		{
-			this.ptspots[0].x = (float)(-(float)Game1.HWIDTH + num);
+			this.ptspots[0].x = -Game1.HWIDTH + margin;
 		}
 		else
 		{
 			if (ptick == 1.5f)
 			{
-				this.ptspots[0].x = (float)Game1.HWIDTH - (float)num;
+				this.ptspots[0].x = Game1.HWIDTH - margin;
 			}
 			else
 			{
 				if (ptick < 1.5f)
 				{
-					this.ptspots[0].x = -(float)Game1.HWIDTH + (float)num + (float)num2 * ptick / 1.5f;
+					this.ptspots[0].x = -Game1.HWIDTH + margin + span * ptick / 1.5f;
 				}
 				else
 				{
-					this.ptspots[0].x = (float)Game1.HWIDTH - (float)num - (float)num2 * (ptick - 1.5f) / 1.5f;
+					this.ptspots[0].x = Game1.HWIDTH - margin - span * (ptick - 1.5f) / 1.5f;
 				}
 			}
 		}
-		// When HWIDTH is half of WIDTH, num3 goes from 0 at the left stop to num2 at the right.
+		// When HWIDTH is half of WIDTH, along goes from 0 at the left stop to span at the right.
 		// The sine then covers 3π, one and a half waves of height 100 that are zero at both ends.
 		// The return trip flips the sign.
-		float num3 = this.ptspots[0].x + (float)num2 * 0.5f;
+		float along = this.ptspots[0].x + span * 0.5f;
 		if (ptick < 1.5f)
 		{
-			this.ptspots[0].y = Mathf.Sin(Background.PTCYCLE * num3 / (float)num2) * 100f;
+			this.ptspots[0].y = Mathf.Sin(Background.PTCYCLE * along / span) * 100f;
 		}
 		else
 		{
-			this.ptspots[0].y = Mathf.Sin(Background.PTCYCLE * num3 / (float)num2) * -100f;
+			this.ptspots[0].y = Mathf.Sin(Background.PTCYCLE * along / span) * -100f;
 		}
 		this.ptspots[1].x = -this.ptspots[0].x;
 		this.ptspots[1].y = -this.ptspots[0].y + 15f;
@@ -1160,20 +1160,20 @@ public class Background : FContainer
 	private void UpdatePartyTime(float dtime)
 	{
 		// In Epilepsy mode all party motion runs at half speed.
-		float num = dtime * (this.game.Epilepsy ? 0.5f : 1f);
-		this.crowd.Update(num);
-		this.partyticker += num;
-		this.partytickertext += num;
-		this.partylightticker += 70f * num * (float)this.partylightdir;
+		float partydtime = dtime * (this.game.Epilepsy ? 0.5f : 1f);
+		this.crowd.Update(partydtime);
+		this.partyticker += partydtime;
+		this.partytickertext += partydtime;
+		this.partylightticker += 70f * partydtime * this.partylightdir;
 		// A colour flash fades at 1.8 per second, taking about 0.56 s, just over one slot.
-		this.colorbg.alpha = Mathf.Max(0f, this.colorbg.alpha - 1.8f * num);
-		this.ptspots[0].rotation = (this.ptspots[0].rotation + 360f * num) % 360f;
+		this.colorbg.alpha = Mathf.Max(0f, this.colorbg.alpha - 1.8f * partydtime);
+		this.ptspots[0].rotation = (this.ptspots[0].rotation + 360f * partydtime) % 360f;
 		this.ptspots[1].rotation = 360f - this.ptspots[0].rotation;
 		// The lights swing at 70° per second between +45 and -45. The first half-sweep takes 0.64
 		// s, then each full sweep takes about 1.29 s.
-		if (this.partylightticker * (float)this.partylightdir >= 45f)
+		if (this.partylightticker * this.partylightdir >= 45f)
 		{
-			this.partylightticker = (float)(45 * this.partylightdir);
+			this.partylightticker = 45 * this.partylightdir;
 			this.partylightdir *= -1;
 		}
 		this.partylights[0].rotation = this.partylightticker;
@@ -1182,8 +1182,8 @@ public class Background : FContainer
 		if (this.partytickertext >= 0.18f)
 		{
 			this.partytickertext -= 0.18f;
-			this.partytext.x = (float)(-(float)Game1.HWIDTH) + this.partytext.width / 2f + (float)this.game.rand.NextDouble() * ((float)Game1.WIDTH - this.partytext.width);
-			this.partytext.y = (float)(-(float)Game1.HHEIGHT) + this.partytext.height / 2f + (float)this.game.rand.NextDouble() * ((float)Game1.HEIGHT - this.partytext.height);
+			this.partytext.x = -Game1.HWIDTH + this.partytext.width / 2f + (float)this.game.rand.NextDouble() * (Game1.WIDTH - this.partytext.width);
+			this.partytext.y = -Game1.HHEIGHT + this.partytext.height / 2f + (float)this.game.rand.NextDouble() * (Game1.HEIGHT - this.partytext.height);
 		}
 		// Uses > so partyticker can be exactly 3, which UpdateLightPositions places at the same
 		// left stop as 0.
@@ -1312,9 +1312,9 @@ public class Background : FContainer
 				}
 			}
 		}
-		foreach (Background.BGUV current in this.bguvs)
+		foreach (Background.BGUV layer in this.bguvs)
 		{
-			current.Update(dtime);
+			layer.Update(dtime);
 		}
 	}
 }
