@@ -219,7 +219,6 @@ public class RWSound
         }
         else
         {
-            sfx = null;
             sfx = Resources.Load(fullPath) as AudioClip;
 
             if (sfx == null)
@@ -264,7 +263,7 @@ public class RWSound
     {
         if(bgm != null)
         {
-            bgm.Volume = (float)(newval);
+            bgm.Volume = newval;
         }
     }
 
@@ -336,11 +335,11 @@ public class RWSound
         ResetVolume();
         if(Game1.Spooky && (snd.Contains("partytime") || snd == "Titletheme" || snd.Contains("shopmusic")))
         {
-            bgm.LoadNewBGM("boogm/" + snd, (float)(bgmvol * NESVol), doesloop);
+            bgm.LoadNewBGM("boogm/" + snd, bgmvol * NESVol, doesloop);
         }
         else
         {
-            bgm.LoadNewBGM(BGMFolder + snd, (float)(bgmvol * NESVol), doesloop);
+            bgm.LoadNewBGM(BGMFolder + snd, bgmvol * NESVol, doesloop);
         }
         bgm.Play();
     }
@@ -354,11 +353,11 @@ public class RWSound
         ResetVolume();
         if(Game1.Spooky && snd.Contains("partytime"))
         {
-            bgm.LoadNewBGM("boogm/" + snd, (float)(bgmvol * NESVol), doesloop);
+            bgm.LoadNewBGM("boogm/" + snd, bgmvol * NESVol, doesloop);
         }
         else
         {
-            bgm.LoadNewBGM(BGMFolder + snd, (float)(bgmvol * NESVol), doesloop);
+            bgm.LoadNewBGM(BGMFolder + snd, bgmvol * NESVol, doesloop);
         }
         
         var low = bgm.soundsource.gameObject.AddComponent<AudioLowPassFilter>();
@@ -416,7 +415,7 @@ public class RWSound
         // LoadNewBGM rewinds to 0, so the position is saved and restored to switch folders
         // mid-song.
         float time = bgm.soundsource.time;
-        bgm.LoadNewBGM(BGMFolder + "Titletheme", (float)(bgmvol * NESVol), true);
+        bgm.LoadNewBGM(BGMFolder + "Titletheme", bgmvol * NESVol, true);
         bgm.soundsource.time = time;
         bgm.Play();
     }
@@ -442,7 +441,7 @@ public class RWSound
         }
         paused = false;
         ResetVolume();
-        bgm.LoadNewBGM(BGMFolder + snd, (float)(newvol * bgmvol * NESVol), true);
+        bgm.LoadNewBGM(BGMFolder + snd, newvol * bgmvol * NESVol, true);
         bgm.Play();
     }
 
@@ -469,7 +468,7 @@ public class RWSound
         }
         // Volumes above 1 are split across stacked sources. For example, 2.5 plays three copies at
         // 1, 1 and 0.5. A product of 0 plays nothing.
-        for(float vol = (float)(sfxvol * newvol * masterVol); vol != 0; vol = Mathf.Max(0, vol - 1))
+        for(float vol = sfxvol * newvol * masterVol; vol != 0; vol = Mathf.Max(0, vol - 1))
         {
             SoundObject newsound = new SoundObject(this, Mathf.Min(1, vol), 0, 0, "sfx/" + snd, name, new List<float>());
             newsound.Play();
