@@ -194,20 +194,20 @@ public class Sound
 			
 		framesounds.Add(snd);
 		
-		float volume;
+		float mastervol;
 		// Per-name multiplier, 1 when the name has no entry.
 		if(sfxvolumes.ContainsKey(snd))
-			volume = sfxvolumes[snd];
+			mastervol = sfxvolumes[snd];
 		else
-			volume=1;
+			mastervol=1;
 			
 		// Play(snd) passes sfxvol as newvol, so sfxvol counts twice: at 0.5 the result is 0.25.
-		float newnewvol = sfxvol*newvol*volume;
+		float vol = sfxvol*newvol*mastervol;
 		// Volume above 1 is split into several plays of at most 1 each: 2.5 gives 1, 1 and 0.5.
-		while(newnewvol!=0)
+		while(vol!=0)
 		{
-			FSoundManager.PlaySound("sfx/"+snd,snd,Mathf.Min(1,newnewvol));
-			newnewvol = Mathf.Max(0,newnewvol-1);
+			FSoundManager.PlaySound("sfx/"+snd,snd,Mathf.Min(1,vol));
+			vol = Mathf.Max(0,vol-1);
 		}
 	}
 	
@@ -340,31 +340,30 @@ public class Sound
 	public void PlayRandomSong(bool doublespeed)
 	{
 		paused=false;
-		int val;
+		int track;
 		// Loops until a track qualifies, so each locked list must leave at least one open track
 		// other than lastsong.
 		while(true)
 		{
-			val = game.rand.Next(1, Tracks+1);
-			if(game.data.NextBoss==0 && LockedBoss1.Contains(val))
+			track = game.rand.Next(1, Tracks+1);
+			if(game.data.NextBoss==0 && LockedBoss1.Contains(track))
 				continue;
-			if(game.data.NextBoss>0 && game.data.NextBoss < 3 && LockedBoss2.Contains(val))
+			if(game.data.NextBoss>0 && game.data.NextBoss < 3 && LockedBoss2.Contains(track))
 				continue;
-			if(game.data.NextBoss>=3 && game.data.NextBoss < 6 && LockedBoss3.Contains(val))
+			if(game.data.NextBoss>=3 && game.data.NextBoss < 6 && LockedBoss3.Contains(track))
 				continue;
 				
-			if(val!=lastsong)
+			if(track!=lastsong)
 				break;
 		}
 		
 		if(MusicPlaying)
 			StopBGM();
 			
-		// For example, val 7 loads "bgm/Track7", or "bgm/trackdouble7" at double speed.
-		string a=(doublespeed?"trackdouble":"Track")+val;
-		PlayBGM(a,false);
+		// For example, track 7 loads "bgm/Track7", or "bgm/trackdouble7" at double speed.
+		PlayBGM((doublespeed?"trackdouble":"Track")+track,false);
 		
-		lastsong=val;
+		lastsong=track;
 	}
 	
 		// for safety
