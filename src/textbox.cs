@@ -63,33 +63,33 @@ public class TextBox : FContainer
     /// </summary>
     private List<String> WrapText(String s, String fname)
     {
-        List<String> l = new List<String>();
+        List<String> lines = new List<String>();
         float linespace = 0;
         float targ = width-2*PADX;
-        String[] a = s.Split(' ');
-        l.Add(String.Empty);
-        for (int q=0; q<a.Length; q++)
+        String[] words = s.Split(' ');
+        lines.Add(String.Empty);
+        for (int q=0; q<words.Length; q++)
         {
-            a[q] += " ";
-            if (a[q].Contains("`"))
+            words[q] += " ";
+            if (words[q].Contains("`"))
             {
-                l.Add(String.Empty);
+                lines.Add(String.Empty);
                 linespace = 0;
             }
-            else if (linespace == 0 || linespace + FancyLabel.Length(a[q],fname) <= targ)
+            else if (linespace == 0 || linespace + FancyLabel.Length(words[q],fname) <= targ)
             {
-                l[l.Count-1] += a[q];
-                linespace += FancyLabel.Length(a[q],fname);
+                lines[lines.Count-1] += words[q];
+                linespace += FancyLabel.Length(words[q],fname);
             }
             else
             {
-                linespace = FancyLabel.Length(a[q],fname);
-                l.Add(a[q]);
+                linespace = FancyLabel.Length(words[q],fname);
+                lines.Add(words[q]);
             }
         }
-        for (int q=0; q<l.Count; q++)
-            l[q] = l[q].Trim();
-        return l;
+        for (int q=0; q<lines.Count; q++)
+            lines[q] = lines[q].Trim();
+        return lines;
     }
 
     public void Update(float dtime)
