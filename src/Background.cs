@@ -115,10 +115,10 @@ public class Background : FContainer
 	}
 	private class ButtGround : Background.BGUV
 	{
-		private float scalevel;
+		private float vibratevel;
 		private float vibrateoffset;
 		private float vibrate;
-		private float scalevel2;
+		private float pulsevel;
 		private Vector2 velocity;
 		private FSprite tex;
 		/// <summary>
@@ -140,7 +140,7 @@ public class Background : FContainer
 			this.tex.scale = this.game.rand.Next(1, 4) * 0.25f + 0.25f;
 			this.vibrateoffset = 0f;
 			this.vibrate = 0f;
-			this.scalevel2 = (float)this.game.rand.NextDouble() * 0.5f - 0.25f;
+			this.pulsevel = (float)this.game.rand.NextDouble() * 0.5f - 0.25f;
 			// Moves up to 4 px per 60 fps frame on each axis.
 			this.velocity = new Vector2((float)this.game.rand.NextDouble() * 8f - 4f, (float)this.game.rand.NextDouble() * 8f - 4f);
 		}
@@ -182,25 +182,25 @@ public class Background : FContainer
 				this.vibrate -= dtime;
 				if (this.vibrateoffset <= 0f)
 				{
-					this.scalevel = 0.08f;
+					this.vibratevel = 0.08f;
 				}
-				this.vibrateoffset += this.scalevel * dtime * 60f;
-				this.scalevel -= 0.04f * dtime * 60f;
+				this.vibrateoffset += this.vibratevel * dtime * 60f;
+				this.vibratevel -= 0.04f * dtime * 60f;
 			}
-			else if (this.scalevel2 > 0f)
+			else if (this.pulsevel > 0f)
 			{
-				this.tex.scale = Mathf.Min(1f, this.tex.scale + this.scalevel2 * dtime);
+				this.tex.scale = Mathf.Min(1f, this.tex.scale + this.pulsevel * dtime);
 				if (this.tex.scale >= 1f)
 				{
-					this.scalevel2 *= -1f;
+					this.pulsevel *= -1f;
 				}
 			}
 			else
 			{
-				this.tex.scale = Mathf.Max(0.5f, this.tex.scale + this.scalevel2 * dtime);
+				this.tex.scale = Mathf.Max(0.5f, this.tex.scale + this.pulsevel * dtime);
 				if (this.tex.scale <= 0.5f)
 				{
-					this.scalevel2 *= -1f;
+					this.pulsevel *= -1f;
 				}
 			}
 			this.tex.scale += this.vibrateoffset;
