@@ -31,7 +31,7 @@ namespace _10SoS
         public override Rect gHitbox()
         {
             // A 20-unit strip just below the bottom edge of the screen.
-            return new Rect(-Game1.WIDTH / 2, -Game1.HEIGHT / 2 - 20f, Game1.WIDTH, 20);
+            return new Rect(-Game1.HWIDTH, -Game1.HHEIGHT - 20f, Game1.WIDTH, 20);
         }
 
         public override void Update(float dtime)
