@@ -123,8 +123,7 @@ public class FancyLabel : FContainer
         {
             // Widths are table values doubled. A character not in the table (codes 32–126) throws
             // KeyNotFoundException, so text should go through ParseString first.
-            int charlen = FontData.charlen[s[i]] * 2;
-            len += charlen;
+            len += FontData.charlen[s[i]] * 2;
         }
         return len;
     }
