@@ -545,7 +545,7 @@ public class Background : FContainer
 	private FSprite[] ptspots;
 	private AniManager crowd;
 	private bool lightning;
-	private bool fixedsfx;
+	private bool randomsfx;
 	private bool partying;
 	private int partylightdir;
 	private static float PTCYCLE = 3f * 3.14159274f;
@@ -859,7 +859,7 @@ public class Background : FContainer
 		this.lightning = isenabled;
 		// This starts the cycle 0.75 s before the first flash at 2.
 		this.stepcurse = 1.25f;
-		this.fixedsfx = true;
+		this.randomsfx = true;
 	}
 	public bool Cursed
 	{
@@ -887,7 +887,7 @@ public class Background : FContainer
 		// Level 0 gives 1 and level 5 gives 3.
 		this.rate = 1f + level * 0.4f;
 		this.lightning = false;
-		this.fixedsfx = false;
+		this.randomsfx = false;
 		// The credits upgrade overrides both bosses and curses.
 		if (this.game.data != null && this.game.data.players != null && this.game.data.players.Any((Player pc) => pc.GetUpgrade(Upgrade.UP.CREDITS)))
 		{
@@ -1290,7 +1290,7 @@ public class Background : FContainer
 					{
 						// Levels set up by New play a fixed sound per strike. After SetLightning a
 						// random one plays, or none if any player has shades.
-						if (!this.fixedsfx)
+						if (!this.randomsfx)
 						{
 							if (Game1.Passed(dtime, this.stepcurse, 4.25f, true))
 							{
