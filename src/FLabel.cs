@@ -1,0 +1,6 @@
+public enum FLabelAlignment {
+    Center,
+    Left,
+    Right,
+    Custom
+}
