@@ -264,24 +264,24 @@ public class Boss1 : BossShip
 
         SetPropFRate();
 
-        // pastpercent is the health after this hit and ppercent the health before it. For example,
+        // afterpercent is the health after this hit and beforepercent the health before it. For example,
         // with HPM 45, going from 36 to 33 moves from 0.8 to 0.73 and crosses the 0.75 mark. A hit
         // that crosses several marks calls DamageArmor once.
-        var pastpercent = HP / HPM;
-        var ppercent = ( HP + dmg ) / HPM;
+        var afterpercent = HP / HPM;
+        var beforepercent = ( HP + dmg ) / HPM;
 
-        if( pastpercent <= 0.75f
-         && ppercent > 0.75f )
+        if( afterpercent <= 0.75f
+         && beforepercent > 0.75f )
         {
             DamageArmor();
         }
-        else if( pastpercent <= 0.5f
-              && ppercent > 0.5f )
+        else if( afterpercent <= 0.5f
+              && beforepercent > 0.5f )
         {
             DamageArmor();
         }
-        else if( pastpercent <= 0.25f
-              && ppercent > 0.25f )
+        else if( afterpercent <= 0.25f
+              && beforepercent > 0.25f )
         {
             DamageArmor();
         }

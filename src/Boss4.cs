@@ -240,19 +240,19 @@ public class Boss4 : BossShip
         SetPropFRate();
         // Read after base.Damage, so this is the fraction after the hit; adding dmg back gives the
         // fraction before it.
-        float oldper = HP / HPM;
-        float newper = (HP + dmg) / HPM;
+        float afterper = HP / HPM;
+        float beforeper = (HP + dmg) / HPM;
         // A stage of armour breaks when a hit carries health across 75%, 50% or 25%. The else-if
         // chain means one hit that crosses two marks breaks only the higher stage.
-        if (oldper <= 0.75f && newper > 0.75f)
+        if (afterper <= 0.75f && beforeper > 0.75f)
         {
             DamageArmor();
         }
-        else if (oldper <= 0.5f && newper > 0.5f)
+        else if (afterper <= 0.5f && beforeper > 0.5f)
         {
             DamageArmor();
         }
-        else if (oldper <= 0.25f && newper > 0.25f)
+        else if (afterper <= 0.25f && beforeper > 0.25f)
         {
             DamageArmor();
         }

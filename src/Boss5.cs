@@ -164,21 +164,21 @@ public class Boss5 : BossShip
 	/// to -50.
 	/// </summary>
 	private void NewHeight() {
-		int newdir = 50;
+		int maxdist = 50;
 		int newheight;
 		
 		if (GoUp) {
 			if (y > YTOP) { newheight = YTOP; } // something boared me
 			else { newheight = game.rand.Next(Game1.RoundFloat(Mathf.Min(YTOP-1, y+30)), YTOP); }
 			
-			if (newheight-targetpos > newdir) { targetpos += newdir; }
+			if (newheight-targetpos > maxdist) { targetpos += maxdist; }
 			else { targetpos = newheight; }
 		}
 		else {
 			if (y < YBOTTOM) { newheight = YBOTTOM; } // something boared me
 			else { newheight = game.rand.Next(YBOTTOM, Game1.RoundFloat(Mathf.Max(y-30, YBOTTOM+1))); }
 			
-			if (targetpos-newheight > newdir) { targetpos -= newdir; }
+			if (targetpos-newheight > maxdist) { targetpos -= maxdist; }
 			else { targetpos = newheight; }
 		}
 		

@@ -333,9 +333,9 @@ public class Boss6 : BossShip
 		}
 
 		// Arms trail the boss only while it flies off.
-		float t = (state == -2) ? velocity.x : 0;
+		float xvel = (state == -2) ? velocity.x : 0;
 		// Credits tentacles never kill.
-		StepTentacles(dtime, false, t);
+		StepTentacles(dtime, false, xvel);
 		StepEye(dtime);
 		StepFace(dtime);
 
@@ -1087,18 +1087,18 @@ public class Boss6 : BossShip
 			if (cankill)
 			{
 				List<Rect> hitboxes = GetHitBoxes();
-				List<Rect> players = new List<Rect>();
+				List<Rect> playerhitboxes = new List<Rect>();
 				foreach (Player p in game.data.players)
 				{
 					// Indices must stay parallel to game.data.players for the Destroy below.
-					players.Add(p.gHitbox());
+					playerhitboxes.Add(p.gHitbox());
 				}
 
 				foreach (Rect r in hitboxes)
 				{
-					for (int i = 0; i < players.Count; i++)
+					for (int i = 0; i < playerhitboxes.Count; i++)
 					{
-						if (r.CheckIntersect(players[i]) || r.Contains(players[i].center))
+						if (r.CheckIntersect(playerhitboxes[i]) || r.Contains(playerhitboxes[i].center))
 						{
 							game.data.players[i].Destroy();
 							break;
