@@ -333,20 +333,20 @@ public class Boss3 : BossShip
 				delay = Mathf.Max(0.0f, delay - dtime);
 			else
 			{	
-				int a;
+				int attack;
 				// After a swing, Next(2,5) gives 2 to 4, so two swings never come in a row.
 				// Otherwise Next(5) gives 0 to 4, and the bubble attack (3 or 4) has a 2 in 5
 				// chance.
 				if(justswung)
-					a = game.rand.Next(2,5);
+					attack = game.rand.Next(2,5);
 				else
-					a = game.rand.Next(5);
+					attack = game.rand.Next(5);
 				justswung = false;
-				if(a == 0)
+				if(attack == 0)
 					state = 10;
-				else if (a == 1)
+				else if (attack == 1)
 					state = 20;
-				else if (a == 2)
+				else if (attack == 2)
 					state = 40;
 				else
 					state = 30;

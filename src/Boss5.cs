@@ -335,8 +335,8 @@ public class Boss5 : BossShip
 				Slither(dtime, true);
 				if (shooting > 0) { shooting = Mathf.Max(0, shooting-dtime); }
 				if (Game1.Passed(dtime, shooting, .1667f, false)) {
-					int da = (game.rand.Next(2) == 1 ? 1 : -1);
-					Bullet b = new BulletGhostFlame(game, 14, pos+new Vector2(-36,0), 4*da);
+					int sign = (game.rand.Next(2) == 1 ? 1 : -1);
+					Bullet b = new BulletGhostFlame(game, 14, pos+new Vector2(-36,0), 4*sign);
 					b.Velocity = new Vector2(-6.5f, (float)(game.rand.NextDouble()*3.0-1.5));
 					float switcheroo = b.Velocity.y;
 					wavestage.AddBullet(b);
@@ -349,7 +349,7 @@ public class Boss5 : BossShip
 					if (hpp <= 0.25f || (hpp <= .5f && game.rand.Next(3) == 1)) {
 						if (switcheroo < 0 && switcheroo > -1.2f) { switcheroo = -1.2f; }
 						else if (switcheroo >= 0 && switcheroo < 1.2f) { switcheroo = 1.2f; }
-						b = new BulletGhostFlame(game, 14, pos+new Vector2(-36,0), -4*da);
+						b = new BulletGhostFlame(game, 14, pos+new Vector2(-36,0), -4*sign);
 						b.Velocity = new Vector2(-6.5f, -switcheroo);
 						wavestage.AddBullet(b);
 						game.sfx.Play("serpentfireball");

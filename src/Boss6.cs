@@ -436,29 +436,29 @@ public class Boss6 : BossShip
 			}
 			else
 			{
-				int t;
+				int attack;
 				if (justswung)
 				{
 					// After a swing only 2 to 4 can come up, so two swings never follow each
 					// other.
-					t = game.rand.Next(2, 5);
+					attack = game.rand.Next(2, 5);
 				}
 				else
 				{
-					t = game.rand.Next(5);
+					attack = game.rand.Next(5);
 				}
 
 				justswung = false;
 
-				if (t == 0)
+				if (attack == 0)
 				{
 					state = 10;
 				}
-				else if (t == 1)
+				else if (attack == 1)
 				{
 					state = 20;
 				}
-				else if (t == 2)
+				else if (attack == 2)
 				{
 					state = 40;
 				}

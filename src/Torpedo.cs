@@ -98,11 +98,11 @@ public class Torpedo : Ship
 			if (Math.Abs(velocity.y) < 0.5f)
 			{
 				Player p = game.PickPlayer();
-				Vector2 a = Game1.GetAngle(p.Position, pos);
+				Vector2 aim = Game1.GetAngle(p.Position, pos);
 				
-				if (a.x > 0)
+				if (aim.x > 0)
 				{
-					if (a.y > 0)
+					if (aim.y > 0)
 					{
 						velocity = new Vector2(0f, 1f);
 						targetrotation = 0f;
@@ -123,22 +123,22 @@ public class Torpedo : Ship
 					}
 					else
 					{
-						velocity = a.normalized * 1.5f;
+						velocity = aim.normalized * 1.5f;
 						
 						// Snaps the heading to one of the fixed sprite angles.
-						if (a.x >= -0.25f && a.y < 0)
+						if (aim.x >= -0.25f && aim.y < 0)
 						{
 							targetrotation = 180f;
 						}
-						else if (a.x >= -0.94f && a.y < 0)
+						else if (aim.x >= -0.94f && aim.y < 0)
 						{
 							targetrotation = 225f;
 						}
-						else if (a.x >= -0.25f && a.y > 0)
+						else if (aim.x >= -0.25f && aim.y > 0)
 						{
 							targetrotation = 360f;
 						}
-						else if (a.x >= -0.94f && a.y > 0)
+						else if (aim.x >= -0.94f && aim.y > 0)
 						{
 							targetrotation = 315f;
 						}

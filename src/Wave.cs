@@ -621,31 +621,31 @@ public class Wave : GameState {
 			if (wtype == 2)
 				wtype = 4;
 		} else {
-			int rletract;
-			// Only types 1..rletract can appear; e.g. level 12 allows 1 to 4.
+			int maxtype;
+			// Only types 1..maxtype can appear; e.g. level 12 allows 1 to 4.
 			if (level < 7) {
-				rletract = 2;
+				maxtype = 2;
 			} else if (level < 10) {
-				rletract = 3;
+				maxtype = 3;
 			} else if (level < 15) {
-				rletract = 4;
+				maxtype = 4;
 			} else if (level < 20) {
-				rletract = 5;
+				maxtype = 5;
 			} else if (level < 25) {
-				rletract = 6;
+				maxtype = 6;
 			} else
-				rletract = wmax;
+				maxtype = wmax;
 			//small chance to generate a shark wave early
 			if (level < 15 && game.rand.NextDouble() <= 0.05) {
-				wtype = game.rand.Next(rletract, wmax + 1);
+				wtype = game.rand.Next(maxtype, wmax + 1);
 				lbonus = 0;
 			} else {
 				//do not generate the same wave twice in a row
 				do {
 					//always generate a different wave when available
 					do {
-						wtype = game.rand.Next(rletract) + 1;
-					} while (wtype == prevwave1 && rletract >= wmax - 1);
+						wtype = game.rand.Next(maxtype) + 1;
+					} while (wtype == prevwave1 && maxtype >= wmax - 1);
 					//do not stuff up if wavefreq gets reduced heavily
 				} while (wtype == prevwave1 && wtype == prevwave2 && wtype < wmax - 1);
 			}
