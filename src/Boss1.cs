@@ -374,7 +374,7 @@ public class Boss1 : BossShip
             // accumulates drift.
             pos -= shakeoffset;
             shaketicker = 0.05f;
-            shakeoffset = new Vector2( (float)(game.rand.Next(5)-2), (float)(game.rand.Next(5)-2) );
+            shakeoffset = new Vector2( game.rand.Next(5)-2, game.rand.Next(5)-2 );
             pos += shakeoffset;
         }
     }

@@ -181,7 +181,7 @@ public class Boss3 : BossShip
 		else
 		{
 			// The offset is x 0 to 6 and y -4 to 4, chosen again every 0.0667 s.
-			shakeoffset = new Vector2((float)game.rand.Next(7), (float)(game.rand.Next(9) - 4.0f));
+			shakeoffset = new Vector2(game.rand.Next(7), game.rand.Next(9) - 4.0f);
 			shaketicker = 0.0667f;
 		}
 	}
@@ -392,7 +392,7 @@ public class Boss3 : BossShip
 				wavestage.AddBulletQueue(b);
 				shotcounter--;
 				// Next(4) gives 0 to 3, so the sound is bubble1 to bubble4.
-				game.sfx.Play("bubble" + ((int)(1 + game.rand.Next(4))));
+				game.sfx.Play("bubble" + (1 + game.rand.Next(4)));
 				if(shotcounter < 1)
 				{
 					state = 40;

@@ -635,7 +635,7 @@ public class Boss6 : BossShip
 			if (black.alpha < 1)
             {
 				// Fades in over 2 s before tentacles and bullets are cleared.
-				black.alpha = (float)Math.Min(1, black.alpha + 0.5f * dtime);
+				black.alpha = Math.Min(1, black.alpha + 0.5f * dtime);
             }
 			else
             {

@@ -90,7 +90,7 @@ public class Enemy7 : Ship
     {
         state = 1;
         // A 45 to 75 frame pause (0.75 to 1.25 s).
-        ticker = ((float)game.rand.Next(45, 76)) / 60f;
+        ticker = game.rand.Next(45, 76) / 60f;
         IMG.SetPose(1);
     }
 

@@ -714,9 +714,9 @@ public class Wave : GameState {
 						fcenemies.AddChild(ships[ships.Count - 1]);
 					} else {
 						if (ypos < (104 - Game1.HEIGHT / 2))
-							ypos = 104 - (int)Game1.HEIGHT / 2;
+							ypos = 104 - Game1.HEIGHT / 2;
 						else if (ypos > (256 - Game1.HEIGHT / 2))
-							ypos = 256 - (int)Game1.HEIGHT / 2;
+							ypos = 256 - Game1.HEIGHT / 2;
 						float eoff = (float)game.rand.NextDouble() * 0.75f;
 						ships.Add(new Enemy3(game, -1, eoff));
 						ships[ships.Count - 1].SetYPosition(ypos - 72);
