@@ -259,7 +259,7 @@ public class Boss5 : BossShip
 		else if (state == 1) {
 			shotdelay = Mathf.Max(0, shotdelay-dtime);
 			if (shotdelay == 0) {
-				shooting = (1.0f)*1.0f;
+				shooting = 1.0f;
 				state++;
 			}
 		}
@@ -436,7 +436,7 @@ public class Boss5 : BossShip
 			break;
 			
 			case 99: // retreat
-				if (shooting == 0) { shooting = (1.0f)*1.0f; }
+				if (shooting == 0) { shooting = 1.0f; }
 				if (drawlaser) {
 					drawlaser = false;
 				}

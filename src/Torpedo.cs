@@ -50,15 +50,13 @@ public class Torpedo : Ship
 	
 	private void CreateBubble()
 	{
-		Vector2 v = new Vector2(0f, 0f);
-		
 		if (id == 1)
 		{
-			wavestage.AddImage(new ImageEffect(game, 8, pos + v, new Vector2(velocity.x / 4f, -1f), 1f), false);
+			wavestage.AddImage(new ImageEffect(game, 8, pos, new Vector2(velocity.x / 4f, -1f), 1f), false);
 		}
 		else if (id == 2)
 		{
-			wavestage.AddBullet(new Bullet(game, 13, pos + v));
+			wavestage.AddBullet(new Bullet(game, 13, pos));
 		}
 	}
 	
