@@ -268,7 +268,7 @@ public class Wave : GameState {
 
 		float traveldist = Game1.HWIDTH + waveimgwidth / 2;
 		foreach (WaveImage wi in waveimg) {
-			wi.Traveled = traveldist;
+			wi.ToTravel = traveldist;
 			fcoverlay.AddChild(wi);
 		}
 		fcoverlay.AddChild(bonustext);

@@ -15,7 +15,7 @@ public class WaveImage : FSprite
 	public float Spacing;
 	public float Amplitude;
 
-	public float Traveled;
+	public float ToTravel;
 	
 
 	public bool Done
@@ -34,7 +34,7 @@ public class WaveImage : FSprite
         this.velocity = -maxspeed;
 
         this.idled = 0.0f;
-        this.Traveled = 0.0f;
+        this.ToTravel = 0.0f;
         
         // Pre-advances the bob by phase seconds so images created together move out of step.
         Float(phase);
@@ -69,24 +69,24 @@ public class WaveImage : FSprite
 	
 	public void Update(float dtime)
 	{
-        float time;
+        float slide;
 
-        // Waits 1.5 s before sliding, unless Traveled is already positive.
-        if (idled >= 1.5f || Traveled > 0.0f)
-            time = dtime * 1200;
+        // Waits 1.5 s before sliding, unless ToTravel is already positive.
+        if (idled >= 1.5f || ToTravel > 0.0f)
+            slide = dtime * 1200;
         else
         {
-            time = 0.0f;
+            slide = 0.0f;
             idled += dtime;
         } 
 
-        // A positive Traveled caps the slide so it stops after exactly that distance. Otherwise it
+        // A positive ToTravel caps the slide so it stops after exactly that distance. Otherwise it
         // moves 1200 per second, e.g. 24 in a 0.02 s frame.
-        if (Traveled > 0.0f)
-            time = Math.Min(time, Traveled);
+        if (ToTravel > 0.0f)
+            slide = Math.Min(slide, ToTravel);
 
-        this.x -= time;
-        this.Traveled -= time;
+        this.x -= slide;
+        this.ToTravel -= slide;
 
         Float(dtime);
 	}
