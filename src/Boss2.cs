@@ -46,13 +46,13 @@ public class Boss2 : BossShip
 		
 		body = new System.Collections.Generic.List<BodyPart>();
 		
-		AddPart(pos + new UnityEngine.Vector2(1 * 60, 0 * 60),"boss-serpbody0");
-		AddPart(pos + new UnityEngine.Vector2(1 * 80, 0 * 80),"boss-serpbody1");
-		AddPart(pos + new UnityEngine.Vector2(1 * 100, 0 * 100),"boss-serpbody1");
-		AddPart(pos + new UnityEngine.Vector2(1 * 120, 0 * 120),"boss-serpbody0");
-		AddPart(pos + new UnityEngine.Vector2(1 * 140, 0 * 140),"boss-serpbody1");
-		AddPart(pos + new UnityEngine.Vector2(1 * 160, 0 * 160),"boss-serpbody1");
-		AddPart(pos + new UnityEngine.Vector2(1 * 180, 0 * 180),"boss-serpbody1");
+		AddPart(pos + new UnityEngine.Vector2(60, 0),"boss-serpbody0");
+		AddPart(pos + new UnityEngine.Vector2(80, 0),"boss-serpbody1");
+		AddPart(pos + new UnityEngine.Vector2(100, 0),"boss-serpbody1");
+		AddPart(pos + new UnityEngine.Vector2(120, 0),"boss-serpbody0");
+		AddPart(pos + new UnityEngine.Vector2(140, 0),"boss-serpbody1");
+		AddPart(pos + new UnityEngine.Vector2(160, 0),"boss-serpbody1");
+		AddPart(pos + new UnityEngine.Vector2(180, 0),"boss-serpbody1");
 		
 		lasercharge = new AniManager("bullets-serplasercharge", 15);
 		lasercharge.AddBasicPose(0, 8, 0.065f);
@@ -272,17 +272,17 @@ public class Boss2 : BossShip
 			NewHeight();
 		}
 		
-		int mod;
+		int dir;
 		if(targetpos - y < 0)
 		{
-			mod = -1;
+			dir = -1;
 		}
 		else
 		{
-			mod = 1;
+			dir = 1;
 		}
 		
-		if(mod == 1)
+		if(dir == 1)
 		{
 			velocity.y = System.Math.Min(2.75f, velocity.y + (7.8f / 60) * 60 * dtime);
 		}
@@ -294,7 +294,7 @@ public class Boss2 : BossShip
 		
 		// The sign flips once y crosses the target. The next height is then chosen at the turning
 		// point, when the speed drops under 0.2.
-		if((targetpos - y) * mod < 0 && RecalculateOnPass) // if not - just pass it instead
+		if((targetpos - y) * dir < 0 && RecalculateOnPass) // if not - just pass it instead
 		{
 			Recalculate = true;
 		}
