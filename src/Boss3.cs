@@ -594,11 +594,11 @@ public class Boss3 : BossShip
 			{
 				IMG = new AniManager("boss-krakenswingtop", 8);
 				IMG.AddBasicPose(8, 0.09f);
-				Player t = game.PickPlayer();
-				if(t.Invisible)
+				Player target = game.PickPlayer();
+				if(target.Invisible)
 					pos = new Vector2(-Game1.HWIDTH + IMG.width/2.0f + 30 + game.rand.Next(11)*40, Game1.HHEIGHT - IMG.height / 2.0f);
 				else
-					pos = new Vector2(t.Position.x+40.0f, Game1.HHEIGHT - IMG.height/2.0f);
+					pos = new Vector2(target.Position.x+40.0f, Game1.HHEIGHT - IMG.height/2.0f);
 				prediction = true;
 				IMG.alpha = 0.5f;
 				IMG.SetMode(AniManager.MODE.ONCE);
@@ -607,11 +607,11 @@ public class Boss3 : BossShip
 			{
 				IMG = new AniManager("boss-krakenswingbot", 8);
 				IMG.AddBasicPose(8, 0.09f);
-				Player t = game.PickPlayer();
-				if(t.Invisible)
+				Player target = game.PickPlayer();
+				if(target.Invisible)
 					pos = new Vector2(-Game1.HWIDTH + IMG.width/2.0f + 30 + game.rand.Next(11)*40, - Game1.HHEIGHT + IMG.height / 2.0f);
 				else
-					pos = new Vector2(t.Position.x+40.0f, -Game1.HHEIGHT + IMG.height/2.0f);
+					pos = new Vector2(target.Position.x+40.0f, -Game1.HHEIGHT + IMG.height/2.0f);
 				prediction = true;
 				IMG.alpha = 0.5f;
 				IMG.SetMode(AniManager.MODE.ONCE);

@@ -236,20 +236,20 @@ public class Wave : GameState {
 		} else {
 			waveimg.Add(new WaveImage("ui-wavevictory", 398, 0.3f, 12, 0.3f));
 		}
-		int rndforreal;
+		int shownround;
 		if (vlap > 0) {
-			rndforreal = vlap;
+			shownround = vlap;
 		} else
-			rndforreal = RID;
-		rndforreal = Mathf.Min(rndforreal, 999);
-		if (rndforreal > 99)
-			waveimg.Add(new WaveImage("ui-wavenum" + rndforreal % 1000 / 100,
-				rndforreal % 1000 / 100 == 1 ? 54 : 96, 0.3f - waveimg.Count * 0.05f, 12, 0.3f));
-		if (rndforreal > 9)
-			waveimg.Add(new WaveImage("ui-wavenum" + rndforreal % 100 / 10,
-				rndforreal % 100 / 10 == 1 ? 54 : 96, 0.3f - waveimg.Count * 0.05f, 12, 0.3f));
-		waveimg.Add(new WaveImage("ui-wavenum" + rndforreal % 10,
-			rndforreal % 10 == 1 ? 54 : 96, 0.3f - waveimg.Count * 0.05f, 12, 0.3f));
+			shownround = RID;
+		shownround = Mathf.Min(shownround, 999);
+		if (shownround > 99)
+			waveimg.Add(new WaveImage("ui-wavenum" + shownround % 1000 / 100,
+				shownround % 1000 / 100 == 1 ? 54 : 96, 0.3f - waveimg.Count * 0.05f, 12, 0.3f));
+		if (shownround > 9)
+			waveimg.Add(new WaveImage("ui-wavenum" + shownround % 100 / 10,
+				shownround % 100 / 10 == 1 ? 54 : 96, 0.3f - waveimg.Count * 0.05f, 12, 0.3f));
+		waveimg.Add(new WaveImage("ui-wavenum" + shownround % 10,
+			shownround % 10 == 1 ? 54 : 96, 0.3f - waveimg.Count * 0.05f, 12, 0.3f));
 		//put images in place
 		//first offset by half of the full width
 		float curpos = Game1.WIDTH / 2 + 16;
