@@ -10,7 +10,7 @@ public class ChillParty : Wave {
 			pl.RemoveFromContainer();
 		}
 
-		wavefreq = 1.5f;
+		waveinterval = 1.5f;
 		cpbg = new Background(game);
 		this.AddChild(cpbg);
 
@@ -181,7 +181,7 @@ public class ChillParty : Wave {
 			// Enemies spawn in one of 6 lanes 44 apart, offset 80 to 300 from -HEIGHT/2.
 			this.GenerateWave(RID, (-Game1.HEIGHT / 2) + 80 + 44 * game.rand.Next(6), true);
 			// Adding instead of resetting keeps the 1.5 s spacing when a frame overshoots.
-			waveticker += wavefreq;
+			waveticker += waveinterval;
 		}
 
 		UpdateImages(dtime);

@@ -7,7 +7,7 @@ public class Wave : GameState {
 
 	protected float timeelapsed;
 	protected float timecompleted;
-	protected float wavefreq;
+	protected float waveinterval;
 	protected float waveticker;
 
 	protected float deathtimer;
@@ -131,17 +131,17 @@ public class Wave : GameState {
 		if (game.data.AnyPlayer(Upgrade.UP.AWKWARD))
 			timecompleted *= 1.5f;
 		if (game.data.AnyPlayer(Upgrade.UP.MOREFOES2))
-			wavefreq = 1.25f;
+			waveinterval = 1.25f;
 		else if (game.data.AnyPlayer(Upgrade.UP.MOREFOES1))
-			wavefreq = 1.5f;
+			waveinterval = 1.5f;
 		else if (game.data.AnyPlayer(Upgrade.UP.LESSFOES))
-			wavefreq = 3.5f;
+			waveinterval = 3.5f;
 		else
-			wavefreq = 2;
+			waveinterval = 2;
 		if (players.Any(pc => pc.HasHat(Hat.Hattr.MICKEY)))
-			wavefreq -= 0.25f;
+			waveinterval -= 0.25f;
 		else if (players.Any(pc => pc.HasHat(Hat.Hattr.FEDORA)))
-			wavefreq += 1;
+			waveinterval += 1;
 
 		int toboss;
 		if (game.data.NextBoss == -1) {
@@ -152,23 +152,23 @@ public class Wave : GameState {
 		// Integer division makes this step every 15 rounds, capped at 60, and the ternary binds as
 		// Easy ? 0.025 : (0.05 - 0.005 * toboss). Example: RID 37, not easy, NextBoss 2 (toboss 4)
 		// gives 37 / 15 = 2, times 0.03, so 0.06 off.
-		wavefreq -= Mathf.Min(60, RID) / 15 * (game.data.Easy ? 0.025f : 0.05f - 0.005f * toboss);
+		waveinterval -= Mathf.Min(60, RID) / 15 * (game.data.Easy ? 0.025f : 0.05f - 0.005f * toboss);
 		if (RID > 60)
-			wavefreq -= (RID - 60) / 8 * (game.data.Easy ? 0.025f : 0.05f - 0.005f * toboss);
+			waveinterval -= (RID - 60) / 8 * (game.data.Easy ? 0.025f : 0.05f - 0.005f * toboss);
 
 		// BOUNCY pins the interval to 2 whatever came before. Otherwise it is floored at 0.5, or
 		// at 0.5 + 0.1 per step of (6 - NextBoss). Example: NextBoss 2 gives a floor of 0.9.
 		if (game.data.AnyPlayer(Upgrade.UP.BOUNCY))
-			wavefreq = 2;
+			waveinterval = 2;
 		else if (game.data.NextBoss == -1)
-			wavefreq = Mathf.Max(0.5f, wavefreq);
+			waveinterval = Mathf.Max(0.5f, waveinterval);
 		else
-			wavefreq = Mathf.Max(0.50f + 0.10f * (6 - game.data.NextBoss), wavefreq);
+			waveinterval = Mathf.Max(0.50f + 0.10f * (6 - game.data.NextBoss), waveinterval);
 		
 		// Applied after the floor, so co-op can go below it. Example: 3 players scale by 1 - 2 *
 		// 0.18 = 0.64, so a 0.5 floor becomes 0.32.
 		if (game.data.PlayerCount > 1)
-			wavefreq *= 1 - ((game.data.PlayerCount - 1) * 0.18f);
+			waveinterval *= 1 - ((game.data.PlayerCount - 1) * 0.18f);
 
 		waveticker = 1;
 
@@ -646,7 +646,7 @@ public class Wave : GameState {
 					do {
 						wtype = game.rand.Next(maxtype) + 1;
 					} while (wtype == prevwave1 && maxtype >= wmax - 1);
-					//do not stuff up if wavefreq gets reduced heavily
+					//do not stuff up if waveinterval gets reduced heavily
 				} while (wtype == prevwave1 && wtype == prevwave2 && wtype < wmax - 1);
 			}
 			prevwave2 = prevwave1;
@@ -1084,7 +1084,7 @@ public class Wave : GameState {
 			// Adding instead of resetting carries the overshoot, so spacing stays even. The first
 			// formation comes 1 s into the main phase. Rows sit at 70 to 290 above the bottom, in
 			// steps of 44.
-			waveticker += wavefreq;
+			waveticker += waveinterval;
 			GenerateWave(RID, -Game1.HEIGHT / 2 + 70 + 44 * game.rand.Next(6), false);
 		}
 		foreach (Player p in players) {
