@@ -181,7 +181,7 @@ public class Boss3 : BossShip
 		else
 		{
 			// The offset is x 0 to 6 and y -4 to 4, chosen again every 0.0667 s.
-			shakeoffset = new Vector2((float)game.rand.Next(7), (float)(game.rand.Next(9) - 4.0f));
+			shakeoffset = new Vector2(game.rand.Next(7), game.rand.Next(9) - 4.0f);
 			shaketicker = 0.0667f;
 		}
 	}
@@ -333,20 +333,20 @@ public class Boss3 : BossShip
 				delay = Mathf.Max(0.0f, delay - dtime);
 			else
 			{	
-				int a;
+				int attack;
 				// After a swing, Next(2,5) gives 2 to 4, so two swings never come in a row.
 				// Otherwise Next(5) gives 0 to 4, and the bubble attack (3 or 4) has a 2 in 5
 				// chance.
 				if(justswung)
-					a = game.rand.Next(2,5);
+					attack = game.rand.Next(2,5);
 				else
-					a = game.rand.Next(5);
+					attack = game.rand.Next(5);
 				justswung = false;
-				if(a == 0)
+				if(attack == 0)
 					state = 10;
-				else if (a == 1)
+				else if (attack == 1)
 					state = 20;
-				else if (a == 2)
+				else if (attack == 2)
 					state = 40;
 				else
 					state = 30;
@@ -392,7 +392,7 @@ public class Boss3 : BossShip
 				wavestage.AddBulletQueue(b);
 				shotcounter--;
 				// Next(4) gives 0 to 3, so the sound is bubble1 to bubble4.
-				game.sfx.Play("bubble" + ((int)(1 + game.rand.Next(4))));
+				game.sfx.Play("bubble" + (1 + game.rand.Next(4)));
 				if(shotcounter < 1)
 				{
 					state = 40;
@@ -594,11 +594,11 @@ public class Boss3 : BossShip
 			{
 				IMG = new AniManager("boss-krakenswingtop", 8);
 				IMG.AddBasicPose(8, 0.09f);
-				Player t = game.PickPlayer();
-				if(t.Invisible)
+				Player target = game.PickPlayer();
+				if(target.Invisible)
 					pos = new Vector2(-Game1.HWIDTH + IMG.width/2.0f + 30 + game.rand.Next(11)*40, Game1.HHEIGHT - IMG.height / 2.0f);
 				else
-					pos = new Vector2(t.Position.x+40.0f, Game1.HHEIGHT - IMG.height/2.0f);
+					pos = new Vector2(target.Position.x+40.0f, Game1.HHEIGHT - IMG.height/2.0f);
 				prediction = true;
 				IMG.alpha = 0.5f;
 				IMG.SetMode(AniManager.MODE.ONCE);
@@ -607,11 +607,11 @@ public class Boss3 : BossShip
 			{
 				IMG = new AniManager("boss-krakenswingbot", 8);
 				IMG.AddBasicPose(8, 0.09f);
-				Player t = game.PickPlayer();
-				if(t.Invisible)
+				Player target = game.PickPlayer();
+				if(target.Invisible)
 					pos = new Vector2(-Game1.HWIDTH + IMG.width/2.0f + 30 + game.rand.Next(11)*40, - Game1.HHEIGHT + IMG.height / 2.0f);
 				else
-					pos = new Vector2(t.Position.x+40.0f, -Game1.HHEIGHT + IMG.height/2.0f);
+					pos = new Vector2(target.Position.x+40.0f, -Game1.HHEIGHT + IMG.height/2.0f);
 				prediction = true;
 				IMG.alpha = 0.5f;
 				IMG.SetMode(AniManager.MODE.ONCE);

@@ -164,21 +164,21 @@ public class Boss5 : BossShip
 	/// to -50.
 	/// </summary>
 	private void NewHeight() {
-		int newdir = 50;
+		int maxdist = 50;
 		int newheight;
 		
 		if (GoUp) {
 			if (y > YTOP) { newheight = YTOP; } // something boared me
 			else { newheight = game.rand.Next(Game1.RoundFloat(Mathf.Min(YTOP-1, y+30)), YTOP); }
 			
-			if (newheight-targetpos > newdir) { targetpos += newdir; }
+			if (newheight-targetpos > maxdist) { targetpos += maxdist; }
 			else { targetpos = newheight; }
 		}
 		else {
 			if (y < YBOTTOM) { newheight = YBOTTOM; } // something boared me
 			else { newheight = game.rand.Next(YBOTTOM, Game1.RoundFloat(Mathf.Max(y-30, YBOTTOM+1))); }
 			
-			if (targetpos-newheight > newdir) { targetpos -= newdir; }
+			if (targetpos-newheight > maxdist) { targetpos -= maxdist; }
 			else { targetpos = newheight; }
 		}
 		
@@ -259,7 +259,7 @@ public class Boss5 : BossShip
 		else if (state == 1) {
 			shotdelay = Mathf.Max(0, shotdelay-dtime);
 			if (shotdelay == 0) {
-				shooting = (1.0f)*1.0f;
+				shooting = 1.0f;
 				state++;
 			}
 		}
@@ -335,8 +335,8 @@ public class Boss5 : BossShip
 				Slither(dtime, true);
 				if (shooting > 0) { shooting = Mathf.Max(0, shooting-dtime); }
 				if (Game1.Passed(dtime, shooting, .1667f, false)) {
-					int da = (game.rand.Next(2) == 1 ? 1 : -1);
-					Bullet b = new BulletGhostFlame(game, 14, pos+new Vector2(-36,0), 4*da);
+					int sign = (game.rand.Next(2) == 1 ? 1 : -1);
+					Bullet b = new BulletGhostFlame(game, 14, pos+new Vector2(-36,0), 4*sign);
 					b.Velocity = new Vector2(-6.5f, (float)(game.rand.NextDouble()*3.0-1.5));
 					float switcheroo = b.Velocity.y;
 					wavestage.AddBullet(b);
@@ -349,7 +349,7 @@ public class Boss5 : BossShip
 					if (hpp <= 0.25f || (hpp <= .5f && game.rand.Next(3) == 1)) {
 						if (switcheroo < 0 && switcheroo > -1.2f) { switcheroo = -1.2f; }
 						else if (switcheroo >= 0 && switcheroo < 1.2f) { switcheroo = 1.2f; }
-						b = new BulletGhostFlame(game, 14, pos+new Vector2(-36,0), -4*da);
+						b = new BulletGhostFlame(game, 14, pos+new Vector2(-36,0), -4*sign);
 						b.Velocity = new Vector2(-6.5f, -switcheroo);
 						wavestage.AddBullet(b);
 						game.sfx.Play("serpentfireball");
@@ -436,7 +436,7 @@ public class Boss5 : BossShip
 			break;
 			
 			case 99: // retreat
-				if (shooting == 0) { shooting = (1.0f)*1.0f; }
+				if (shooting == 0) { shooting = 1.0f; }
 				if (drawlaser) {
 					drawlaser = false;
 				}

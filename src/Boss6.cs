@@ -333,9 +333,9 @@ public class Boss6 : BossShip
 		}
 
 		// Arms trail the boss only while it flies off.
-		float t = (state == -2) ? velocity.x : 0;
+		float xvel = (state == -2) ? velocity.x : 0;
 		// Credits tentacles never kill.
-		StepTentacles(dtime, false, t);
+		StepTentacles(dtime, false, xvel);
 		StepEye(dtime);
 		StepFace(dtime);
 
@@ -436,29 +436,29 @@ public class Boss6 : BossShip
 			}
 			else
 			{
-				int t;
+				int attack;
 				if (justswung)
 				{
 					// After a swing only 2 to 4 can come up, so two swings never follow each
 					// other.
-					t = game.rand.Next(2, 5);
+					attack = game.rand.Next(2, 5);
 				}
 				else
 				{
-					t = game.rand.Next(5);
+					attack = game.rand.Next(5);
 				}
 
 				justswung = false;
 
-				if (t == 0)
+				if (attack == 0)
 				{
 					state = 10;
 				}
-				else if (t == 1)
+				else if (attack == 1)
 				{
 					state = 20;
 				}
-				else if (t == 2)
+				else if (attack == 2)
 				{
 					state = 40;
 				}
@@ -635,7 +635,7 @@ public class Boss6 : BossShip
 			if (black.alpha < 1)
             {
 				// Fades in over 2 s before tentacles and bullets are cleared.
-				black.alpha = (float)Math.Min(1, black.alpha + 0.5f * dtime);
+				black.alpha = Math.Min(1, black.alpha + 0.5f * dtime);
             }
 			else
             {
@@ -1087,18 +1087,18 @@ public class Boss6 : BossShip
 			if (cankill)
 			{
 				List<Rect> hitboxes = GetHitBoxes();
-				List<Rect> players = new List<Rect>();
+				List<Rect> playerhitboxes = new List<Rect>();
 				foreach (Player p in game.data.players)
 				{
 					// Indices must stay parallel to game.data.players for the Destroy below.
-					players.Add(p.gHitbox());
+					playerhitboxes.Add(p.gHitbox());
 				}
 
 				foreach (Rect r in hitboxes)
 				{
-					for (int i = 0; i < players.Count; i++)
+					for (int i = 0; i < playerhitboxes.Count; i++)
 					{
-						if (r.CheckIntersect(players[i]) || r.Contains(players[i].center))
+						if (r.CheckIntersect(playerhitboxes[i]) || r.Contains(playerhitboxes[i].center))
 						{
 							game.data.players[i].Destroy();
 							break;

@@ -50,15 +50,13 @@ public class Torpedo : Ship
 	
 	private void CreateBubble()
 	{
-		Vector2 v = new Vector2(0f, 0f);
-		
 		if (id == 1)
 		{
-			wavestage.AddImage(new ImageEffect(game, 8, pos + v, new Vector2(velocity.x / 4f, -1f), 1f), false);
+			wavestage.AddImage(new ImageEffect(game, 8, pos, new Vector2(velocity.x / 4f, -1f), 1f), false);
 		}
 		else if (id == 2)
 		{
-			wavestage.AddBullet(new Bullet(game, 13, pos + v));
+			wavestage.AddBullet(new Bullet(game, 13, pos));
 		}
 	}
 	
@@ -98,11 +96,11 @@ public class Torpedo : Ship
 			if (Math.Abs(velocity.y) < 0.5f)
 			{
 				Player p = game.PickPlayer();
-				Vector2 a = Game1.GetAngle(p.Position, pos);
+				Vector2 aim = Game1.GetAngle(p.Position, pos);
 				
-				if (a.x > 0)
+				if (aim.x > 0)
 				{
-					if (a.y > 0)
+					if (aim.y > 0)
 					{
 						velocity = new Vector2(0f, 1f);
 						targetrotation = 0f;
@@ -123,22 +121,22 @@ public class Torpedo : Ship
 					}
 					else
 					{
-						velocity = a.normalized * 1.5f;
+						velocity = aim.normalized * 1.5f;
 						
 						// Snaps the heading to one of the fixed sprite angles.
-						if (a.x >= -0.25f && a.y < 0)
+						if (aim.x >= -0.25f && aim.y < 0)
 						{
 							targetrotation = 180f;
 						}
-						else if (a.x >= -0.94f && a.y < 0)
+						else if (aim.x >= -0.94f && aim.y < 0)
 						{
 							targetrotation = 225f;
 						}
-						else if (a.x >= -0.25f && a.y > 0)
+						else if (aim.x >= -0.25f && aim.y > 0)
 						{
 							targetrotation = 360f;
 						}
-						else if (a.x >= -0.94f && a.y > 0)
+						else if (aim.x >= -0.94f && aim.y > 0)
 						{
 							targetrotation = 315f;
 						}

@@ -7,7 +7,7 @@ public class Wave : GameState {
 
 	protected float timeelapsed;
 	protected float timecompleted;
-	protected float wavefreq;
+	protected float waveinterval;
 	protected float waveticker;
 
 	protected float deathtimer;
@@ -131,17 +131,17 @@ public class Wave : GameState {
 		if (game.data.AnyPlayer(Upgrade.UP.AWKWARD))
 			timecompleted *= 1.5f;
 		if (game.data.AnyPlayer(Upgrade.UP.MOREFOES2))
-			wavefreq = 1.25f;
+			waveinterval = 1.25f;
 		else if (game.data.AnyPlayer(Upgrade.UP.MOREFOES1))
-			wavefreq = 1.5f;
+			waveinterval = 1.5f;
 		else if (game.data.AnyPlayer(Upgrade.UP.LESSFOES))
-			wavefreq = 3.5f;
+			waveinterval = 3.5f;
 		else
-			wavefreq = 2;
+			waveinterval = 2;
 		if (players.Any(pc => pc.HasHat(Hat.Hattr.MICKEY)))
-			wavefreq -= 0.25f;
+			waveinterval -= 0.25f;
 		else if (players.Any(pc => pc.HasHat(Hat.Hattr.FEDORA)))
-			wavefreq += 1;
+			waveinterval += 1;
 
 		int toboss;
 		if (game.data.NextBoss == -1) {
@@ -152,23 +152,23 @@ public class Wave : GameState {
 		// Integer division makes this step every 15 rounds, capped at 60, and the ternary binds as
 		// Easy ? 0.025 : (0.05 - 0.005 * toboss). Example: RID 37, not easy, NextBoss 2 (toboss 4)
 		// gives 37 / 15 = 2, times 0.03, so 0.06 off.
-		wavefreq -= Mathf.Min(60, RID) / 15 * (game.data.Easy ? 0.025f : 0.05f - 0.005f * toboss);
+		waveinterval -= Mathf.Min(60, RID) / 15 * (game.data.Easy ? 0.025f : 0.05f - 0.005f * toboss);
 		if (RID > 60)
-			wavefreq -= (RID - 60) / 8 * (game.data.Easy ? 0.025f : 0.05f - 0.005f * toboss);
+			waveinterval -= (RID - 60) / 8 * (game.data.Easy ? 0.025f : 0.05f - 0.005f * toboss);
 
 		// BOUNCY pins the interval to 2 whatever came before. Otherwise it is floored at 0.5, or
 		// at 0.5 + 0.1 per step of (6 - NextBoss). Example: NextBoss 2 gives a floor of 0.9.
 		if (game.data.AnyPlayer(Upgrade.UP.BOUNCY))
-			wavefreq = 2;
+			waveinterval = 2;
 		else if (game.data.NextBoss == -1)
-			wavefreq = Mathf.Max(0.5f, wavefreq);
+			waveinterval = Mathf.Max(0.5f, waveinterval);
 		else
-			wavefreq = Mathf.Max(0.50f + 0.10f * (6 - game.data.NextBoss), wavefreq);
+			waveinterval = Mathf.Max(0.50f + 0.10f * (6 - game.data.NextBoss), waveinterval);
 		
 		// Applied after the floor, so co-op can go below it. Example: 3 players scale by 1 - 2 *
 		// 0.18 = 0.64, so a 0.5 floor becomes 0.32.
 		if (game.data.PlayerCount > 1)
-			wavefreq *= 1 - ((game.data.PlayerCount - 1) * 0.18f);
+			waveinterval *= 1 - ((game.data.PlayerCount - 1) * 0.18f);
 
 		waveticker = 1;
 
@@ -236,20 +236,20 @@ public class Wave : GameState {
 		} else {
 			waveimg.Add(new WaveImage("ui-wavevictory", 398, 0.3f, 12, 0.3f));
 		}
-		int rndforreal;
+		int shownround;
 		if (vlap > 0) {
-			rndforreal = vlap;
+			shownround = vlap;
 		} else
-			rndforreal = RID;
-		rndforreal = Mathf.Min(rndforreal, 999);
-		if (rndforreal > 99)
-			waveimg.Add(new WaveImage("ui-wavenum" + rndforreal % 1000 / 100,
-				rndforreal % 1000 / 100 == 1 ? 54 : 96, 0.3f - waveimg.Count * 0.05f, 12, 0.3f));
-		if (rndforreal > 9)
-			waveimg.Add(new WaveImage("ui-wavenum" + rndforreal % 100 / 10,
-				rndforreal % 100 / 10 == 1 ? 54 : 96, 0.3f - waveimg.Count * 0.05f, 12, 0.3f));
-		waveimg.Add(new WaveImage("ui-wavenum" + rndforreal % 10,
-			rndforreal % 10 == 1 ? 54 : 96, 0.3f - waveimg.Count * 0.05f, 12, 0.3f));
+			shownround = RID;
+		shownround = Mathf.Min(shownround, 999);
+		if (shownround > 99)
+			waveimg.Add(new WaveImage("ui-wavenum" + shownround % 1000 / 100,
+				shownround % 1000 / 100 == 1 ? 54 : 96, 0.3f - waveimg.Count * 0.05f, 12, 0.3f));
+		if (shownround > 9)
+			waveimg.Add(new WaveImage("ui-wavenum" + shownround % 100 / 10,
+				shownround % 100 / 10 == 1 ? 54 : 96, 0.3f - waveimg.Count * 0.05f, 12, 0.3f));
+		waveimg.Add(new WaveImage("ui-wavenum" + shownround % 10,
+			shownround % 10 == 1 ? 54 : 96, 0.3f - waveimg.Count * 0.05f, 12, 0.3f));
 		//put images in place
 		//first offset by half of the full width
 		float curpos = Game1.WIDTH / 2 + 16;
@@ -268,7 +268,7 @@ public class Wave : GameState {
 
 		float traveldist = Game1.HWIDTH + waveimgwidth / 2;
 		foreach (WaveImage wi in waveimg) {
-			wi.Traveled = traveldist;
+			wi.ToTravel = traveldist;
 			fcoverlay.AddChild(wi);
 		}
 		fcoverlay.AddChild(bonustext);
@@ -621,32 +621,32 @@ public class Wave : GameState {
 			if (wtype == 2)
 				wtype = 4;
 		} else {
-			int rletract;
-			// Only types 1..rletract can appear; e.g. level 12 allows 1 to 4.
+			int maxtype;
+			// Only types 1..maxtype can appear; e.g. level 12 allows 1 to 4.
 			if (level < 7) {
-				rletract = 2;
+				maxtype = 2;
 			} else if (level < 10) {
-				rletract = 3;
+				maxtype = 3;
 			} else if (level < 15) {
-				rletract = 4;
+				maxtype = 4;
 			} else if (level < 20) {
-				rletract = 5;
+				maxtype = 5;
 			} else if (level < 25) {
-				rletract = 6;
+				maxtype = 6;
 			} else
-				rletract = wmax;
+				maxtype = wmax;
 			//small chance to generate a shark wave early
 			if (level < 15 && game.rand.NextDouble() <= 0.05) {
-				wtype = game.rand.Next(rletract, wmax + 1);
+				wtype = game.rand.Next(maxtype, wmax + 1);
 				lbonus = 0;
 			} else {
 				//do not generate the same wave twice in a row
 				do {
 					//always generate a different wave when available
 					do {
-						wtype = game.rand.Next(rletract) + 1;
-					} while (wtype == prevwave1 && rletract >= wmax - 1);
-					//do not stuff up if wavefreq gets reduced heavily
+						wtype = game.rand.Next(maxtype) + 1;
+					} while (wtype == prevwave1 && maxtype >= wmax - 1);
+					//do not stuff up if waveinterval gets reduced heavily
 				} while (wtype == prevwave1 && wtype == prevwave2 && wtype < wmax - 1);
 			}
 			prevwave2 = prevwave1;
@@ -714,9 +714,9 @@ public class Wave : GameState {
 						fcenemies.AddChild(ships[ships.Count - 1]);
 					} else {
 						if (ypos < (104 - Game1.HEIGHT / 2))
-							ypos = 104 - (int)Game1.HEIGHT / 2;
+							ypos = 104 - Game1.HEIGHT / 2;
 						else if (ypos > (256 - Game1.HEIGHT / 2))
-							ypos = 256 - (int)Game1.HEIGHT / 2;
+							ypos = 256 - Game1.HEIGHT / 2;
 						float eoff = (float)game.rand.NextDouble() * 0.75f;
 						ships.Add(new Enemy3(game, -1, eoff));
 						ships[ships.Count - 1].SetYPosition(ypos - 72);
@@ -1084,7 +1084,7 @@ public class Wave : GameState {
 			// Adding instead of resetting carries the overshoot, so spacing stays even. The first
 			// formation comes 1 s into the main phase. Rows sit at 70 to 290 above the bottom, in
 			// steps of 44.
-			waveticker += wavefreq;
+			waveticker += waveinterval;
 			GenerateWave(RID, -Game1.HEIGHT / 2 + 70 + 44 * game.rand.Next(6), false);
 		}
 		foreach (Player p in players) {
