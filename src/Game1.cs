@@ -47,12 +47,12 @@ public class Game1 : MonoBehaviour
     }
 
     private List<GameState> gamestates;
-    private StateType nextstate;
+    private StateType pendingstate;
     private FStage _stage;
     private FStage _doors;
     private FStage _overlay;
     private FStage _letterbox;
-    private bool nextstack;
+    private bool pendingstack;
 
     public System.Random rand;
     public RWSound sfx;
@@ -226,8 +226,8 @@ public class Game1 : MonoBehaviour
         profile.Achievements[14] = false;
 
         gamestates = new List<GameState>();
-        nextstate = StateType.NONE;
-        nextstack = false;
+        pendingstate = StateType.NONE;
+        pendingstack = false;
 
         bg = new Background(this);
         _stage.AddChild(bg);
@@ -253,14 +253,14 @@ public class Game1 : MonoBehaviour
         // A Scale of 4 means fullscreen at the current screen size. ShowBuild forces this path.
         if (profile.Scale == 4 || ShowBuild)
         {
-            int i = Screen.width;
-            int j = Screen.height;
-            Screen.SetResolution(i, j, true);
+            int screenw = Screen.width;
+            int screenh = Screen.height;
+            Screen.SetResolution(screenw, screenh, true);
 
             // This is the largest whole-screen fit that keeps the 640x360 aspect. Example: at
             // 1920x1200, 1920/640 = 3 and 1200/360 = 3.33, so scale = 3 and 1200 - 1080 = 120
             // pixels are left over vertically.
-            float scale = Mathf.Min((float)i / WIDTH, (float)j / HEIGHT);
+            float scale = Mathf.Min((float)screenw / WIDTH, (float)screenh / HEIGHT);
             _stage.scale = scale * BaseScale;
             _doors.scale = scale * BaseScale;
             _overlay.scale = scale * BaseScale;
@@ -268,12 +268,12 @@ public class Game1 : MonoBehaviour
 
             // Width is the tighter fit, so the bars go above and below. Each bar takes half the
             // leftover, e.g. 60 in the 1920x1200 case.
-            if((float)i/WIDTH < (float)j/HEIGHT)
+            if((float)screenw/WIDTH < (float)screenh/HEIGHT)
             {
                 FSprite s = new FSprite("effects-white");
                 s.color = Color.black;
                 s.width = WIDTH;
-                s.height = (j - HEIGHT * scale) / 2;
+                s.height = (screenh - HEIGHT * scale) / 2;
                 // The bar's centre sits half its height past the edge, so its inner edge lines up
                 // with the play area.
                 s.y = HHEIGHT + s.height / 2; //Moves up on its height.
@@ -282,7 +282,7 @@ public class Game1 : MonoBehaviour
                 FSprite s2 = new FSprite("effects-white");
                 s2.color = Color.black;
                 s2.width = WIDTH;
-                s2.height = (j - HEIGHT * scale) / 2;
+                s2.height = (screenh - HEIGHT * scale) / 2;
                 s2.y = -HHEIGHT - s2.height / 2;
                 _letterbox.AddChild(s2);
             }
@@ -291,14 +291,14 @@ public class Game1 : MonoBehaviour
                 FSprite s = new FSprite("effects-white");
                 s.color = Color.black;
                 s.height = HEIGHT;
-                s.width = (i - WIDTH * scale) / 2;
+                s.width = (screenw - WIDTH * scale) / 2;
                 s.x = HWIDTH + s.width / 2;
                 _letterbox.AddChild(s);
 
                 FSprite s2 = new FSprite("effects-white");
                 s2.color = Color.black;
                 s2.height = HEIGHT;
-                s2.width = (i - WIDTH * scale) / 2;
+                s2.width = (screenw - WIDTH * scale) / 2;
                 s2.x = -HWIDTH - s2.width / 2;
                 _letterbox.AddChild(s2);
             }
@@ -309,9 +309,9 @@ public class Game1 : MonoBehaviour
 
             // Windowed size is a whole multiple of 640x360, e.g. Scale 2 gives 1280x720.
             Screen.SetResolution(WIDTH * profile.Scale, HEIGHT * profile.Scale + boxSize, false);
-            _stage.scale = (float)profile.Scale * BaseScale;
-            _doors.scale = (float)profile.Scale * BaseScale;
-            _overlay.scale = (float)profile.Scale * BaseScale;
+            _stage.scale = profile.Scale * BaseScale;
+            _doors.scale = profile.Scale * BaseScale;
+            _overlay.scale = profile.Scale * BaseScale;
 
             if(boxSize > 0)
             {
@@ -329,7 +329,7 @@ public class Game1 : MonoBehaviour
                 s2.y = -HHEIGHT - boxSize / 4;
                 _letterbox.AddChild(s2);
             }
-            _letterbox.scale = (float)profile.Scale * BaseScale;
+            _letterbox.scale = profile.Scale * BaseScale;
         }
     }
 
@@ -338,9 +338,9 @@ public class Game1 : MonoBehaviour
         get
         {
             int result = 0;
-            // Reads fixed indices 44 down to 0, so HatInfo must hold at least 45 entries. The cape
-            // counts as one more.
-            for (int i = 44; i >= 0; i--)
+            // Reads indices HATS - 1 down to 0, so HatInfo must hold at least HATS entries. The
+            // cape counts as one more.
+            for (int i = Player.HATS - 1; i >= 0; i--)
             {
                 if (profile.HatInfo[i]) result++;
             }
@@ -377,9 +377,9 @@ public class Game1 : MonoBehaviour
 
     public void TransitionClosed()
     {
-        if(data != null && nextstate == StateType.BOSS) bg.New(1, false, data.NextBoss);
+        if(data != null && pendingstate == StateType.BOSS) bg.New(1, false, data.NextBoss);
         else bg.New(1, false, -1);
-        ChangeGameState(nextstate, nextstack, false);
+        ChangeGameState(pendingstate, pendingstack, false);
     }
 
     /// <summary>
@@ -722,13 +722,12 @@ public class Game1 : MonoBehaviour
 
         //First, let's see if animations are required.
         GameState nextstate = null;
-        // With a transition, no state is built yet. The target is kept in the nextstate field, and
-        // TransitionClosed calls back here with usetransition false.
+        // With a transition, no state is built yet. The target is kept in the pendingstate field,
+        // and TransitionClosed calls back here with usetransition false.
         if(usetransition)
         {
-            nextstate = null;
-            this.nextstate = newmode;
-            this.nextstack = stack;
+            pendingstate = newmode;
+            pendingstack = stack;
             transition.Begin();
             transition.isVisible = true;
             return;
@@ -743,10 +742,8 @@ public class Game1 : MonoBehaviour
         }
         else if (newmode == StateType.WAVE)
         {
-            GameState g;
-            if (data.players.Any(pc => pc.GetUpgrade(Upgrade.UP.CREDITS))) g = new CreditsWave(this);
-            else g = new Wave(this, data.Round);
-            nextstate = g;
+            if (data.players.Any(pc => pc.GetUpgrade(Upgrade.UP.CREDITS))) nextstate = new CreditsWave(this);
+            else nextstate = new Wave(this, data.Round);
         }
         else if (newmode == StateType.BOSS)
         {
@@ -890,7 +887,7 @@ public class Game1 : MonoBehaviour
                 profile.Cape = false;
 
                 for (int i = 0; i < AchievementEngine.COUNT; i++) profile.Achievements[i] = false;
-                for (int i = 0; i < 45; i++) profile.HatInfo[i] = false;
+                for (int i = 0; i < Player.HATS; i++) profile.HatInfo[i] = false;
 
                 SaveData();
 
