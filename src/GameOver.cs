@@ -27,24 +27,24 @@ public class GameOver : GameState
         this.game = g;
         // NextBoss of -1 means every boss is beaten, so the victory artwork is used.
         string suffix = (this.game.data.NextBoss == -1) ? "victory" : string.Empty;
-        FSprite fsprite = new FSprite("scene-gameoverbg" + suffix);
-        this.AddChild(fsprite);
+        FSprite background = new FSprite("scene-gameoverbg" + suffix);
+        this.AddChild(background);
         this.bubbles1 = new FSprite("scene-gameoverbubbles" + suffix);
         this.AddChild(this.bubbles1);
         this.bubbles2 = new FSprite("scene-gameoverbubbles" + suffix);
         this.AddChild(this.bubbles2);
         this.bubbles2.y = -this.bubbles2.height;
-        FSprite fsprite2 = new FSprite("scene-gameoverfishy" + suffix);
-        this.AddChild(fsprite2);
+        FSprite fishy = new FSprite("scene-gameoverfishy" + suffix);
+        this.AddChild(fishy);
         if (this.game.data.NextBoss == -1)
         {
-            fsprite2.x = 48f;
-            fsprite2.y = 10f;
+            fishy.x = 48f;
+            fishy.y = 10f;
         }
         else
         {
-            fsprite2.x = -23f;
-            fsprite2.y = 32f;
+            fishy.x = -23f;
+            fishy.y = 32f;
         }
         this.gameover = new FSprite("scene-gameovertext" + suffix);
         this.AddChild(this.gameover);
@@ -52,27 +52,27 @@ public class GameOver : GameState
         this.gameover.y = -16f + (Game1.HEIGHT - this.gameover.height) / 2f;
         this.message = new FSprite("scene-gameovermes" + ((this.game.data.NextBoss == -1) ? "2" : "1"));
         this.AddChild(this.message);
-        this.message.y = (float)(30 - Game1.HEIGHT / 2);
+        this.message.y = 30 - Game1.HEIGHT / 2;
         // Restart and quit prompts appear only in single player, because with more players both
         // buttons lead to RESULTS.
         if (this.game.data.PlayerCount == 1)
         {
-            FSprite fsprite3 = new FSprite("scene-gameoverquit");
-            fsprite3.x = 186f;
-            fsprite3.y = -37f;
-            this.AddChild(fsprite3);
-            FSprite fsprite4 = new FSprite("scene-gameoverrestart");
-            fsprite4.x = 205f;
-            fsprite4.y = -9f;
-            this.AddChild(fsprite4);
-            FSprite fsprite5 = new FSprite("ui-acceptsm");
-            fsprite5.x = 145f;
-            fsprite5.y = -9f;
-            this.AddChild(fsprite5);
-            fsprite5 = new FSprite("ui-backsm");
-            fsprite5.x = 145f;
-            fsprite5.y = -37f;
-            this.AddChild(fsprite5);
+            FSprite quitlabel = new FSprite("scene-gameoverquit");
+            quitlabel.x = 186f;
+            quitlabel.y = -37f;
+            this.AddChild(quitlabel);
+            FSprite restartlabel = new FSprite("scene-gameoverrestart");
+            restartlabel.x = 205f;
+            restartlabel.y = -9f;
+            this.AddChild(restartlabel);
+            FSprite button = new FSprite("ui-acceptsm");
+            button.x = 145f;
+            button.y = -9f;
+            this.AddChild(button);
+            button = new FSprite("ui-backsm");
+            button.x = 145f;
+            button.y = -37f;
+            this.AddChild(button);
         }
         if (this.game.data.CanSubmitScore)
         {
@@ -85,33 +85,33 @@ public class GameOver : GameState
         {
             this.cansubmit = false;
         }
-        bool alt;
+        bool newhighscore;
         // Heartless runs compare against HighScore2, all others against HighScore. The check runs
         // before RecordData at the end of the constructor.
         if (this.game.data.Score > this.game.profile.HighScore && !this.game.data.Heartless)
         {
-            alt = true;
+            newhighscore = true;
         }
         else
         {
             if (this.game.data.Score <= this.game.profile.HighScore2 || !this.game.data.Heartless)
             {
-                alt = false;
+                newhighscore = false;
             }
             else
             {
-                alt = true;
+                newhighscore = true;
             }
         }
-        FSprite fsprite6 = new FSprite((!alt) ? "scene-scorebox" : "scene-highscorebox");
-        fsprite6.x = 207f;
-        fsprite6.y = -79f;
-        this.AddChild(fsprite6);
+        FSprite scorebox = new FSprite((!newhighscore) ? "scene-scorebox" : "scene-highscorebox");
+        scorebox.x = 207f;
+        scorebox.y = -79f;
+        this.AddChild(scorebox);
         // Boss rush shows the elapsed time instead of the score.
-        FLabel flabel = new FLabel("font", (!this.game.data.IsBossRush) ? this.game.data.Score.ToString() : GameData.FormatToTime(this.game.data.BossRushTime));
-        flabel.x = 207f;
-        flabel.y = -99f;
-        this.AddChild(flabel);
+        FLabel scorelabel = new FLabel("font", (!this.game.data.IsBossRush) ? this.game.data.Score.ToString() : GameData.FormatToTime(this.game.data.BossRushTime));
+        scorelabel.x = 207f;
+        scorelabel.y = -99f;
+        this.AddChild(scorelabel);
         this.itemdir = 1;
         this.itemoffset = 0f;
         this.itemvelocity = 0f;
@@ -209,8 +209,8 @@ public class GameOver : GameState
         // The last offset is removed before the new one is added, so the text bobs around its base
         // y without drifting. Velocity changes by 1 per second and reverses direction past 0.45.
         this.gameover.y -= this.itemoffset;
-        this.itemvelocity += (float)this.itemdir * dtime;
-        if (this.itemvelocity * (float)this.itemdir > 0.45f)
+        this.itemvelocity += this.itemdir * dtime;
+        if (this.itemvelocity * this.itemdir > 0.45f)
         {
             this.itemdir *= -1;
         }
