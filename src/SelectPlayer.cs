@@ -127,8 +127,8 @@ public class SelectPlayer : FContainer
     private void AllocateStats()
     {
         // A budget of 10 dots shared across the four rows.
-        int poss = 10;
-        int down;
+        int dotsleft = 10;
+        int rowdots;
 
         //Re-Add stats each time, because adding them in succession fades them in.
         for (int i = 0; i < 4; i++)
@@ -140,36 +140,36 @@ public class SelectPlayer : FContainer
             }
         }
 
-        int tn;
+        int mindots;
         for (int i = 0; i < 4; i++)
         {
             if (i < 2)
             {
-                tn = 1;
+                mindots = 1;
             }
             else
             {
                 // The last two rows get a minimum share of what remains. For example, 6 left at
                 // row 2 gives a minimum of 3.
-                tn = poss / (4 - i);
+                mindots = dotsleft / (4 - i);
             }
 
-            if (poss < 2)
+            if (dotsleft < 2)
             {
-                down = 1;
+                rowdots = 1;
             }
             else
             {
                 // With 10 dots left at row 0, this calls Next(1, 5).
-                down = game.rand.Next(tn, Mathf.Min(5, poss + 1 - 3 + i));
+                rowdots = game.rand.Next(mindots, Mathf.Min(5, dotsleft + 1 - 3 + i));
             }
 
-            for (int m = 0; m < down; m++)
+            for (int m = 0; m < rowdots; m++)
             {
                 InsertStat(i);
             }
 
-            poss -= down;
+            dotsleft -= rowdots;
         }
     }
 
@@ -177,21 +177,21 @@ public class SelectPlayer : FContainer
     {
         text.SetElementByName("lobby-text" + cpos);
 
-        // tcl is the tab before cpos and atr the tab after. Both get closed art and cpos gets open
-        // art.
-        int tcl = (4 + cpos) % 5;
-        int atr = (1 + cpos) % 5;
-        tabs[tcl].SetElementByName("lobby-tab-close" + tcl);
-        tabs[atr].SetElementByName("lobby-tab-close" + atr);
+        // prevtab is the tab before cpos and nexttab the tab after. Both get closed art and cpos
+        // gets open art.
+        int prevtab = (4 + cpos) % 5;
+        int nexttab = (1 + cpos) % 5;
+        tabs[prevtab].SetElementByName("lobby-tab-close" + prevtab);
+        tabs[nexttab].SetElementByName("lobby-tab-close" + nexttab);
         tabs[cpos].SetElementByName("lobby-tab-open" + cpos);
 
         // Tabs are raised from cpos+4 down to cpos+1, then cpos, so nearer tabs draw on top. They
         // land at -160 through -235, with cpos at -260.
         for (int i = 4; i >= 1; i--)
         {
-            int cc = (cpos + i) % 5;
-            tabs[cc].MoveToFront();
-            tabs[cc].x = -160 - 25 * (4 - i);
+            int tab = (cpos + i) % 5;
+            tabs[tab].MoveToFront();
+            tabs[tab].x = -160 - 25 * (4 - i);
         }
 
         tabs[cpos].MoveToFront();
