@@ -98,16 +98,16 @@ public class MultiLobby : FContainer {
 	//Get a costume other than our main costume
 	private int GetNextUnusedCostume(int startpos) {
 		
-		List<int> usedc = new List<int>();
+		List<int> usedcostumes = new List<int>();
 		for(int i = 0; i < 4; i++) {
-			usedc.Add(playertabs[i].GetCostume);
+			usedcostumes.Add(playertabs[i].GetCostume);
 		}
 						
 		// Costumes run 0-4 and wrap. Tries the next four first, and i = 5 lands back on startpos.
 		// Example: startpos 3 with 3, 4, 0 and 1 in use gives 2.
 		for(int i = 1; i <= 5; i++) {
 			
-			if(!usedc.Contains((i + startpos) % 5)) {
+			if(!usedcostumes.Contains((i + startpos) % 5)) {
 				return (i + startpos) % 5;
 			}
 			
@@ -122,14 +122,14 @@ public class MultiLobby : FContainer {
 	/// </summary>
 	private int GetNextCostume(int startpos) {
 		
-		List<int> usedc = new List<int>();
+		List<int> usedcostumes = new List<int>();
 		foreach(Player ps in players) {
-			usedc.Add(ps.Costume);
+			usedcostumes.Add(ps.Costume);
 		}
 		
 		for(int i = 1; i <= 5; i++) {
 			
-			if(!usedc.Contains((i + startpos) % 5)) {
+			if(!usedcostumes.Contains((i + startpos) % 5)) {
 				return (i + startpos) % 5;
 			}
 			
@@ -170,20 +170,20 @@ public class MultiLobby : FContainer {
 		
 	}
 	
-	private void ChangePlayerCostume(int pslot) {
+	private void ChangePlayerCostume(int pindex) {
 		
-		players[pslot].Costume = GetNextCostume(players[pslot].Costume);
-		playertabs[players[pslot].PID].SetCostume(players[pslot].Costume);
+		players[pindex].Costume = GetNextCostume(players[pindex].Costume);
+		playertabs[players[pindex].PID].SetCostume(players[pindex].Costume);
 			
 		// Checks the other three tabs in order after this player's slot and recolors only the
 		// first one that clashes.
 		for(int j = 1; j <= 3; j++) {
 						
-			int jpos = (j + players[pslot].PID) % 4;
+			int tabslot = (j + players[pindex].PID) % 4;
 						
-			if(playertabs[jpos].GetCostume == players[pslot].Costume) {
+			if(playertabs[tabslot].GetCostume == players[pindex].Costume) {
 							
-				playertabs[jpos].SetSlotColor(GetNextUnusedCostume(playertabs[jpos].GetCostume));
+				playertabs[tabslot].SetSlotColor(GetNextUnusedCostume(playertabs[tabslot].GetCostume));
 				
 				break;
 				
@@ -233,27 +233,27 @@ public class MultiLobby : FContainer {
 					return;
 				}
 				
-				int pl = game.control.LastPlayerPressed;
-				if(game.control.KeyDown("Back", pl)) {
+				int slot = game.control.LastPlayerPressed;
+				if(game.control.KeyDown("Back", slot)) {
 				
 					// READY steps back to JOINED; JOINED leaves the lobby.
-					if(pstates[pl] == PlayerState.READY) {
-						pstates[pl] = PlayerState.JOINED;
+					if(pstates[slot] == PlayerState.READY) {
+						pstates[slot] = PlayerState.JOINED;
 						game.sfx.Play("menuback", 1.75f);
 					}
 					else {
 						
-						pstates[pl] = PlayerState.OUT;
+						pstates[slot] = PlayerState.OUT;
 						
 						// Searches by PID because list indexes are in sorted order. The wave entry
 						// is removed at the same index before the list entry, which keeps the two
 						// aligned.
-						for(int plc = 0; plc < players.Count; plc++) {
+						for(int index = 0; index < players.Count; index++) {
 							
-							if(players[plc].PID == pl) {
+							if(players[index].PID == slot) {
 								
-								wave.RemovePlayer(plc);
-								players.RemoveAt(plc);
+								wave.RemovePlayer(index);
+								players.RemoveAt(index);
 								break;
 								
 							}
@@ -262,7 +262,7 @@ public class MultiLobby : FContainer {
 						
 					}
 					
-					UpdateTab(pl);
+					UpdateTab(slot);
 					
 					if(pstates.Any(p => p == PlayerState.JOINED) || pstates.Any(p => p == PlayerState.READY))  { startwarn.isVisible = true; }
 					else { startwarn.isVisible = false; }
@@ -277,17 +277,17 @@ public class MultiLobby : FContainer {
 			else if(game.control.KeyDown("Shoot")) {
 				
 				// Shoot can only join; Pause can join or ready up.
-				int i = game.control.LastPlayerPressed;
+				int slot = game.control.LastPlayerPressed;
 				
-				if(pstates[i] == PlayerState.OUT) {
+				if(pstates[slot] == PlayerState.OUT) {
 					
 					game.sfx.Play("lobbyjoin");
 					
-					pstates[i] = PlayerState.JOINED;
+					pstates[slot] = PlayerState.JOINED;
 					
-					NewPlayer(i);
+					NewPlayer(slot);
 					
-					UpdateTab(i);
+					UpdateTab(slot);
 					
 					startwarn.isVisible = true;
 					
@@ -299,17 +299,17 @@ public class MultiLobby : FContainer {
 			
 			else if(game.control.KeyDown("Pause")) {
 				
-				int i = game.control.LastPlayerPressed;
+				int slot = game.control.LastPlayerPressed;
 				
-				if(pstates[i] == PlayerState.OUT) {
+				if(pstates[slot] == PlayerState.OUT) {
 					
 					game.sfx.Play("lobbyjoin");
 					
-					pstates[i] = PlayerState.JOINED;
+					pstates[slot] = PlayerState.JOINED;
 					
-					NewPlayer(i);
+					NewPlayer(slot);
 					
-					UpdateTab(i);
+					UpdateTab(slot);
 					
 					startwarn.isVisible = true;
 					
@@ -317,13 +317,13 @@ public class MultiLobby : FContainer {
 					
 				}
 				
-				else if(pstates[i] == PlayerState.JOINED) {
+				else if(pstates[slot] == PlayerState.JOINED) {
 					
 					game.sfx.Play("lobbystartconfirm");
 					
-					pstates[i] = PlayerState.READY;
+					pstates[slot] = PlayerState.READY;
 					
-					UpdateTab(i);
+					UpdateTab(slot);
 					
 					if(pstates.Any(p => p == PlayerState.READY) && !pstates.Any(p => p == PlayerState.JOINED)) { 
 						
