@@ -18,7 +18,7 @@ public class CapeScene : GameState
 	private List<Vector2> bubblevel;
 	private AniManager sploosh;
 
-	private float delay, speed, splooshtime, capefloat, skipcounter;
+	private float delay, speed, splooshdepth, capefloat, skipcounter;
 	private int capefloatdir;
     
     public CapeScene(Game1 g, Player p)
@@ -63,7 +63,7 @@ public class CapeScene : GameState
 		sploosh.AddBasicPose(4, 0.24f);
 		sploosh.SetMode(AniManager.MODE.ONCE);
 		sploosh.y = 846;
-		splooshtime = -826;
+		splooshdepth = -826;
 
 		// Reparents the player into the scrolling container so both move together.
 		mainscene.AddChild(p);
@@ -177,7 +177,7 @@ public class CapeScene : GameState
 			game.sfx.PlayBGM("capegetjinglewbass", false);
 	
 		// Past -826 everything slows. Speed loses 0.3/s and stops in about 3.3 s.
-		if(mainscene.y < splooshtime) {
+		if(mainscene.y < splooshdepth) {
 			speed = Mathf.Max(0, speed - 0.3f * dtime);
 			if(speed == 0)
 				delay = 1;
