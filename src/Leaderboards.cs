@@ -36,10 +36,10 @@ public class Leaderboards : GameState
         AddChild(new FSprite("extras-recordsbox1"));
         AddChild(fclb);
 
-        FSprite tsa = new FSprite("ui-backsm");
-        tsa.x = 187;
-        tsa.y = -160;
-        AddChild(tsa);
+        FSprite backbtn = new FSprite("ui-backsm");
+        backbtn.x = 187;
+        backbtn.y = -160;
+        AddChild(backbtn);
 
         lbgrabbed = false;
         grabbingscores = false;
