@@ -69,7 +69,7 @@ public class AwardTable : FContainer
 		{
 			// The last row, limit - 1, is the cape. It is unlocked by profile.Cape rather than by
 			// HatInfo.
-			limit = 46;
+			limit = Player.HATS + 1;
 
 			for (int i = 0; i < pagesize; i++)
 			{
@@ -204,7 +204,7 @@ public class AwardTable : FContainer
 		// Maps cursortop onto the scrollbar track, from 85 down to -103. With 46 hats, cursortop
 		// 20 of a possible 40 gives 85 - 94 = -9. This needs limit greater than pagesize to give a
 		// finite position.
-		scrollbar.y = 85 - 188 * ((float)cursortop / (float)(limit - pagesize));
+		scrollbar.y = 85 - 188 * ((float)cursortop / (limit - pagesize));
 	}
 
 	private bool Tick(string dir)
