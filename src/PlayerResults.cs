@@ -32,7 +32,7 @@ public class PlayerResults : GameState
 
         foreach(Player p in game.data.players)
         {
-            CreatePanel(p, (highest == p.Score) ? true : false);
+            CreatePanel(p, highest == p.Score);
         }
 
         // Any of the four slots with no player gets a blank card, so the row always shows four
