@@ -89,31 +89,31 @@ public class TitlePromo : GameState
 			promoticker -= 6f;
 		}
 		
-		float a = promoticker % 1f;
+		float frac = promoticker % 1f;
 		
 		if (promoticker < 1f)
 		{
-			promologo.color = new Color(1f, a, 0f);
+			promologo.color = new Color(1f, frac, 0f);
 		}
 		else if (promoticker < 2f)
 		{
-			promologo.color = new Color(1f - a, 1f, 0f);
+			promologo.color = new Color(1f - frac, 1f, 0f);
 		}
 		else if (promoticker < 3f)
 		{
-			promologo.color = new Color(0f, 1f, a);
+			promologo.color = new Color(0f, 1f, frac);
 		}
 		else if (promoticker < 4f)
 		{
-			promologo.color = new Color(0f, 1f - a, 1f);
+			promologo.color = new Color(0f, 1f - frac, 1f);
 		}
 		else if (promoticker < 5f)
 		{
-			promologo.color = new Color(a, 0f, 1f);
+			promologo.color = new Color(frac, 0f, 1f);
 		}
 		else
 		{
-			promologo.color = new Color(1f, 0f, 1f - a);
+			promologo.color = new Color(1f, 0f, 1f - frac);
 		}
 	}
 	
