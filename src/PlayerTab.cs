@@ -16,7 +16,7 @@ public class PlayerTab : FContainer
     float targetheight;
 
     /// <summary>
-    /// Tab states used by SetThings: 0 is idle, 1 is selected, 2 is ready.
+    /// Tab states used by SetTabState: 0 is idle, 1 is selected, 2 is ready.
     /// </summary>
     public PlayerTab(int playerslot)
     {
@@ -53,7 +53,7 @@ public class PlayerTab : FContainer
         targetheight = y;
     }
 
-    private void SetThings(int tabstate)
+    private void SetTabState(int tabstate)
     {
         infotext.SetPose(tabstate);
         SetButton();
@@ -160,19 +160,19 @@ public class PlayerTab : FContainer
     {
         icon.color = Color.white;
         icon.SetElementByName("lobby-fish" + costumeid);
-        SetThings(1);
+        SetTabState(1);
     }
 
     public void Leave()
     {
         icon.SetElementByName("lobby-p" + playerid);
         icon.color = CostumeColor(costumeid);
-        SetThings(0);
+        SetTabState(0);
     }
 
     public void Ready()
     {
-        SetThings(2);
+        SetTabState(2);
     }
 
     public void Update(float dtime)
