@@ -27,27 +27,27 @@ public class BreakTime : GameState
 		
 		images = new List<AniManager>();
 		
-		AniManager a = new AniManager("scene-breaktime", 0);
-		a.AddPose("0,0", new float[]{1, 1});
-		a.SetPose(0);
-		images.Add(a);
-		AddChild(a);
+		AniManager anim = new AniManager("scene-breaktime", 0);
+		anim.AddPose("0,0", new float[]{1, 1});
+		anim.SetPose(0);
+		images.Add(anim);
+		AddChild(anim);
 		
-		a = new AniManager("scene-breakflicker", 2);
-		a.AddPose("0,1", new float[]{0.1f, 0.1f});
-		a.SetPose(0);
-		a.x = -30;
-		a.y = -31;
-		images.Add(a);
-		AddChild(a);
+		anim = new AniManager("scene-breakflicker", 2);
+		anim.AddPose("0,1", new float[]{0.1f, 0.1f});
+		anim.SetPose(0);
+		anim.x = -30;
+		anim.y = -31;
+		images.Add(anim);
+		AddChild(anim);
 		
-		a = new AniManager("scene-breakzs", 4);
-		a.AddPose("0,1,2,3", new float[]{0.25f, 0.25f, 0.25f, 0.25f});
-		a.SetPose(0);
-		a.x = 60;
-		a.y = 44;
-		images.Add(a);
-		AddChild(a);
+		anim = new AniManager("scene-breakzs", 4);
+		anim.AddPose("0,1,2,3", new float[]{0.25f, 0.25f, 0.25f, 0.25f});
+		anim.SetPose(0);
+		anim.x = 60;
+		anim.y = 44;
+		images.Add(anim);
+		AddChild(anim);
 		
 		quitting = new FSprite("scene-quitting");
 		quitting.alpha = 0;
